@@ -1,0 +1,7 @@
+namespace Ozeki.Common
+{
+    /// <summary>
+    /// Parameterless factory callback that returns an SRTPCryptoSuite.
+    /// </summary>
+    public delegate SRTPCryptoSuite CreateCryptoSuiteDelegate();
+}

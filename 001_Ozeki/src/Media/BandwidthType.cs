@@ -1,0 +1,14 @@
+namespace Ozeki.Media
+{
+  public enum BandwidthType
+  {
+    /// <summary>
+    /// The names spell the SDP bandwidth modifiers.
+    /// </summary>
+    CT,
+    AS,
+    TIAS,
+    RR,
+    RS,
+  }
+}

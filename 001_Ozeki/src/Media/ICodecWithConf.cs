@@ -1,0 +1,10 @@
+namespace Ozeki.Media
+{
+  internal interface ICodecWithConf : ICodec
+  {
+    /// <summary>
+    /// This is the codec's configuration string.
+    /// </summary>
+    string Conf { get; }
+  }
+}

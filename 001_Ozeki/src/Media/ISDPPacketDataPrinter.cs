@@ -1,0 +1,7 @@
+namespace Ozeki.Media
+{
+  public interface ISDPPacketDataPrinter
+  {
+    string PrintSDPData();
+  }
+}

@@ -1,0 +1,10 @@
+namespace Ozeki.Media
+{
+  public interface ISDPParser
+  {
+    /// <summary>
+    /// Parses the raw SDP text into a message object.
+    /// </summary>
+    SDPMessage Parse(string message);
+  }
+}

@@ -1,0 +1,14 @@
+namespace Ozeki.Media
+{
+  public enum MediaProtocol
+  {
+    /// <summary>
+    /// UDP is 0 and is the default.
+    /// </summary>
+    UDP,
+    TCP_RTP,
+    RTP_AVP,
+    RTP_SAVP,
+    Extension,
+  }
+}

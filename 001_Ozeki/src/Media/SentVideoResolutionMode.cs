@@ -1,0 +1,12 @@
+namespace Ozeki.Media
+{
+  public enum SentVideoResolutionMode
+  {
+    /// <summary>
+    /// ProfileBased is 0 and is the default.
+    /// </summary>
+    ProfileBased,
+    SourceBased,
+    Fixed,
+  }
+}

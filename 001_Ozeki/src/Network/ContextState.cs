@@ -1,0 +1,14 @@
+namespace Ozeki.Network
+{
+    /// <summary>
+    /// Idle is 0 and is therefore the value of an unset state.
+    /// </summary>
+    internal enum ContextState
+    {
+        Idle,
+        Pending,
+        Succeeded,
+        Failed,
+        TimedOut
+    }
+}

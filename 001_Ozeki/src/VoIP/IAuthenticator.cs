@@ -1,0 +1,10 @@
+namespace Ozeki.VoIP
+{
+    interface IAuthenticator
+    {
+        /// <summary>
+        /// Returns whether the password is accepted for authName on this extension.
+        /// </summary>
+        bool CheckPassword(IUserAgentInstance extension, string authName, string password, RequestAuthenticationInfo requestAuthInfo);
+    }
+}

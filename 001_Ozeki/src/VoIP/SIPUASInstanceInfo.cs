@@ -1,0 +1,28 @@
+namespace Ozeki.VoIP
+{
+    public class SIPUASInstanceInfo : SIPUAInstanceInfo
+    {
+        public SIPUASInstanceInfo(SIPClientID clientID, SIPAddress contact) : base(clientID.Identity, clientID.TransportInfo)
+        {
+            Contact = contact;
+            ClientID = clientID;
+        }
+
+        /// <summary>
+        /// Builds server-side info from an incoming request.
+        /// </summary>
+        public static SIPUAInstanceInfo FromRequest(Request request)
+        {
+            var clientId = SIPClientID.FromRequestUAS(request, true);
+            SIPAddress contact = null;
+            Header header = request.GetHeader(HeaderType.Contact);
+            // The identity is used as the contact only when the Contact header is absent or of
+            // another type; when a real Contact header exists, contact stays null.
+            if (!(header is Contact))
+            {
+                contact = clientId.Identity;
+            }
+            return new SIPUASInstanceInfo(clientId,contact);
+        }
+    }
+}

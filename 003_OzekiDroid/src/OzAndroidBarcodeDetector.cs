@@ -1,0 +1,17 @@
+using Android.Gms.Vision.Barcodes;
+using Ozeki.Vision;
+using Android.Gms.Vision;
+using Ozeki.Platform.Ext.Android;
+using Android.Gms.Vision.Texts;
+using Ozeki;
+using Android.Graphics;
+using System.Collections.Concurrent;
+using Java.Lang;
+using Ozeki.Common;
+using Ozeki.Gui.Ext;
+using Android.Gms.Vision.Faces;
+using Android.Util;
+
+namespace Ozeki.Droid
+{
+}
