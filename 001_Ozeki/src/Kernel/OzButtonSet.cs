@@ -1,0 +1,11 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// The buttons at the bottom of a form.
+    /// </summary>
+    public enum OzButtonSet
+    {
+        OkCancel,
+        Cancel
+    }
+}
