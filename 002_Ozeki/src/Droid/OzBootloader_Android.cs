@@ -7,7 +7,7 @@ namespace Ozeki.Droid
 	{
 		public static void TakeOver()
 		{
-			SetInstace(new OzBootloader_Android());
+			SetInstance(new OzBootloader_Android());
 		}
 	}
 }

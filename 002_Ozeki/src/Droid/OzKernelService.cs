@@ -434,11 +434,12 @@ namespace Ozeki.Droid
         {
             base.OnDestroy();
             OzLog.Debug(LOG_TAG, "OnDestroy");
+            // The kernel stops while the bootloader events are still wired, so clients hear it.
+            stopKernel();
             OzFrameworkAndroid.UnregisterBroadcastReceiver(OzNetworkWatcher_Android.Watcher);
             wireDownMessageManagerEvents();
             wireDownBootloaderEvents();
             cancelNotification();
-            stopKernel();
         }
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)

@@ -49,8 +49,8 @@ namespace Ozeki.Droid
                     IsBrowserWindowActive = true;
                     break;
                 case OzActivityState.Paused:
-                // Both paused and stopped count as inactive; only Resumed marks the window active.
-                case OzActivityState.Stopped:
+                // Both paused and destroyed count as inactive; only Resumed marks the window active.
+                case OzActivityState.Destroyed:
                     IsBrowserWindowActive = false;
                     break;
                 default:

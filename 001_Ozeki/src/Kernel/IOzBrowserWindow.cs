@@ -1,0 +1,11 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// A window that shows the web GUI.
+    /// </summary>
+    public interface IOzBrowserWindow
+    {
+        void Initialize();
+        void SetDefaultWindow(OzBrowserWindowDescription desc);
+    }
+}
