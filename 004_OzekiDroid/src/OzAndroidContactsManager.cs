@@ -3,7 +3,7 @@ using Android.Database;
 using Android.Graphics;
 using Android.Net;
 using Android.Provider;
-using OzFrameworkAndroid;
+using static Ozeki.Droid.OzFrameworkAndroid;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

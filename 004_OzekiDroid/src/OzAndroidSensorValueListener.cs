@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 using Android.Widget;
 using Android.Hardware;
 
@@ -29,7 +28,7 @@ namespace Ozeki.Droid
 		{
 			// Raise is expected to tolerate having no handlers attached, since the connection
 			// removes its handlers when it disconnects.
-			OnAccuracyStatusChanged.Raise(this, new OzEventArgs<OzAndroidSensorStatus>(accuracy));
+			OnAccuracyStatusChanged.Raise(this, new OzEventArgs<OzAndroidSensorStatus>((OzAndroidSensorStatus)accuracy));
 		}
 
 		public void OnSensorChanged(SensorEvent e)

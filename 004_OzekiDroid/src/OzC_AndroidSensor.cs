@@ -69,7 +69,7 @@ namespace Ozeki.Droid
 			if (_sensor == null && SensorType != OzAndroidSensorType.Unknown)
 			{
 				SensorManager sensorMgr = OzFeatureAndroidSensors.GetSensorManager();
-				_sensor = sensorMgr.GetDefaultSensor(SensorType);
+				_sensor = sensorMgr.GetDefaultSensor((Android.Hardware.SensorType)SensorType);
 			}
 			if (_sensor == null)
 			{
@@ -163,7 +163,7 @@ namespace Ozeki.Droid
 			_listener.OnMeasure += _listener_OnMeasure;
 			// The configured delay is read only here, so a changed Delay takes effect at the next
 			// connect.
-			sensorMgr.RegisterListener(_listener, _sensor, MeasuringDelay);
+			sensorMgr.RegisterListener(_listener, _sensor, (SensorDelay)MeasuringDelay);
 		}
 
 		/// <summary>

@@ -4,12 +4,10 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 using Android.Widget;
 using Android.Hardware;
 using Ozeki;
 using System.Timers;
-using Ozeki.Droid.GPC;
 
 namespace Ozeki.Droid
 {

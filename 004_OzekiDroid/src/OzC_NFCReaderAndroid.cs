@@ -9,7 +9,6 @@ using Android.Nfc;
 using Android.Nfc.Tech;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 using Android.Widget;
 using Ozeki;
 

@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Hardware;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 using Android.Widget;
 using Ozeki;
 

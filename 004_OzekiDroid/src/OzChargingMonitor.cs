@@ -2,7 +2,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Android.Locations;
 using Android.OS;
-using Ozeki.OzException;
 using System;
 
 namespace Ozeki.Droid
@@ -89,7 +88,7 @@ namespace Ozeki.Droid
             OzBatteryInfo oldInfo = Info;
             Info = e.Item;
 
-            if (oldInfo.Plugged == OzBatteryPlugged.None && Info.Plugged != OzBatteryPlugged.None)
+            if (oldInfo.Plugged == OzBatteryPlugged.Unplugged && Info.Plugged != OzBatteryPlugged.Unplugged)
             {
                 Out_ToEngine(ON);
                 
@@ -101,7 +100,7 @@ namespace Ozeki.Droid
                 OzLogger.Log(LogSource, LogLevel.Debug, "Charger connected, device is charging");
             }
 
-            if (oldInfo.Plugged != OzBatteryPlugged.None && Info.Plugged == OzBatteryPlugged.None)
+            if (oldInfo.Plugged != OzBatteryPlugged.Unplugged && Info.Plugged == OzBatteryPlugged.Unplugged)
             {
                 Out_ToEngine(OFF);
                 
@@ -113,7 +112,7 @@ namespace Ozeki.Droid
 
             // Raised for every broadcast, including ones with no plug change, carrying the current
             // plug state and level text.
-            CallOnChargerStateChanged(Info.Plugged != OzBatteryPlugged.None, Info.GetLevelInfo());
+            CallOnChargerStateChanged(Info.Plugged != OzBatteryPlugged.Unplugged, Info.GetLevelInfo());
         }
 
         protected override void PerformDisconnect()
@@ -124,7 +123,7 @@ namespace Ozeki.Droid
             OzChargingListener.Instance.Stop();
 
             base.PerformDisconnect();
-            CallOnConnected();
+            CallOnDisconnected();
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace Ozeki.Droid
         /// </summary>
         public bool IsChargerConnected()
         {
-            return OzChargingListener.Instance.GetCurrentBatteryInfo().Plugged != OzBatteryPlugged.None;
+            return OzChargingListener.Instance.GetCurrentBatteryInfo().Plugged != OzBatteryPlugged.Unplugged;
         }
 
         public string GetBatteryLevel()

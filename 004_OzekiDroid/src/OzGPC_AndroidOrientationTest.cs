@@ -43,7 +43,7 @@ namespace Ozeki.Droid
             // The controlled device can be null if the cast fails, so the click then does nothing.
             if (ControlledDevice != null)
             {
-                if (ControlledDevice.ConnectionState == OzSensorState.Connected)
+                if (ControlledDevice.ConnectionState == OzConnectionState.CONNECTED)
                 {
                     // Reads the latest stored orientation; it is only shown while the sensor
                     // reports Connected.

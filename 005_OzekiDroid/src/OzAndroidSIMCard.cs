@@ -1,9 +1,7 @@
 using Android.OS;
 using Android.Telephony;
 using Ozeki;
-using OzeKi.Platform.Ext.Android;
-using OzeKi.Platform.Ext.Android.SIM;
-using OzFrameworkAndroid;
+using static Ozeki.Droid.OzFrameworkAndroid;
 using System;
 using System.Runtime.Serialization;
 
@@ -170,7 +168,7 @@ namespace Ozeki.Droid
 
         public OzC_SMSClient_Android CreateSMSClient()
         {
-            Ozeki.OzConf_C_SMSClient_Android smsClientConf = new OzConf_C_SMSClient_Android(new OzConf_P_SMSAndroid(this));
+            OzConf_C_SMSClient_Android smsClientConf = new OzConf_C_SMSClient_Android(new OzConf_P_SMSAndroid(this));
             smsClientConf.ConnectOnStartup = true;
             OzC_SMSClient_Android result = new OzC_SMSClient_Android();
             result.Name = getSmsClientName();

@@ -38,7 +38,7 @@ namespace Ozeki.Droid
             // with one slot.
             if ((int)Android.OS.Build.VERSION.SdkInt >= 22)
             {
-                var manager = Android.Telephony.SubscriptionManager.From(Ozeki.OzFrameworkAndroid.AndroidExecutionContext);
+                var manager = Android.Telephony.SubscriptionManager.From(OzFrameworkAndroid.AndroidExecutionContext);
                 SIMCardCount = manager.ActiveSubscriptionInfoCount;
 
                 // ActiveSubscriptionInfoCountMax is the number of slots, so a value of 2 means

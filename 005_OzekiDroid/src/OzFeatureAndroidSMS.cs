@@ -72,10 +72,6 @@ namespace Ozeki.Droid
 		{
 			base.DoStart();
 
-			// The constraint is added here as well as in DoInitialize, so every start registers
-			// one more instance.
-			OzConnectionManager.Instance.AddConstraint(new OzConstraint_SIMCard());
-
 			foreach (OzAndroidSIMCard sim in OzAndroidSIMCardResolver.GetActiveSimCards())
 			{
 				if (sim == null)

@@ -155,7 +155,7 @@ namespace Ozeki.Droid
         {
             // Dispose always disconnects first, so the broadcast receivers are released before the
             // base class is disposed.
-            PerformDisconnect();
+            Disconnect();
 
             base.DisposeWithoutLock();
         }
@@ -619,15 +619,14 @@ namespace Ozeki.Droid
             OzMessage msg = null;
             if (data is OzMessage)
             {
-                msg = data as OzMessage;
+                data = new OzMessageDeliveryTask(data as OzMessage, (data as OzMessage).ToAddress);
             }
-            else if(data is OzMessageDeliveryTask)
+            if(data is OzMessageDeliveryTask)
             {
                 var t = data as OzMessageDeliveryTask;
                 msg = t.Message;
                 // Only the delivery task carries the recipient, so it is copied into the message
-                // tags. A bare OzMessage passes the null check, but SendAndroidSMS then receives
-                // null through the "as" cast.
+                // tags.
                 msg.Tags.AddTag("To", t.To);
             }
 
@@ -696,6 +695,18 @@ namespace Ozeki.Droid
 
             try
             {
+                // The PDU is registered before the send call, because the sent and delivered
+                // broadcasts may arrive before it returns. Dictionary.Add throws on a duplicate
+                // message ID, which is caught below as a rejection before anything is sent.
+                OutstandingPDUs.Add(pdu.Msg.ID, pdu);
+
+                // When delivery reports are disabled the PDU is never tracked for delivery, and
+                // incoming reports are then rejected in ProcessDeliveryStateUpdate.
+                if (AndroidSMSConf.WaitForDeliveryReport)
+                {
+                    UnderDeliveryPDUs.Add(pdu.Msg.ID, pdu);
+                }
+
                 if (pdu.MessagePartCount > 1)
                 {
                     // A null service center address lets the SIM's own subscription choose the
@@ -710,17 +721,6 @@ namespace Ozeki.Droid
                     OzLogger.Log(LogSource, LogLevel.Debug, $"Sending SMS: Id={pdu.Msg.ID}, To {pdu.To}");
                 }
 
-                // The PDU is registered only after the send call returns. Dictionary.Add throws on
-                // a duplicate message ID, and that exception is caught below as a rejection even
-                // though the SMS was already handed to the device.
-                OutstandingPDUs.Add(pdu.Msg.ID, pdu);
-
-                // When delivery reports are disabled the PDU is never tracked for delivery, and
-                // incoming reports are then rejected in ProcessDeliveryStateUpdate.
-                if (AndroidSMSConf.WaitForDeliveryReport)
-                {
-                    UnderDeliveryPDUs.Add(pdu.Msg.ID, pdu);
-                }
                 return OzProcResult.Successful;
             }
             catch (Exception ex)

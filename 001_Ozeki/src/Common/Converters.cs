@@ -12,7 +12,7 @@ namespace Ozeki.Common {
         }
         public static short[] ToShortArray(this byte[] array) {
             var shorts = new short[array.Length / 2];
-            Buffer.BlockCopy(array, 0, shorts, 0, array.Length);
+            Buffer.BlockCopy(array, 0, shorts, 0, shorts.Length * 2);
             return shorts;
         }
 

@@ -101,7 +101,7 @@ namespace Ozeki.Common {
 
         private bool AESDecryptFile(string inputFile, string outputFile, byte[] key) {
             var bp = new RawProgress();
-            return OzAES.AESEncryptFile(inputFile, outputFile, key, ref bp);
+            return OzAES.AESDecryptFile(inputFile, outputFile, key, ref bp);
         }
 
         /// <summary>

@@ -24,6 +24,8 @@ namespace Ozeki
         public OzVisibility Visibility { get; set; }
         public object[] InitParameters { get; set; }
 
+        public OzA_FormAttribute() { }
+
         public OzA_FormAttribute(string name)
         {
             Name = name;

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace Ozeki
 {
@@ -17,5 +18,14 @@ namespace Ozeki
             NiceName = niceName;
         }
 
+        /// <summary>
+        /// The nice name of an enum value, or its plain name when it has none.
+        /// </summary>
+        public static string Get(object value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attribute = field?.GetCustomAttribute<OzA_NiceTypeNameAttribute>(false);
+            return attribute?.NiceName ?? value.ToString();
+        }
     }
 }

@@ -44,7 +44,6 @@ namespace Ozeki
         {
             if (_started.Contains(feature))
                 return;
-            _started.Add(feature);
             foreach (var dependency in feature.Dependencies)
             {
                 Add(dependency);
@@ -52,6 +51,7 @@ namespace Ozeki
             }
             OzLogger.Log(LogSource, LogLevel.Info, "Starting feature " + feature.GetType().Name);
             feature.Start();
+            _started.Add(feature);
         }
 
         /// <summary>

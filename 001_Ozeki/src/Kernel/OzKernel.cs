@@ -46,6 +46,13 @@ namespace Ozeki
 
             OzFeatureManager.Instance.StartAll();
 
+            // The connections whose settings say so connect once every feature has started.
+            foreach (var connection in OzConnectionManager.Instance.GetItems())
+            {
+                if (connection.Config.ConnectOnStartup)
+                    connection.Connect();
+            }
+
             var gui = OzWebserverGui.Instance;
             OzLogger.Log(LogSource, LogLevel.Info, "Web GUI: " + gui.GetBrowserRemoteURL() + ", admin user: " + OzUserAdmin.Instance.Name);
         }

@@ -102,9 +102,9 @@ namespace Ozeki.Media
         public void LoadStream(Stream stream)
         {
             WaveFileStream reader = LoadReader(stream);
-            OutputFormat = WaveFormatEx.AsVoIPMediaFormat(reader.Format, 20);
             if (reader == null)
                 throw new Exception("Stream reader is not loaded.");
+            OutputFormat = WaveFormatEx.AsVoIPMediaFormat(reader.Format, 20);
             SetPlaybackWaveStream(reader);
             // When cached, the whole reader is copied into memory and the file is closed.
             // Otherwise playback reads straight from the reader.

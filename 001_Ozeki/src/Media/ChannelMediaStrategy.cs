@@ -85,10 +85,10 @@ namespace Ozeki.Media
                 {
                     case MediaType.Audio:
                         // Audio formats assume 16-bit samples. The codec's PayloadType is cast
-                        // straight to AudioCodecType, so the two enums must line up.
+                        // straight to AudioType, so the two enums must line up.
                         AudioFormat af = new AudioFormat(
                             codec.SampleRate, codec.Channels, 16, codec.PacketizationTime,
-                            (AudioCodecType)codec.PayloadType, 0, "");
+                            (AudioType)codec.PayloadType, 0, "");
                         // For a duplicate payload type the first format is kept. This continue
                         // still leaves that entry's description added a second time.
                         if(_audioFormats.ContainsKey(payloadType)) continue;

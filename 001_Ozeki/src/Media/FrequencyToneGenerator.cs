@@ -65,7 +65,7 @@ namespace Ozeki.Media
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                byte[] frequency = Converters.ToByteArray(frequencyGenerator.Generate(duration, 50));
+                byte[] frequency = Ozeki.Common.Converters.ToByteArray(frequencyGenerator.Generate(duration, 50));
                 ms.Write(frequency, 0, frequency.Length);
                 return new MemoryStream(ms.ToArray());
             }

@@ -74,7 +74,7 @@ namespace Ozeki.Media
         /// </summary>
         /// <param name="mediaDescription">The MediaDescription to get the channel description from.</param>
         /// <param name="mediaType">The type of the medium to get the channel description for.</param>
-        public static MediaChannelDescription GetChannelDescription(this MediaDescription mediaDescription, Ozeki.Common.MediaType mediaType)
+        public static MediaChannelDescription GetChannelDescription(this MediaDescription mediaDescription, MediaType mediaType)
         {
             foreach(MediaChannelDescription mcd in mediaDescription.MediaChannels)
             {

@@ -142,7 +142,7 @@ namespace Ozeki.Media
         {
             if (desc.MediaProtocol == MediaProtocol.RTP_SAVP)
             {
-                if (srtpMode == SRTPMode.Disable)
+                if (srtpMode == SRTPMode.None)
                 {
                     return false;
                 }

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using Ozeki.Common;
 using Ozeki.Network;
-using Ozeki.RTP;
-using Ozeki.SDP.Media;
 
 namespace Ozeki.Media
 {

@@ -1,5 +1,4 @@
 using Ozeki.Common;
-using Ozeki.SDP.Media;
 
 namespace Ozeki.Media
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using Ozeki.SDP.Media;
 
 namespace Ozeki.Media
 {

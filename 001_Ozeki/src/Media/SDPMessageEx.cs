@@ -27,9 +27,8 @@ namespace Ozeki.Media
             {
                 foreach (var item2 in item.Attributes.ToList())
                 {
-                    // Only Property-typed attributes match, so control values written by
-                    // SetControl, which are Extension-typed, are not returned.
-                    if (item2.Name.Equals("control") && item2.Type == SDPAttributeType.Property)
+                    // Control values are Extension-typed, as SetControl and the parser make them.
+                    if (item2.Name.Equals("control") && item2.Type == SDPAttributeType.Extension)
                     {
                         listret.Add(item2.Value);
                     }
@@ -46,7 +45,7 @@ namespace Ozeki.Media
                 {
                     foreach (var item2 in item.Attributes.ToList())
                     {
-                        if (item2.Name.Equals("control") && item2.Type == SDPAttributeType.Property)
+                        if (item2.Name.Equals("control") && item2.Type == SDPAttributeType.Extension)
                         {
                             return item2.Value;
                         }

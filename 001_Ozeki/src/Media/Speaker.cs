@@ -9,7 +9,7 @@ namespace Ozeki.Media
     /// <summary>
     /// Speaker: an Audio output device that is able to render and playback Ozeki audio format.
     /// </summary>
-    [Ozeki.DoNotObfuscateType]
+    [Ozeki.Common.DoNotObfuscateType]
     public class Speaker : AudioReceiver, ISpeaker
     {
         /// <summary>

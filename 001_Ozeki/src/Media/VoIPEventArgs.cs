@@ -3,16 +3,13 @@ namespace Ozeki.Media
     public class VoIPEventArgs<T> : Ozeki.OzEventArgs<T>
     {
         /// <summary>
-        /// Hides the base member to expose a settable Item; reads and writes go to the base.
+        /// Hides the base member to expose a settable Item; it starts as the base's item.
         /// </summary>
-        public new T Item
-        {
-            get { return base.Item; }
-            set { base.Item = value; }
-        }
+        public new T Item { get; set; }
 
         public VoIPEventArgs(T item) : base(item)
         {
+            Item = item;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Ozeki.Network
         /// <param name="isClassicSTUNRequest">Is a classic STUN request.</param>
         public BindingRequest(bool isClassicSTUNRequest)
         {
-            _protocol = isClassicSTUNRequest ? MessageProtocol.ClassicSTUN : MessageProtocol.RFC5389;
+            _protocol = isClassicSTUNRequest ? MessageProtocol.ClassicSTUN : MessageProtocol.STUN;
             this.Request = new StunMessage(_protocol, MessageType.BindingRequest);
         }
     }

@@ -127,7 +127,7 @@ namespace Ozeki.Network
                 var unicastAddresses = properties.UnicastAddresses;
                 foreach (var unicast in unicastAddresses)
                 {
-                    if(unicast.Address.AddressFamily != AddressFamily.InterNetwork)
+                    if(unicast.Address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                         continue;
                     addressList.Add(unicast.Address);
                 }

@@ -159,7 +159,7 @@ namespace Ozeki.Network
             RealmAttribute realm = (RealmAttribute)GetAttribute(AttributeType.REALM);
             // When a REALM attribute is present the long-term mechanism is chosen, and when it is
             // absent the short-term one is used.
-            _authType = realm == null ? AuthMechanism.ShortTerm : AuthMechanism.LongTerm;
+            _authType = realm == null ? AuthMechanism.Short_Term_Credentials : AuthMechanism.Long_Term_Credentials;
         }
 
         /// <summary>

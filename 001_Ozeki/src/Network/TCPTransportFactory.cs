@@ -44,7 +44,7 @@ namespace Ozeki.Network
 		/// <inheritdoc/>
 		public override ITransport CreateTransport(bool evenPort)
 		{
-			var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			var socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			
 			
 			// Attempts are bounded to twice the range width, since NextPort may return ports
@@ -105,7 +105,7 @@ namespace Ozeki.Network
 			{
 				return null;
 			}
-			var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			var socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			var localEp = IPEndPointResolver.CreateIPEndPoint(LocalAddress, localPort);
 			if (localEp == null)
 			{
@@ -135,7 +135,7 @@ namespace Ozeki.Network
 				{
 					return false;
 				}
-				var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				var socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				var localEp = IPEndPointResolver.CreateIPEndPoint(LocalAddress, port);
 				socket.Bind(localEp);
 				// Backlog of 50 pending connections before the OS refuses new ones.

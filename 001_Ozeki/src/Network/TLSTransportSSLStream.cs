@@ -20,7 +20,7 @@ namespace Ozeki.Network {
         public bool EnableServerNameValidation { get; set; } = true;
         public ClientCertificateSelector? CertificateSelector { get; set; }
 
-        public AddressFamily AddressFamily { get; private set; }
+        public System.Net.Sockets.AddressFamily AddressFamily { get; private set; }
 
         public TLSTransportSSLStream(TcpClient tcpClient) {
             AddressFamily = tcpClient.Client.AddressFamily;
@@ -121,7 +121,7 @@ namespace Ozeki.Network {
         {
             RemoteAddress = remoteHost;
             RemotePort = remotePort;
-            var preferIPv6 = this.AddressFamily == AddressFamily.InterNetworkV6;
+            var preferIPv6 = this.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6;
             var ipAddress = IPEndPointResolver.CreateIPEndPoint(remoteHost, remotePort, preferIPv6);
             if (ipAddress == null)
             {

@@ -36,7 +36,7 @@ namespace Ozeki.Network {
             }
         }
 
-        public AddressFamily AddressFamily { get; private set; }
+        public System.Net.Sockets.AddressFamily AddressFamily { get; private set; }
 
         public string RemoteAddress { get; private set; }
 
@@ -108,7 +108,7 @@ namespace Ozeki.Network {
 
         public bool Connect(string remoteEndPoint, int remotePort)
         {
-            var preferIPv6 = this.AddressFamily == AddressFamily.InterNetworkV6;
+            var preferIPv6 = this.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6;
             var ipAddress = IPEndPointResolver.CreateIPEndPoint(remoteEndPoint, remotePort, preferIPv6);
             if (ipAddress == null)
             {

@@ -1,4 +1,5 @@
 using System;
+using Ozeki.Common;
 using System.Net.Sockets;
 using System.Threading;
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace Ozeki.VoIP;
 
 /// <summary>

@@ -3,7 +3,6 @@ namespace Ozeki.VoIP
     using Ozeki.Common;
     using Ozeki.Media;
     using Ozeki.Network;
-    using Ozeki.VoIP.Internal;
 
     /// <summary>
     /// Contains all information, properties and methods of a SIP call

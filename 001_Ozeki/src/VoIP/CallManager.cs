@@ -41,7 +41,7 @@ namespace Ozeki.VoIP
              * label IsLicenseNotActivated_CreateFilteredCall
              * ----------------------------------
              */
-            if (LicenseType.NoLicense != LicenseManager.Instance.LicenseType)
+            if (ProductLicenseType.NoLicense != LicenseManager.Instance.LicenseType)
                 return false;
 
             if (callManagerExtensions.CallFilter == null)

@@ -1,5 +1,7 @@
 using Ozeki.Media;
+using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using Ozeki.Common;
 
 namespace Ozeki.VoIP;

@@ -234,7 +234,7 @@ namespace Ozeki.VoIP
             get { return _mediaInactivityTimeoutConfig; }
             set { 
                 _mediaInactivityTimeoutConfig = value;
-                this.OnPropertyChanged("MediaTimeoutPolicy");
+                this.OnPropertyChanged("MediaInactivityTimeoutConfig");
             }
         }
 

@@ -1,4 +1,3 @@
-using Ozeki.VoIP.Services;
 using System.Linq;
 
 namespace Ozeki.VoIP

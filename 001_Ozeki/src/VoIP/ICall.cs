@@ -4,7 +4,6 @@ namespace Ozeki.VoIP
     using Ozeki.Media;
     using Ozeki.Common;
     
-    using Ozeki.VoIP.Internal;
 
     /// <summary>
     /// A call as an application sees it, with responses, DTMF, INFO, instant messages and transfer.

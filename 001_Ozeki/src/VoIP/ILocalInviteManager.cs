@@ -1,7 +1,6 @@
 namespace Ozeki.VoIP
 {
     using System.Collections.Generic;
-    using Ozeki.VoIP.Internal;
     using Ozeki.Media;
 
     /// <summary>

@@ -1,6 +1,7 @@
 namespace Ozeki.VoIP
 {
     using System;
+    using Ozeki.Media;
 
     /// <summary>
     /// Base call contract: identity, state, the reason for that state, and redirection and

@@ -74,9 +74,10 @@ namespace Ozeki.VoIP
         ISessionCall CreateCallHandler(IExtensionBase owner, string text, DialParameters dialParams, ICallLimitConfigurator config = null)
         {
             var extCaller = pbxCallFactory.CreateOutgoingServerCall(owner, dialParams, true);
-            // The handler may be null, and is then passed to AddCallHandler as it is.
+            // The handler may be null (no TTS and no WAV file); then there is nothing to keep.
             ILicenseCallHandler callHandler = CreateCallHandler(extCaller, text, config);
-            AddCallHandler(callHandler);
+            if (callHandler != null)
+                AddCallHandler(callHandler);
 
             return extCaller;
 

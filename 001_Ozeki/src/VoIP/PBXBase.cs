@@ -97,7 +97,7 @@ namespace Ozeki.VoIP
                     return ListenAnyPort(port, transportType, includeIPv4: false, includeIPv6: true);
                 }
 
-                CheckLocalAddress(localAddress);
+                localAddress = CheckLocalAddress(localAddress);
                 RegisterTransportFactory(localAddress, transportType);
 
 

@@ -1,7 +1,5 @@
 using Ozeki.Common;
 using Ozeki.Media;
-using Ozeki.VoIP.Licensing;
-using Ozeki.VoIP.SDK.Common;
 
 namespace Ozeki.VoIP
 {

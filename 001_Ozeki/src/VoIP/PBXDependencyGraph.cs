@@ -1,5 +1,4 @@
 using Ozeki.Common;
-using Ozeki.VoIP.SIP.Diagnostic;
 
 namespace Ozeki.VoIP
 {

@@ -1,4 +1,5 @@
 using Ozeki.Media;
+using System.Collections.Generic;
 
 namespace Ozeki.VoIP;
 

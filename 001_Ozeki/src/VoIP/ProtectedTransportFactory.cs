@@ -25,6 +25,9 @@ namespace Ozeki.VoIP
 
 		public ProtectedTransportFactory( ProtectedTransportFactory fromFactory )
 		{
+			RealTransportFactory = fromFactory.RealTransportFactory;
+			isVerified = fromFactory.isVerified;
+			transportType = fromFactory.transportType;
 			MinPort = fromFactory.MinPort;
 			MaxPort = fromFactory.MaxPort;
 		}

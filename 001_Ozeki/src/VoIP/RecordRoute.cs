@@ -1,6 +1,4 @@
-using Ozeki.Camera;
 using Ozeki.Common;
-using Ozeki.CSTA;
 using Ozeki.Media;
 
 namespace Ozeki.VoIP {

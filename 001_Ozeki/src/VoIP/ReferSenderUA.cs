@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Ozeki.Common;
-using Ozeki.Libs.Rex;
 using Ozeki.Network;
-using Ozeki.VoIP.Library;
 
 namespace Ozeki.VoIP
 {

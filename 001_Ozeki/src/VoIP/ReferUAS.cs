@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Ozeki.Common;
-using Ozeki.Libs.Rex;
-using Ozeki.VoIP.Library;
 
 namespace Ozeki.VoIP
 {

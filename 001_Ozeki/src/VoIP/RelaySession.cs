@@ -4,7 +4,6 @@ using System.Linq;
 using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
-using Ozeki.VoIP.SDP;
 
 namespace Ozeki.VoIP
 {

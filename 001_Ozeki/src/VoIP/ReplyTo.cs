@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Ozeki.Common;
-using Ozeki.Camera;
 using Ozeki.Media;
-using Ozeki.CSTA;
 
 
 namespace Ozeki.VoIP {

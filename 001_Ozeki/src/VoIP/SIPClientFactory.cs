@@ -3,9 +3,6 @@ using System.Net;
 
 using Ozeki.Common;
 using Ozeki.Network;
-using Ozeki.VoIP.Developer;
-using Ozeki.VoIP.Registry;
-using Ozeki.VoIP.Tasks;
 
 namespace Ozeki.VoIP
 {

@@ -1,4 +1,3 @@
-using Ozeki.VoIP.Library;
 
 namespace Ozeki.VoIP
 {

@@ -1,4 +1,3 @@
-using Ozeki.VoIP.Messaging;
 
 namespace Ozeki.VoIP
 {

@@ -234,7 +234,7 @@ namespace Ozeki.VoIP
             // The first username element wins.
             foreach (var element in credElements)
             {
-                if (element.Type == DigestElementType.UserName)
+                if (element.Type == DigElementType.Username)
                 {
                     username = element.Value;
                     break;

@@ -48,7 +48,7 @@ namespace Ozeki.VoIP
             {
                 // The task is only queued here; whether it runs now depends on the scheduler, and
                 // the return value reports that start attempt.
-                var task = new LocaInitialInviteSenderTask(Call, _byeUA, _session, localOffer);
+                var task = new LocalInitialInviteSenderTask(Call, _byeUA, _session, localOffer);
                 Call.CallRequestScheduler.EnqueueRequest(task);
             }
 

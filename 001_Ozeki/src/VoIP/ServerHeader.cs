@@ -1,7 +1,5 @@
 using Ozeki.Common;
-using Ozeki.Camera;
 using Ozeki.Media;
-using Ozeki.CSTA;
 
 
 namespace Ozeki.VoIP {

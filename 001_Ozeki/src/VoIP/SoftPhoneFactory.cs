@@ -48,7 +48,7 @@ namespace Ozeki.VoIP
             {
                 throw new VoIPException(10001, "The minPort cannot be higher than the maximumPort.");
             }
-            if (LicenseManager.Instance.LicenseType == LicenseType.Expired)
+            if (LicenseManager.Instance.LicenseType == ProductLicenseType.Expired)
             {
                 throw new LicenseException(30005, "VoIP SDK trial period has expired.");
             }
@@ -58,9 +58,6 @@ namespace Ozeki.VoIP
             {
                 return _instance;
             }
-            // The cached address is set before validation, so a failed check still replaces it
-            // while _instance keeps the older phone.
-            _ipAddress = localAddress;
             string providedLocalIP = localAddress;
             localAddress = CheckLocalAddress(localAddress, isFixedIP);
             DependencyContainer container = CreateDependencyGraph(minPort, maxPort, userAgent);
@@ -72,6 +69,8 @@ namespace Ozeki.VoIP
                 container.Resolve<ISIPClientFactory>().SetFixLocalIP(localAddress);
             }
             _instance = new ProtectedSoftPhone(new NewSoftphone(container), container.Resolve<PhoneLineContainer>());
+            // Cached only once the phone for this address exists.
+            _ipAddress = providedLocalIP;
             return _instance;
         }
 

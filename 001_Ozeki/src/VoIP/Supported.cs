@@ -1,7 +1,5 @@
 using System.Linq;
-using Ozeki.Camera;
 using Ozeki.Common;
-using Ozeki.CSTA;
 using Ozeki.Media;
 
 namespace Ozeki.VoIP {

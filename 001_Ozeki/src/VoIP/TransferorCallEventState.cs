@@ -1,4 +1,3 @@
-using Ozeki.Libs.Rtp;
 using System;
 using Ozeki.Media;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Ozeki.Common;
-using Ozeki.Camera;
 using Ozeki.Media;
-using Ozeki.CSTA;
 
 
 namespace Ozeki.VoIP {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ozeki.Common;
+using Ozeki.Network;
 
 namespace Ozeki.VoIP
 {

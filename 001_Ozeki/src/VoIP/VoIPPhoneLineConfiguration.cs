@@ -1,6 +1,5 @@
 using Ozeki.Common;
 using Ozeki.Network;
-using Ozeki.VoIP.Services;
 
 namespace Ozeki.VoIP
 {

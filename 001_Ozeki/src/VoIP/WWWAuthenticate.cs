@@ -1,8 +1,6 @@
 using System;
 using Ozeki.Common;
-using Ozeki.Camera;
 using Ozeki.Media;
-using Ozeki.CSTA;
 
 
 namespace Ozeki.VoIP {

@@ -18,7 +18,7 @@ namespace Ozeki.VoIP
         /// <summary>
         /// Builds a single-value Warning header from the code, agent and text.
         /// </summary>
-        public SipHeader.Header ToSIPHeader()
+        public Header ToSIPHeader()
         {
             return new Warning(new List<WarningValue>{
                 new WarningValue(Code, Agent, Text)

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// The settings of a connection.
+    /// </summary>
+    [DataContract(Namespace = "Ozeki", Name = "OzConf_C")]
+    public class OzConf_C
+    {
+        [DataMember]
+        public virtual bool ConnectOnStartup { get; set; }
+    }
+}

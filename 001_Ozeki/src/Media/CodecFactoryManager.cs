@@ -1,0 +1,17 @@
+namespace Ozeki.Media
+{
+    /// <summary>
+    /// The codec manager of the library: registers the codecs it carries, G.711 u-law (PCMU,
+    /// payload 0) and A-law (PCMA, payload 8), and enables them.
+    /// </summary>
+    public class CodecFactoryManager : SelectableCodecManagerWrapper
+    {
+        public CodecFactoryManager()
+        {
+            AddCodecFactory((int)CodecPayloadType.PCMU, new CodecG711uLaw());
+            AddCodecFactory((int)CodecPayloadType.PCMA, new CodecG711ALaw());
+            EnableCodec((int)CodecPayloadType.PCMU);
+            EnableCodec((int)CodecPayloadType.PCMA);
+        }
+    }
+}

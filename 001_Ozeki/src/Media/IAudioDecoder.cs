@@ -1,0 +1,10 @@
+namespace Ozeki.Media
+{
+    /// <summary>
+    /// Decodes encoded audio to PCM.
+    /// </summary>
+    public interface IAudioDecoder
+    {
+        AudioData Decode(AudioData data);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// A header carried by a PBX Message between extensions.
+    /// </summary>
+    public interface IMessageHeader
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// Receives REFER requests and the responses to REFERs of a call.
+    /// </summary>
+    public interface ISIPReferReceiver : ISIPReceiver<ReferRequestArgs, ReferResponseArgs>
+    {
+    }
+}

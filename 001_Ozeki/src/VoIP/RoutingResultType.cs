@@ -1,0 +1,12 @@
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// Kind of a routing destination.
+    /// </summary>
+    public enum RoutingResultType
+    {
+        Extension,
+        ClientRedirection,
+        Disconnect
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// Kind of a Subscription-State header parameter.
+    /// </summary>
+    public enum SubExpParamType
+    {
+        Expires,
+        Reason,
+        RetryAfter
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Android API: Android.App.PendingIntent, an intent kept for later sending.
+using Android.Content;
+
+namespace Android.App
+{
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        PendingIntent(Intent intent, bool broadcast)
+        {
+            Intent = intent;
+            IsBroadcast = broadcast;
+        }
+
+        internal Intent Intent { get; }
+
+        internal bool IsBroadcast { get; }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            return new PendingIntent(intent, false);
+        }
+
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            return new PendingIntent(intent, true);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the Android API: Android.Bluetooth.BluetoothDevice, a remote device.
+namespace Android.Bluetooth
+{
+    public sealed class BluetoothDevice : Java.Lang.Object
+    {
+        internal BluetoothDevice(string address)
+        {
+            Address = address;
+        }
+
+        public string Address { get; }
+
+        public string Name => null;
+
+        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid)
+        {
+            return new BluetoothSocket();
+        }
+    }
+}

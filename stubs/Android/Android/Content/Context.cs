@@ -1,0 +1,102 @@
+// Stand-in for the Android API: Android.Content.Context. Its work (services, activities, broadcasts,
+// permissions) is handed to the phone's side, DeviceHost.
+using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Net;
+using Android.Runtime;
+
+namespace Android.Content
+{
+    public class Context : Java.Lang.Object
+    {
+        public const string ActivityService = "activity";
+        public const string ConnectivityService = "connectivity";
+        public const string NotificationService = "notification";
+
+        internal Context()
+        {
+        }
+
+        public string PackageName => DeviceHost.PackageName;
+
+        public Resources Resources => new Resources();
+
+        public ContentResolver ContentResolver => new ContentResolver();
+
+        public AssetManager Assets => new AssetManager();
+
+        public PackageManager PackageManager => new PackageManager();
+
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
+        {
+            return SharedPreferences.Get(name);
+        }
+
+        /// <summary>
+        /// The activity, connectivity and notification managers; null for other names.
+        /// </summary>
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case ActivityService: return new ActivityManager();
+                case ConnectivityService: return new ConnectivityManager();
+                case NotificationService: return new NotificationManager();
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// The receiver gets matching broadcasts on the calling thread's looper. A matching sticky
+        /// broadcast is delivered at once and returned.
+        /// </summary>
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            return DeviceHost.RegisterReceiver(this, receiver, filter);
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            DeviceHost.UnregisterReceiver(receiver);
+        }
+
+        public void SendBroadcast(Intent intent)
+        {
+            DeviceHost.SendBroadcast(intent);
+        }
+
+        public ComponentName StartService(Intent service)
+        {
+            return DeviceHost.StartService(service);
+        }
+
+        public ComponentName StartForegroundService(Intent service)
+        {
+            return DeviceHost.StartService(service);
+        }
+
+        public bool BindService(Intent service, IServiceConnection conn, Bind flags)
+        {
+            return DeviceHost.BindService(service, conn);
+        }
+
+        public void UnbindService(IServiceConnection conn)
+        {
+            DeviceHost.UnbindService(conn);
+        }
+
+        /// <summary>
+        /// Outside an activity the intent needs ActivityFlags.NewTask, as on Android.
+        /// </summary>
+        public void StartActivity(Intent intent)
+        {
+            DeviceHost.StartActivity(this, intent);
+        }
+
+        public Permission CheckSelfPermission(string permission)
+        {
+            return DeviceHost.IsGranted(permission) ? Permission.Granted : Permission.Denied;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the Google Play services API: Android.Gms.Location.LocationResult.
+using System.Collections.Generic;
+
+namespace Android.Gms.Location
+{
+    public class LocationResult : Java.Lang.Object
+    {
+        internal LocationResult(IList<Android.Locations.Location> locations)
+        {
+            Locations = locations;
+        }
+
+        public IList<Android.Locations.Location> Locations { get; }
+
+        public Android.Locations.Location LastLocation => Locations.Count == 0 ? null : Locations[Locations.Count - 1];
+    }
+}

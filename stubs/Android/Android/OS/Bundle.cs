@@ -1,0 +1,48 @@
+// Stand-in for the Android API: Android.OS.Bundle, a map of named values.
+using System.Collections.Generic;
+
+namespace Android.OS
+{
+    public sealed class Bundle : Java.Lang.Object
+    {
+        readonly Dictionary<string, object> _values;
+
+        public Bundle()
+        {
+            _values = new Dictionary<string, object>();
+        }
+
+        /// <summary>
+        /// A copy, as a bundle sent to another process arrives.
+        /// </summary>
+        internal Bundle(Bundle other)
+        {
+            _values = new Dictionary<string, object>(other._values);
+        }
+
+        public void PutString(string key, string value)
+        {
+            _values[key] = value;
+        }
+
+        public string GetString(string key)
+        {
+            return _values.TryGetValue(key, out var value) ? value as string : null;
+        }
+
+        public string GetString(string key, string defaultValue)
+        {
+            return GetString(key) ?? defaultValue;
+        }
+
+        public bool GetBoolean(string key)
+        {
+            return _values.TryGetValue(key, out var value) && value is bool b && b;
+        }
+
+        public ICollection<string> KeySet()
+        {
+            return new List<string>(_values.Keys);
+        }
+    }
+}
