@@ -7,5 +7,13 @@ namespace Ozeki.Common
     /// </summary>
     public class ConcurrentDictionaryEx<TKey, TValue> : ConcurrentDictionary<TKey, TValue>
     {
+        /// <summary>
+        /// Removes the key, dropping its value; false if it was not there.
+        /// </summary>
+        public bool TryRemove(TKey key)
+        {
+            TValue value;
+            return TryRemove(key, out value);
+        }
     }
 }

@@ -38,6 +38,8 @@ namespace Ozeki.Media
 
     event EventHandler<PayloadTypeChangedEventArgs> EncoderChanged;
 
+    event EventHandler<MediaDataTimedOutEventArgs> MediaDataTimedOut;
+
     void SendMediaData(MediaData mediaData);
 
     /// <summary>
@@ -63,6 +65,8 @@ namespace Ozeki.Media
     void SetDefaultPayloadTypes(List<CodecPayloadType> codecOrder);
 
     bool SetChannelConfig(MediaChannelConfig config);
+
+    void SetRtcpInfo(RtcpInfo rtcpInfo);
 
     /// <summary>
     /// There are two overloads, one for audio and one for video; each takes collections of type

@@ -14,7 +14,7 @@ namespace Ozeki.Media
       string connection,
       List<MediaChannelDescription> channelDescriptions,
       Origin origin,
-      bool unicast);
+      bool unicast = true);
 
     /// <summary>
     /// Builds one channel at a time; GenerateOffer then combines several of these.
@@ -42,7 +42,8 @@ namespace Ozeki.Media
       CommunicationMode cm,
       int port,
       SRTPMode srtpMode,
-      bool unicast);
+      bool unicast = true,
+      bool withRtcpAttributes = false);
 
     /// <summary>
     /// Unicast defaults to true, as in GenerateAnswer.

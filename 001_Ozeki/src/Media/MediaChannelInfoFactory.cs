@@ -45,7 +45,7 @@ namespace Ozeki.Media
 			{
 				var endPoint = Ozeki.Network.IPEndPointResolver
 					.CreateIPEndPoint(mediaChannel.LocalAddress, mediaChannel.LocalPort);
-				var nat = _natManager.CreateBinding(endPoint, natConfig);
+				var nat = _natManager.CreateBinding(endPoint, natConfig, true);
 				if (nat != null)
 				{
 					mediaChannelPort = nat.Port;

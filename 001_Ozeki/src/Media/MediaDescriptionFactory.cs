@@ -124,7 +124,7 @@ namespace Ozeki.Media
         /// A media type that the codec manager does not list is rejected outright. Broadcast
         /// acceptance returns null.
         /// </summary>
-        public MediaChannelDescription GenerateChannelAnswer(MediaChannelDescription offer, CommunicationMode cm, int port, SRTPMode srtpMode, bool unicast)
+        public MediaChannelDescription GenerateChannelAnswer(MediaChannelDescription offer, CommunicationMode cm, int port, SRTPMode srtpMode, bool unicast, bool withRtcpAttributes)
         {
             MediaChannelDescription result;
 
@@ -144,6 +144,9 @@ namespace Ozeki.Media
             {
                 result = RejectMediaChannel(offer);
             }
+            // With RTCP attributes an offered rtcp-mux is accepted (RFC 5761 5.1.1).
+            if (withRtcpAttributes && result != null && offer.Attributes.Any(a => a.Name == "rtcp-mux") && !result.Attributes.Any(a => a.Name == "rtcp-mux"))
+                result.Attributes.Add(new SessionAttribute("rtcp-mux", null));
             return result;
         }
 

@@ -43,14 +43,14 @@ namespace Ozeki.Media
             {
                 // The setters always store an SDPFieldCollection, so this as-cast is null only
                 // when the entry was explicitly set to null through SDPFields.
-                SDPFieldCollection<SDPConnection> field = SDPFields["Connections"] as SDPFieldCollection<SDPConnection>;
+                SDPFieldCollection<SDPConnection> @field = SDPFields["Connections"] as SDPFieldCollection<SDPConnection>;
 
-                if(field == null)
+                if(@field == null)
                 {
                     return null;
                 }
 
-                return field.Collection;
+                return @field.Collection;
             }
             set
             {
@@ -67,14 +67,14 @@ namespace Ozeki.Media
         {
             get
             {
-                SDPFieldCollection<SDPBandwidth> field = SDPFields["Bandwidths"] as SDPFieldCollection<SDPBandwidth>;
+                SDPFieldCollection<SDPBandwidth> @field = SDPFields["Bandwidths"] as SDPFieldCollection<SDPBandwidth>;
 
-                if (field == null)
+                if (@field == null)
                 {
                     return null;
                 }
 
-                return field.Collection;
+                return @field.Collection;
             }
             set
             {
@@ -101,14 +101,14 @@ namespace Ozeki.Media
             {
                 // The returned list is the live backing list, so Add and Remove on it change what
                 // PrintSDPData emits.
-                SDPFieldCollection<SDPAttribute> field = SDPFields["Attributes"] as SDPFieldCollection<SDPAttribute>;
+                SDPFieldCollection<SDPAttribute> @field = SDPFields["Attributes"] as SDPFieldCollection<SDPAttribute>;
 
-                if (field == null)
+                if (@field == null)
                 {
                     return null;
                 }
 
-                return field.Collection;
+                return @field.Collection;
             }
             set
             {

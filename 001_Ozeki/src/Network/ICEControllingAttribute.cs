@@ -4,8 +4,7 @@ using Ozeki.Common;
 namespace Ozeki.Network
 {
     /// <summary>
-    /// 64-bit tie-breaker for the controlling agent; the type set in the constructor is
-    /// ICE_CONTROLLED, the same as the controlled attribute.
+    /// 64-bit tie-breaker for the controlling agent (ICE-CONTROLLING).
     /// </summary>
     internal class ICEControllingAttribute : STUN_Attribute
     {
@@ -16,7 +15,7 @@ namespace Ozeki.Network
         #region Constructors
         public ICEControllingAttribute()
         {
-            Type = AttributeType.ICE_CONTROLLED;
+            Type = AttributeType.ICE_CONTROLLING;
         }
         #endregion
 

@@ -12,10 +12,9 @@ namespace Ozeki.Network
         /// </summary>
         public SendIndication(byte[] data)
         {
-            // Request stays null because CreateMessage is never called, so SendContext refuses
-            // this context.
             _data = new byte[data.Length];
             Array.Copy(data, 0, _data, 0, data.Length);
+            CreateMessage();
         }
 
         private void CreateMessage()

@@ -59,8 +59,8 @@ namespace Ozeki.Network
         }
 
         /// <summary>
-        /// Length is counted in characters, not UTF-8 bytes, so non-ASCII values differ from the
-        /// encoded size.
+        /// Length is that of the bytes GetValueBytes writes: classic values padded to a multiple of
+        /// 4, others in encoded bytes after SASLprep.
         /// </summary>
         internal override void UpdateValueLength()
         {
@@ -68,15 +68,15 @@ namespace Ozeki.Network
             {
                 //modulo 4 lenth value for classic stun mesages
                 int pad = Value.Length % 4;
-                SetValueLength(Value.Length + pad);
+                SetValueLength(Value.Length + (4 - pad) % 4);
             }
             else
-                this.SetValueLength(_value.Length);
+                this.SetValueLength(Encoding.GetByteCount(Saslprep.SASLprep(_value)));
         }
 
         internal override AttributeValidationResult Validate(MessageProtocol rfc, MessageType messageType)
         {
-            // The limit is checked in encoded bytes, unlike the length above.
+            // The limit is checked in encoded bytes, like the length above.
             if (Encoding.GetByteCount(_value) > MaxLength)
                 return new AttributeValidationResult(AttributeErrorCode.MessageTypeError, "Invalid Attribute: " + Type.ToString() + ". (Value string is too long.)");
 

@@ -42,7 +42,7 @@ namespace Android.Provider
             lock (_sync)
             {
                 var rows = Rows(uri).Where(Matcher(selection, selectionArgs)).ToList();
-                var columns = projection ?? rows.SelectMany(r => r.Keys).Distinct().ToArray();
+                var columns = projection ?? Columns(uri);
                 return new RowCursor(columns, rows.Select(r => columns.Select(c => r.TryGetValue(c, out var v) ? v : null).ToArray()));
             }
         }
@@ -123,6 +123,26 @@ namespace Android.Provider
                 if (row == null)
                     throw new FileNotFoundException("No photo " + uri);
                 return new AssetFileDescriptor((byte[])row[ContactsContract.DataColumns.Data15]);
+            }
+        }
+
+        /// <summary>
+        /// Every column of the table, as a query without a projection gives them.
+        /// </summary>
+        static string[] Columns(Uri uri)
+        {
+            switch (Table(uri))
+            {
+                case "raw_contacts":
+                    return new[] { "_id", ContactsContract.RawContacts.InterfaceConsts.DisplayNamePrimary };
+                case "groups":
+                    return new[] { "_id", ContactsContract.Groups.InterfaceConsts.Title, ContactsContract.Groups.InterfaceConsts.GroupVisible };
+                case "groups_summary":
+                    return new[] { "_id", ContactsContract.Groups.InterfaceConsts.Title, ContactsContract.Groups.InterfaceConsts.GroupVisible, ContactsContract.Groups.InterfaceConsts.SummaryCount };
+                default:
+                    return new[] { "_id", ContactsContract.DataColumns.RawContactId, ContactsContract.DataColumns.Mimetype, ContactsContract.DataColumns.IsPrimary,
+                        ContactsContract.DataColumns.InVisibleGroup, ContactsContract.DataColumns.DisplayName }
+                        .Concat(Enumerable.Range(1, 15).Select(i => "data" + i)).ToArray();
             }
         }
 
