@@ -21,7 +21,7 @@ namespace Ozeki.Droid
     public static class OzAndroidContactsManager
     {
         /// <summary>
-        /// Nothing in this class sets this flag, so Init re-imports every time it is called.
+        /// Set by the first import; later calls use the cache unless they force a refresh.
         /// </summary>
         private static bool _inited;
         /// <summary>
@@ -659,8 +659,8 @@ namespace Ozeki.Droid
         }
 
         /// <summary>
-        /// Because Init never sets _inited, this re-imports the whole address book on every call,
-        /// whatever forceRefresh says.
+        /// Imports the whole address book on the first call and when forceRefresh is set; otherwise
+        /// gives the cached contacts.
         /// </summary>
         public static ICollection<OzContact> GetContacts(bool forceRefresh = false)
         {
@@ -791,6 +791,7 @@ namespace Ozeki.Droid
                 return;
             }
             _contacts = ImportContacts();
+            _inited = true;
         }
 
         /// <summary>

@@ -11,12 +11,12 @@ namespace Ozeki.Droid
         #region different constructors
 
         /// <summary>
-        /// Returns null when the wrapped adapter object is some other type or the address fails the
+        /// Returns null when there is no adapter object, it is some other type, or the address fails the
         /// format check.
         /// </summary>
         public static OzBluetoothDevice GetDeviceByAddress(OzBluetoothAdapter adapter, string address)
         {
-            if (adapter.AndroidAdapterObject != null && !(adapter.AndroidAdapterObject is BluetoothAdapter))
+            if (adapter.AndroidAdapterObject == null || !(adapter.AndroidAdapterObject is BluetoothAdapter))
             {
                 return null;
             }

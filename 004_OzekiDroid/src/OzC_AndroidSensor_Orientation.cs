@@ -10,7 +10,7 @@ namespace Ozeki.Droid
     /// <summary>
     /// Represents an Android virtual orientation sensor device.
     /// </summary>
-    [OzA_NiceTypeName("Sensor")]
+    [OzA_NiceTypeName("Orientation Sensor")]
     [DataContract(Namespace = OzC_Android.BaseNamespace, Name = "OzC_AndroidSensor_Orientation")]
     [OzA_FormHeader(DescriptionLabel = Desc)]
     [OzA_Description(Desc)]

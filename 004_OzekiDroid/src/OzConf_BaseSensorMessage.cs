@@ -35,6 +35,7 @@ namespace Ozeki.Droid
 				GroupBox = "Notifications",
 				TabPage = "General",
 				LabelPosition = OzA.LabelPosition.AfterLabelBeforeControl)]
+        [DataMember]
         public bool RealTimeMeasurementData { get; set; }
 
         /// <summary>

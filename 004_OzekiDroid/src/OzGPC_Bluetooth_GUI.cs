@@ -22,7 +22,7 @@ namespace Ozeki.Droid {
         public OzGPC_Bluetooth_GUI()
         {
             this.ColumnWidth = "180px";
-            this.Add_Title("Bluetooh tester", "auto", "auto");
+            this.Add_Title("Bluetooth tester", "auto", "auto");
             this.Add(new OzGPC_FormOpen());
             refresh_button = new OzGPC_Button("Refresh");
             refresh_button.JS.OnClick += this.Refresh_button_OnClick;

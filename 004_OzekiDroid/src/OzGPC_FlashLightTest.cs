@@ -199,6 +199,7 @@ namespace Ozeki.Droid
 					_button.Dispose(); _button = null;
 				}
 				if (_switch != null) { _switch.OnSwitchOff -= _switch_OnSwitchOff; _switch.OnSwitchOn -= _switch_OnSwitchOn; _switch.Dispose(); _switch = null; }
+				base.Dispose();
 			}
 		}
 	}

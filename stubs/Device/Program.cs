@@ -75,7 +75,7 @@ namespace Device
 
                 if (Commands.TryGetValue(words[0], out var command))
                     command(words.Skip(1).ToArray());
-                else
+                else if (!SmsCommands.Handle(words[0], words.Skip(1).ToArray()))
                     Console.WriteLine("unknown command");
             }
 

@@ -15,6 +15,15 @@ namespace Android.App
 
         internal bool IsBroadcast { get; }
 
+        /// <summary>
+        /// Sends the intent with the result code (a broadcast's receivers read it from ResultCode).
+        /// </summary>
+        public void Send(Result code)
+        {
+            if (IsBroadcast)
+                Android.Runtime.DeviceHost.SendBroadcast(Intent, code);
+        }
+
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             return new PendingIntent(intent, false);

@@ -13,6 +13,7 @@ namespace Android.Content
         public const string ActivityService = "activity";
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
+        public const string TelephonyService = "phone";
 
         internal Context()
         {
@@ -43,6 +44,7 @@ namespace Android.Content
                 case ActivityService: return new ActivityManager();
                 case ConnectivityService: return new ConnectivityManager();
                 case NotificationService: return new NotificationManager();
+                case TelephonyService: return new Android.Telephony.TelephonyManager();
                 default: return null;
             }
         }

@@ -48,6 +48,11 @@ namespace Android.Content
 
         public Intent PutExtra(string name, byte[] value) { _extras[name] = value; return this; }
 
+        /// <summary>
+        /// A copy of the extras; null when there is none.
+        /// </summary>
+        public Android.OS.Bundle Extras => _extras.Count == 0 ? null : new Android.OS.Bundle(_extras);
+
         public string GetStringExtra(string name)
         {
             return _extras.TryGetValue(name, out var value) ? value as string : null;

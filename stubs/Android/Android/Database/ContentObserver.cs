@@ -3,8 +3,5 @@ namespace Android.Database
 {
     public abstract class ContentObserver : Java.Lang.Object
     {
-        public virtual void OnChange(bool selfChange)
-        {
-        }
     }
 }

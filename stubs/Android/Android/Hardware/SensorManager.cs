@@ -111,7 +111,7 @@ namespace Android.Hardware
             foreach (var listener in listeners)
                 listener.OnSensorChanged(new SensorEvent(sensor, values, timestamp));
             foreach (var trigger in triggers)
-                trigger.OnTrigger(new TriggerEvent(sensor, values, timestamp));
+                trigger.OnTrigger(new TriggerEvent());
             return true;
         }
 

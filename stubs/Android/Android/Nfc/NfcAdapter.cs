@@ -15,7 +15,5 @@ namespace Android.Nfc
         internal NfcAdapter()
         {
         }
-
-        public bool IsEnabled => true;
     }
 }

@@ -20,6 +20,16 @@ namespace Android.OS
             _values = new Dictionary<string, object>(other._values);
         }
 
+        internal Bundle(IDictionary<string, object> values)
+        {
+            _values = new Dictionary<string, object>(values);
+        }
+
+        public int GetInt(string key, int defaultValue)
+        {
+            return _values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
+        }
+
         public void PutString(string key, string value)
         {
             _values[key] = value;

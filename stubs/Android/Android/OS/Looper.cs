@@ -27,6 +27,12 @@ namespace Android.OS
             _thread.Start();
         }
 
+        public static void Prepare()
+        {
+            if (_myLooper != null)
+                throw new System.InvalidOperationException("Only one Looper may be created per thread");
+        }
+
         internal static Looper MyLooper()
         {
             return _myLooper;

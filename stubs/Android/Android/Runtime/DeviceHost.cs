@@ -388,11 +388,16 @@ namespace Android.Runtime
         /// </summary>
         public static void SendBroadcast(Intent intent)
         {
+            SendBroadcast(intent, Result.Ok);
+        }
+
+        internal static void SendBroadcast(Intent intent, Result code)
+        {
             List<ReceiverRecord> registered;
             lock (_sync)
                 registered = _receivers.Where(r => r.Filter.HasAction(intent.Action)).ToList();
             foreach (var record in registered)
-                record.Deliver(intent);
+                record.Deliver(intent, code);
 
             var declared = AppTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
                 && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null

@@ -64,7 +64,7 @@ namespace Android.Runtime
         static void fire(PendingIntent pendingIntent, Result code)
         {
             if (pendingIntent != null)
-                DeviceHost.SendBroadcast(pendingIntent.Intent);
+                pendingIntent.Send(code);
         }
 
         /// <summary>

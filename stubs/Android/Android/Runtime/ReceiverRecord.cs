@@ -22,9 +22,9 @@ namespace Android.Runtime
 
         public Looper Looper { get; }
 
-        public void Deliver(Intent intent)
+        public void Deliver(Intent intent, Android.App.Result code = Android.App.Result.Ok)
         {
-            Looper.Post(() => Receiver.OnReceive(Context, intent));
+            Looper.Post(() => { Receiver.ResultCode = code; Receiver.OnReceive(Context, intent); });
         }
     }
 }

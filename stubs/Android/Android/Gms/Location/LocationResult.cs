@@ -11,7 +11,5 @@ namespace Android.Gms.Location
         }
 
         public IList<Android.Locations.Location> Locations { get; }
-
-        public Android.Locations.Location LastLocation => Locations.Count == 0 ? null : Locations[Locations.Count - 1];
     }
 }

@@ -12,10 +12,7 @@ namespace Android.Hardware.Camera2
         public static bool CameraPresent { get; set; } = true;
         public static bool FlashPresent { get; set; } = true;
 
-        /// <summary>
-        /// Whether the torch is lit now.
-        /// </summary>
-        public static bool TorchOn { get; private set; }
+        static bool _torchOn;
 
         public string[] GetCameraIdList()
         {
@@ -43,9 +40,9 @@ namespace Android.Hardware.Camera2
 
         internal static void SetTorch(bool enabled)
         {
-            if (TorchOn == enabled)
+            if (_torchOn == enabled)
                 return;
-            TorchOn = enabled;
+            _torchOn = enabled;
             Console.WriteLine("Torch: " + (enabled ? "on" : "off"));
         }
     }

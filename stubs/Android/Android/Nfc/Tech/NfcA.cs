@@ -17,8 +17,6 @@ namespace Android.Nfc.Tech
 
         public short Sak => 0x00;
 
-        public int MaxTransceiveLength => 253;
-
         public byte[] GetAtqa()
         {
             return new byte[] { 0x44, 0x00 };
