@@ -58,6 +58,8 @@ namespace Device
             var launcher = findLauncher();
             readManifest(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"), launcher);
             DeviceHost.SetNetwork("wifi");
+            // The battery's state is sticky from boot, as on a phone.
+            Android.OS.BatteryManager.Report(80, 0);
 
             if (launcher == null)
                 Console.WriteLine("No launcher activity found");
@@ -75,7 +77,7 @@ namespace Device
 
                 if (Commands.TryGetValue(words[0], out var command))
                     command(words.Skip(1).ToArray());
-                else if (!SmsCommands.Handle(words[0], words.Skip(1).ToArray()))
+                else if (!SmsCommands.Handle(words[0], words.Skip(1).ToArray()) && !SensorCommands.Handle(words[0], words.Skip(1).ToArray()))
                     Console.WriteLine("unknown command");
             }
 

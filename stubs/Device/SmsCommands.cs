@@ -11,7 +11,7 @@ namespace Device
     public static class SmsCommands
     {
         /// <summary>
-        /// Runs sms, list, show and send; false for any other command. The words may start with the
+        /// Runs sms, list, show, send, and connect/disconnect (the GUI's connect button); false for any other command. The words may start with the
         /// command itself.
         /// </summary>
         public static bool Handle(string command, string[] words)
@@ -56,6 +56,20 @@ namespace Device
                         return true;
                     }
                     send(args[0], args[1], string.Join(" ", args.Skip(2)));
+                    return true;
+
+                case "connect":
+                case "disconnect":
+                    if (args.Length < 1)
+                    {
+                        Console.WriteLine($"usage: {command} <connection>");
+                        return true;
+                    }
+                    var target = find(args[0]);
+                    if (target != null && command == "connect")
+                        target.Connect();
+                    else if (target != null)
+                        target.Disconnect("");
                     return true;
 
                 default:

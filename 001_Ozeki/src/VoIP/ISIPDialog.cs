@@ -5,7 +5,7 @@ namespace Ozeki.VoIP
 	/// <summary>
 	/// Interface for SIP Dialog
 	/// </summary>
-	public interface ISIPDialog
+	public partial interface ISIPDialog
 	{
 		/// <summary>
 		/// Gets the reason of the dialog termination

@@ -87,6 +87,21 @@ namespace Ozeki.VoIP
             get { return _dialog.LastRemoteInviteTransactionID; }
         }
 
+        public TransactionID LastLocalInviteTransactionID
+        {
+            get { return _dialog.LastLocalInviteTransactionID; }
+        }
+
+        public DialogTerminationReason? TerminationReason
+        {
+            get { return _dialog.TerminationReason; }
+        }
+
+        public SIPDialogState DialogState
+        {
+            get { return _dialog.DialogState; }
+        }
+
         public SIPAddress RemoteTarget
         {
             get { return _dialog.RemoteTarget; }

@@ -13,6 +13,10 @@ namespace Android.Content
         public const string ActivityService = "activity";
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
+        public const string BatteryService = "batterymanager";
+        public const string CameraService = "camera";
+        public const string NfcService = "nfc";
+        public const string SensorService = "sensor";
         public const string TelephonyService = "phone";
 
         internal Context()
@@ -44,6 +48,10 @@ namespace Android.Content
                 case ActivityService: return new ActivityManager();
                 case ConnectivityService: return new ConnectivityManager();
                 case NotificationService: return new NotificationManager();
+                case BatteryService: return new Android.OS.BatteryManager();
+                case CameraService: return new Android.Hardware.Camera2.CameraManager();
+                case NfcService: return new Android.Nfc.NfcManager();
+                case SensorService: return new Android.Hardware.SensorManager();
                 case TelephonyService: return new Android.Telephony.TelephonyManager();
                 default: return null;
             }

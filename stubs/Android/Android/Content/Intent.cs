@@ -7,6 +7,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
+        public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
 
         readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
@@ -47,6 +48,13 @@ namespace Android.Content
         public Intent PutExtra(string name, bool value) { _extras[name] = value; return this; }
 
         public Intent PutExtra(string name, byte[] value) { _extras[name] = value; return this; }
+
+        public Intent PutExtra(string name, Android.OS.IParcelable value) { _extras[name] = value; return this; }
+
+        public Android.OS.IParcelable GetParcelableExtra(string name)
+        {
+            return _extras.TryGetValue(name, out var value) ? value as Android.OS.IParcelable : null;
+        }
 
         /// <summary>
         /// A copy of the extras; null when there is none.

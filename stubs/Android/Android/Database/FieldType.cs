@@ -4,5 +4,10 @@ namespace Android.Database
 {
     public enum FieldType
     {
+        Null = 0,
+        Integer = 1,
+        Float = 2,
+        String = 3,
+        Blob = 4
     }
 }

@@ -46,12 +46,23 @@ namespace Android.OS
         }
 
         /// <summary>
+        /// The battery is at the level (percent) and on the charger (0 none, 1 AC, 2 USB) the device
+        /// is given: the sticky ACTION_BATTERY_CHANGED broadcast tells it.
+        /// </summary>
+        public static void Report(int level, int plugged)
+        {
+            _level = level;
+            _plugged = plugged;
+            Android.Runtime.DeviceHost.SendStickyBroadcast(BatteryChangedIntent());
+        }
+
+        /// <summary>
         /// The battery state as the ACTION_BATTERY_CHANGED intent carries it: level of scale 100,
         /// plugged 0/1 (AC)/2 (USB), charging (2) or discharging (3), good health, 25.0°C.
         /// </summary>
         internal static Intent BatteryChangedIntent()
         {
-            return new Intent("android.intent.action.BATTERY_CHANGED")
+            return new Intent(Intent.ActionBatteryChanged)
                 .PutExtra(ExtraPresent, true)
                 .PutExtra(ExtraTechnology, "Li-ion")
                 .PutExtra(ExtraHealth, 2)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
-    public sealed class Bundle : Java.Lang.Object
+    public sealed class Bundle : Java.Lang.Object, IParcelable
     {
         readonly Dictionary<string, object> _values;
 
@@ -28,6 +28,24 @@ namespace Android.OS
         public int GetInt(string key, int defaultValue)
         {
             return _values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
+        }
+
+        /// <summary>
+        /// The value of any type; null when it is not set.
+        /// </summary>
+        public object Get(string key)
+        {
+            return _values.TryGetValue(key, out var value) ? value : null;
+        }
+
+        public void PutParcelable(string key, IParcelable value)
+        {
+            _values[key] = value;
+        }
+
+        public IParcelable GetParcelable(string key)
+        {
+            return Get(key) as IParcelable;
         }
 
         public void PutString(string key, string value)

@@ -368,10 +368,11 @@ namespace Android.Runtime
             Intent sticky;
             lock (_sync)
             {
-                _receivers.Add(record);
+                if (receiver != null)
+                    _receivers.Add(record);
                 sticky = _sticky.Values.FirstOrDefault(i => filter.HasAction(i.Action));
             }
-            if (sticky != null)
+            if (sticky != null && receiver != null)
                 record.Deliver(sticky);
             return sticky;
         }
@@ -407,6 +408,16 @@ namespace Android.Runtime
                 getProcess(PackageName).MainLooper.Post(() =>
                     ((BroadcastReceiver)Activator.CreateInstance(type, true)).OnReceive(Application.Context, intent));
             }
+        }
+
+        /// <summary>
+        /// Keeps the intent as the sticky one of its action and sends it.
+        /// </summary>
+        public static void SendStickyBroadcast(Intent intent)
+        {
+            lock (_sync)
+                _sticky[intent.Action] = intent;
+            SendBroadcast(intent);
         }
 
         /// <summary>

@@ -1,0 +1,148 @@
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Provider;
+using Ozeki;
+using Ozeki.Droid;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The phone's sensors, battery, flashlight, NFC reader and GPS reach the kernel's connections.
+    /// A test connects a connection as the GUI's Connect button does.
+    /// </summary>
+    [Collection("Phone")]
+    public class SensorTests
+    {
+        readonly DevicePhone _phone;
+
+        public SensorTests(DevicePhone phone)
+        {
+            _phone = phone;
+        }
+
+        static T connected<T>() where T : OzC
+        {
+            var connection = OzConnectionManager.Instance.GetItems().OfType<T>().First();
+            connection.Connect();
+            Assert.Equal(OzConnectionState.CONNECTED, connection.ConnectionState);
+            return connection;
+        }
+
+        [Fact]
+        public void SensorReadingReachesTheKernel()
+        {
+            var light = connected<OzC_AndroidSensor_Light>();
+            light.Config.RealTimeMeasurementData = true;
+            light.Config.AutoMessage = true;
+            var mark = _phone.Type("sensor light 120.5");
+            _phone.WaitFor($"Message from connection {light.Name}: .*: 120.5 lx$", mark);
+            Assert.Equal("120.5 lx", light.Value);
+        }
+
+        [Fact]
+        public void PluggingTheChargerSendsOnAndUnpluggingOff()
+        {
+            _phone.Type("battery 50 none");
+            var mark = _phone.Type("battery 50 usb");
+            _phone.WaitFor(@"from ChargerMonitor\d+ to : on$", mark);
+            mark = _phone.Type("battery 50 none");
+            _phone.WaitFor(@"from ChargerMonitor\d+ to : off$", mark);
+        }
+
+        [Fact]
+        public void ChargerAnswersTheBatteryLevel()
+        {
+            var charger = OzConnectionManager.Instance.GetItems().OfType<OzCCharger>().First();
+            _phone.Type("battery 37 none");
+            var mark = _phone.Type($"chat {charger.Name} level");
+            _phone.WaitFor($"from {charger.Name} to admin: Current Battery level is 37%", mark);
+        }
+
+        [Fact]
+        public void FlashlightTurnsOnAndOff()
+        {
+            var flashlight = connected<OzC_Flashlight>();
+            var mark = _phone.Type($"chat {flashlight.Name} on");
+            _phone.WaitFor("^Torch: on$", mark);
+            mark = _phone.Type($"chat {flashlight.Name} off");
+            _phone.WaitFor("^Torch: off$", mark);
+        }
+
+        [Fact]
+        public void NfcTagIsRead()
+        {
+            var reader = connected<OzC_NFCReaderAndroid>();
+            var mark = _phone.Type("nfc 04A1B2C3 hello");
+            _phone.WaitFor($"Message from connection {reader.Name}: .*: ID: 04-A1-B2-C3$", mark);
+        }
+
+        [Fact]
+        public void GpsFixIsSent()
+        {
+            var gps = connected<OzC_GPSAndroid>();
+            var mark = _phone.Type("location 47.4979 19.0402");
+            _phone.WaitFor($"Message from connection {gps.Name}: .*: Latitude: 47.497900, Longitude: 19.040200", mark);
+        }
+
+        [Fact]
+        public void MovementIsDetected()
+        {
+            var orientation = connected<OzC_OrientationSensorAndroid>();
+            _phone.Type("sensor accelerometer 0 0 9.8");
+            var mark = _phone.Type("sensor accelerometer 5 5 15");
+            _phone.WaitFor($"Message from connection {orientation.Name}: .*: Android device movement detected$", mark);
+        }
+
+        [Fact]
+        public void AddressBookImportsThePhoneContacts()
+        {
+            var resolver = Application.Context.ContentResolver;
+            var raw = new ContentValues();
+            raw.Put(ContactsContract.RawContacts.InterfaceConsts.DisplayNamePrimary, "Ada Lovelace");
+            var id = ContentUris.ParseId(resolver.Insert(ContactsContract.RawContacts.ContentUri, raw));
+            insert(id, ContactsContract.CommonDataKinds.StructuredName.ContentItemType, "Ada Lovelace", null);
+            insert(id, ContactsContract.CommonDataKinds.Phone.ContentItemType, "+3612345678", (int)PhoneDataKind.Mobile);
+
+            var book = new OzAddressBook_Android();
+            book.Refresh();
+
+            var ada = book.GetItems().Single(e => e.Name == "Ada Lovelace").Contact;
+            var phone = ada.Select().Query().OfType<OzContactDetail_PhoneNumber>().Single();
+            Assert.Equal("+3612345678", phone.DataValue);
+            Assert.Equal("Mobile", phone.Comment);
+        }
+
+        static void insert(long rawContactId, string mimeType, string data1, int? data2)
+        {
+            var values = new ContentValues();
+            values.Put(ContactsContract.Data.InterfaceConsts.RawContactId, rawContactId);
+            values.Put(ContactsContract.Data.InterfaceConsts.Mimetype, mimeType);
+            values.Put(ContactsContract.Data.InterfaceConsts.Data1, data1);
+            if (data2.HasValue)
+                values.Put(ContactsContract.Data.InterfaceConsts.Data2, data2.Value);
+            Application.Context.ContentResolver.Insert(ContactsContract.Data.ContentUri, values);
+        }
+
+        [Fact]
+        public void ReadBeforeAnyReadingIsNotAvailable()
+        {
+            var pressure = connected<OzC_AndroidSensor_Pressure>();
+            var mark = _phone.Type($"chat {pressure.Name} read");
+            _phone.WaitFor($"from {pressure.Name} to admin: Not Available right now$", mark);
+        }
+
+        [Fact]
+        public void SensorThePhoneLacksDoesNotConnect()
+        {
+            var humidity = new OzC_AndroidSensor_RelativeHumidity();
+            OzConnectionManager.Instance.AddProtectedModifiableItem(humidity);
+            humidity.Connect();
+            Assert.Equal(OzConnectionState.DISCONNECTED, humidity.ConnectionState);
+
+            var mark = _phone.Type("sensor relative_humidity 40");
+            _phone.WaitFor("^sensor: the phone has no relative_humidity sensor$", mark);
+        }
+    }
+}
