@@ -100,7 +100,7 @@ namespace Ozeki.Media
         {
             get
             {
-                return _isRecording == 0 ? CaptureState.Stopped : CaptureState.Capturing;
+                return _isRecording == 0 ? CaptureState.Stopped : CaptureState.Recording;
             }
         }
 

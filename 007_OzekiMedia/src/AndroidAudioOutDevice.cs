@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Android.App;
 using Android.Media;
+using Ozeki.Common;
 using Ozeki.Media;
 
 namespace Ozeki.Media
@@ -196,7 +197,7 @@ namespace Ozeki.Media
 
         private void initialize()
         {
-            int minBufSize = Android.Media.AudioRecord.GetMinBufferSize(_format.SampleRate, ChannelIn.Mono, Android.Media.Encoding.Pcm16bit);
+            int minBufSize = Android.Media.AudioTrack.GetMinBufferSize(_format.SampleRate, getChannelOut(_format), Android.Media.Encoding.Pcm16bit);
 
             AudioAttributes audioAttributes = new AudioAttributes.Builder()
 #pragma warning disable 618

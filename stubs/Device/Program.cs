@@ -44,9 +44,11 @@ namespace Device
             {
                 if (args[i] == "--data" && i + 1 < args.Length)
                     data = args[++i];
+                else if (args[i] == "--mic" && i + 1 < args.Length)
+                    DeviceHost.Microphone = Path.GetFullPath(args[++i]);
                 else
                 {
-                    Console.Error.WriteLine("usage: Device [--data <folder>]");
+                    Console.Error.WriteLine("usage: Device [--data <folder>] [--mic <wav>]");
                     return 2;
                 }
             }

@@ -136,6 +136,30 @@ namespace Ozeki.Network
         }
 
         /// <summary>
+        /// Returns the unicast addresses of the interfaces that are up and are not loopback,
+        /// IPv4 ones when includeIPv4 and IPv6 ones when includeIPv6.
+        /// </summary>
+        public static List<IPAddress> GetLocalAddresses(bool includeIPv4, bool includeIPv6)
+        {
+            var addressList = new List<IPAddress>();
+            foreach (var netInterface in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (netInterface.OperationalStatus != System.Net.NetworkInformation.OperationalStatus.Up)
+                    continue;
+                if (netInterface.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                    continue;
+                foreach (var unicast in netInterface.GetIPProperties().UnicastAddresses)
+                {
+                    var family = unicast.Address.AddressFamily;
+                    if ((includeIPv4 && family == System.Net.Sockets.AddressFamily.InterNetwork)
+                        || (includeIPv6 && family == System.Net.Sockets.AddressFamily.InterNetworkV6))
+                        addressList.Add(unicast.Address);
+                }
+            }
+            return addressList;
+        }
+
+        /// <summary>
         /// Attempts to determine the local address to which the interface connects. Returns null if a local address cannot be determined for any reason.
         /// </summary>
         /// <param name="remoteAddress">remote address</param>

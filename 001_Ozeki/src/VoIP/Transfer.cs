@@ -13,7 +13,6 @@ namespace Ozeki.VoIP
 
         public ISessionCall Transferor { get; private set; }
         public ISessionCall Transferee { get; private set; }
-        protected IUpperSession Session { get; private set; }
 
         /// <summary>
         /// A transfer forced on a session has no REFER of its own and is handled as a blind one.
@@ -24,7 +23,6 @@ namespace Ozeki.VoIP
         {
             Transferor = transferor;
             Transferee = transferee;
-            Session = session;
         }
 
         /// <summary>

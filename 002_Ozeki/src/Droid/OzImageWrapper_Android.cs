@@ -1,6 +1,7 @@
 using System.IO;
 using Android.Graphics;
 using Android.Media;
+using Stream = System.IO.Stream;
 
 namespace Ozeki.Droid
 {

@@ -11,6 +11,7 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public const string ActivityService = "activity";
+        public const string AudioService = "audio";
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
         public const string BatteryService = "batterymanager";
@@ -46,6 +47,7 @@ namespace Android.Content
             switch (name)
             {
                 case ActivityService: return new ActivityManager();
+                case AudioService: return new Android.Media.AudioManager();
                 case ConnectivityService: return new ConnectivityManager();
                 case NotificationService: return new NotificationManager();
                 case BatteryService: return new Android.OS.BatteryManager();

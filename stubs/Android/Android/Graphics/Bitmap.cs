@@ -25,6 +25,14 @@ namespace Android.Graphics
             return new Bitmap(width, height, new int[width * height]);
         }
 
+        /// <summary>
+        /// The part (x, y, width, height) of the source transformed by the matrix (nearest pixel).
+        /// </summary>
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
+        {
+            return m.Apply(source, x, y, width, height);
+        }
+
         public Bitmap Copy(Config config, bool isMutable)
         {
             return new Bitmap(Width, Height, (int[])Pixels.Clone());

@@ -33,5 +33,13 @@ namespace Android.Graphics
         {
             return _argb;
         }
+
+        public static bool operator ==(Color left, Color right) => left._argb == right._argb;
+
+        public static bool operator !=(Color left, Color right) => left._argb != right._argb;
+
+        public override bool Equals(object obj) => obj is Color other && other._argb == _argb;
+
+        public override int GetHashCode() => _argb;
     }
 }

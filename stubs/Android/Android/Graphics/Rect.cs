@@ -22,5 +22,15 @@ namespace Android.Graphics
         public int Right { get; set; }
 
         public int Bottom { get; set; }
+
+        public int Width()
+        {
+            return Right - Left;
+        }
+
+        public int Height()
+        {
+            return Bottom - Top;
+        }
     }
 }

@@ -20,6 +20,14 @@ namespace Android.OS
             Looper = Looper.MyLooper() ?? DeviceHost.CurrentProcess.MainLooper;
         }
 
+        /// <summary>
+        /// Binds to the given looper (a HandlerThread's); messages go to HandleMessage.
+        /// </summary>
+        public Handler(Looper looper)
+        {
+            Looper = looper;
+        }
+
         public virtual void HandleMessage(Message msg)
         {
         }

@@ -60,6 +60,11 @@ namespace Android.Runtime
         /// </summary>
         public static string Network { get; private set; } = "wifi";
 
+        /// <summary>
+        /// The WAV file that the phone's microphone hears; null: it hears silence.
+        /// </summary>
+        public static string Microphone { get; set; }
+
         #region Processes
 
         internal static ProcessRecord CurrentProcess => _current.Value ?? getProcess(PackageName);

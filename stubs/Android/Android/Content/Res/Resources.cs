@@ -28,11 +28,11 @@ namespace Android.Content.Res
         }
 
         /// <summary>
-        /// The file of a drawable or mipmap resource, e.g. res/.../mipmap-hdpi/square.png; null if none.
+        /// The file of a drawable, mipmap or raw resource, e.g. res/.../mipmap-hdpi/square.png; null if none.
         /// </summary>
         internal static string FindFile(int id)
         {
-            foreach (var kind in new[] { "Mipmap", "Drawable" })
+            foreach (var kind in new[] { "Mipmap", "Drawable", "Raw" })
             {
                 var name = nameOf(id, kind);
                 if (name == null)

@@ -1,0 +1,7 @@
+// Stand-in for the Android API: Java.Nio.BufferUnderflowException.
+namespace Java.Nio
+{
+    public class BufferUnderflowException : Java.Lang.Throwable
+    {
+    }
+}
