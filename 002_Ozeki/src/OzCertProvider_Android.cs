@@ -79,14 +79,14 @@ namespace Ozeki
                 password = null;
             }
             System.Security.Cryptography.RSA rsaPrivateKey = null;
-            System.Security.Cryptography.RSACryptoServiceProvider privKey = cert.PrivateKey as System.Security.Cryptography.RSACryptoServiceProvider;
-            // Only an RSACryptoServiceProvider private key is included. With any other key, the
-            // container holds the certificate alone.
+            System.Security.Cryptography.RSA privKey = cert.PrivateKey as System.Security.Cryptography.RSA;
+            // Only an RSA private key is included. With any other key, the container holds the
+            // certificate alone.
             if (privKey != null)
             {
                 // The public-key object receives the full private parameters, so it can be written
                 // as a shrouded key bag.
-                rsaPrivateKey = cert.PublicKey.Key as System.Security.Cryptography.RSACryptoServiceProvider;
+                rsaPrivateKey = cert.PublicKey.Key as System.Security.Cryptography.RSA;
                 System.Security.Cryptography.RSAParameters parameters = privKey.ExportParameters(true);
                 rsaPrivateKey.ImportParameters(parameters);
             }

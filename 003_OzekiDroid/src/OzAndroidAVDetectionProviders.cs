@@ -3,7 +3,6 @@ using Android.Gms.Vision.Texts;
 using Android.Graphics;
 using Ozeki;
 using Ozeki.Common;
-using Ozeki.Gui.Ext;
 using Ozeki.Platform.Ext.Android;
 using Ozeki.Vision;
 using System;

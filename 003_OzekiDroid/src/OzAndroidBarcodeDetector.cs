@@ -1,4 +1,3 @@
-using Android.Gms.Vision.Barcodes;
 using Ozeki.Vision;
 using Android.Gms.Vision;
 using Ozeki.Platform.Ext.Android;
@@ -8,7 +7,6 @@ using Android.Graphics;
 using System.Collections.Concurrent;
 using Java.Lang;
 using Ozeki.Common;
-using Ozeki.Gui.Ext;
 using Android.Gms.Vision.Faces;
 using Android.Util;
 

@@ -1,6 +1,6 @@
 using System.Linq;
 
-using Java.Io;
+using Java.IO;
 using Java.Nio;
 
 using Android.Renderscripts;

@@ -1,5 +1,4 @@
 using Android.Gms.Vision;
-using Android.Gms.Vision.Barcodes;
 using Android.Gms.Vision.Faces;
 using Android.Gms.Vision.Texts;
 using Android.Graphics;

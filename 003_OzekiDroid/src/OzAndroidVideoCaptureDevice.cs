@@ -241,6 +241,7 @@ namespace Ozeki.Droid
             // calls no-ops after the first.
             if (!Capturing) return;
             StopDevice();
+            Shutdown();
             // This is cleared before Disconnected is raised, so handlers already see Capturing as
             // false.
             Capturing = false;

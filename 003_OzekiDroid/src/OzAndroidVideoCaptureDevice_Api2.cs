@@ -118,7 +118,7 @@ namespace Ozeki.Droid
                 OzLoggerAdvanced.LogException(LogSource, caex, "Error while opening camera device");
                 // An open failure is logged and everything created so far is torn down, so
                 // Initialized stays false.
-                Stop();
+                StopDevice();
             }
         }
 

@@ -8,9 +8,7 @@ using System;
 using Ozeki.Common;
 using Ozeki.Platform.Ext.Android;
 using System.Runtime.Serialization;
-using Ozeki.Platform.Droid;
 using Android.OS;
-using Android.Preferences;
 using Android.Content;
 
 namespace Ozeki.Droid

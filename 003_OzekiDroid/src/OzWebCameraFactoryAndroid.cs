@@ -11,7 +11,7 @@ namespace Ozeki.Droid
         public static void TakeOver()
         {
             // Installs this type as the shared camera factory instance.
-            OzWebCameraFactory.SetInStance(new OzWebCameraFactoryAndroid());
+            OzWebCameraFactory.SetInstance(new OzWebCameraFactoryAndroid());
         }
 
         public OzWebCameraFactoryAndroid()

@@ -23,6 +23,7 @@ namespace Device
         {
             { "network", Network },
             { "boot", Boot },
+            { "download", Download },
         };
 
         public static int Main(string[] args)
@@ -54,6 +55,8 @@ namespace Device
             }
 
             DeviceHost.DataDir = Path.GetFullPath(data);
+            // The app's files folder, where .NET's ApplicationData (".config") lies, as on Android.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(DeviceHost.DataDir, "files", ".config")).FullName);
             Directory.CreateDirectory(Path.Combine(DeviceHost.DataDir, Android.OS.Environment.DirectoryDownloads));
             Directory.CreateDirectory(Path.Combine(DeviceHost.DataDir, Android.OS.Environment.DirectoryDocuments));
 
@@ -106,6 +109,25 @@ namespace Device
         static void Boot(string[] args)
         {
             DeviceHost.SendBroadcast(new Intent(Intent.ActionBootCompleted));
+        }
+
+        /// <summary>
+        /// download &lt;url&gt; [folder]: sends the app's download service the intent that fetches the
+        /// URL into the folder (under the phone's storage; default: its Download folder), as a
+        /// download link of the GUI does.
+        /// </summary>
+        static void Download(string[] args)
+        {
+            if (args.Length < 1 || args.Length > 2)
+            {
+                Console.WriteLine("usage: download <url> [folder]");
+                return;
+            }
+            var intent = new Intent(Application.Context, typeof(Ozeki.Droid.OzBackgroundServiceFileDownload));
+            intent.PutExtra("url", args[0]);
+            if (args.Length == 2)
+                intent.PutExtra("dir", Path.Combine(DeviceHost.DataDir, args[1]));
+            Application.Context.StartService(intent);
         }
 
         /// <summary>

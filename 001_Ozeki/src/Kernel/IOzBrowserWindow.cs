@@ -7,5 +7,7 @@ namespace Ozeki
     {
         void Initialize();
         void SetDefaultWindow(OzBrowserWindowDescription desc);
+        OzBrowserWindowDescription DefaultWindow { get; }
+        void ShowWindow(OzBrowserWindowDescription desc);
     }
 }

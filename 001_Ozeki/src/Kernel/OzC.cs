@@ -115,12 +115,14 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Hands a message that this connection got to the kernel, which logs it.
+        /// Hands a message that this connection got to the kernel, which logs it and shows it on the
+        /// tray icon.
         /// </summary>
         protected void Out_ToEngine(OzMessage message)
         {
             OzLogger.Log(OzLogger.DefaultLogSource, LogLevel.Info,
                 "Message from connection " + Name + ": from " + message.FromAddress + " to " + message.ToAddress + ": " + message.Text);
+            OzFeatureTrayIcon.ShowMessage(message);
         }
     }
 }

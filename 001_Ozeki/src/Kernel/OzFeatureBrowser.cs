@@ -24,6 +24,14 @@ namespace Ozeki
             return this;
         }
 
+        /// <summary>
+        /// Shows the GUI in the default window (a click on the tray icon asks for it).
+        /// </summary>
+        public void ShowDefaultWindow()
+        {
+            Browser.ShowWindow(Browser.DefaultWindow);
+        }
+
         protected override void DoStart()
         {
             Browser.Initialize();

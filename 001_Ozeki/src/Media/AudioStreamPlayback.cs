@@ -138,6 +138,9 @@ namespace Ozeki.Media
                     return;
 
                 GetAudioData();
+                // At the end of the data GetAudioData stops; the last buffer is not sent again.
+                if (!IsStreaming)
+                    return;
 
                 AudioData audioData = new AudioData(MediaFormat, buffer, timeStamp);
                 SendMediaData(audioData);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Ozeki.Media
 {
-    public class AudioTypeHelper
+    public static class AudioTypeHelper
     {
         /// <summary>
         /// Returns the common supported audio types of two devices
@@ -10,7 +10,7 @@ namespace Ozeki.Media
         /// <param name="list1">Supported format of audio device 1</param>
         /// <param name="list2">Supported format of audio device 2</param>
         /// <returns>Returns common supported audio types of the 2 devices</returns>
-        public static List<AudioType> GetCommonAudioTypes(IEnumerable<AudioType> list1, IEnumerable<AudioType> list2)
+        public static List<AudioType> GetCommonAudioTypes(this IEnumerable<AudioType> list1, IEnumerable<AudioType> list2)
         {
             var active = new List<AudioType>();
             // Keeps list1's order and keeps duplicates. A type listed twice in list1 and once in

@@ -10,5 +10,6 @@ namespace Ozeki.Media
     RTP_AVP,
     RTP_SAVP,
     Extension,
+    Other = Extension,
   }
 }

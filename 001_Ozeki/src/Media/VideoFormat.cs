@@ -9,9 +9,33 @@ namespace Ozeki.Media
 
         public double FrameRate { get; private set; }
 
+        /// <summary>
+        /// The highest frame rate of the format, which is its frame rate.
+        /// </summary>
+        public double MaxFramerate
+        {
+            get { return FrameRate; }
+        }
+
         public OzResolution Resolution { get; private set; }
 
         public OzPixelFormat PixelFormat { get; private set; }
+
+        /// <summary>
+        /// The frame width in pixels; 0 when the format has no resolution.
+        /// </summary>
+        public int Width
+        {
+            get { return Resolution == null ? 0 : Resolution.Width; }
+        }
+
+        /// <summary>
+        /// The frame height in pixels; 0 when the format has no resolution.
+        /// </summary>
+        public int Height
+        {
+            get { return Resolution == null ? 0 : Resolution.Height; }
+        }
 
         public VideoFormat(VideoType videoType)
             : this(videoType, 0, null, OzPixelFormat.Undefined)

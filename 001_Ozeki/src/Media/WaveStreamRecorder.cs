@@ -38,6 +38,8 @@ namespace Ozeki.Media
 			// The writer wraps the caller's stream. Closing through the writer is therefore what
 			// finishes the file.
 			Stream = new WaveFileWriter(waveFormat, stream);
+			// The audio goes after the 44 bytes that SetWaveHeader writes on Stop.
+			Stream.Position = 44;
 			SetReceiveFormats(new[] { audioFormat });
 		}
 

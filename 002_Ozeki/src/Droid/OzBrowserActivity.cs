@@ -14,6 +14,7 @@ namespace Ozeki.Droid
         private const string LOG_TAG = "Ozeki_BrowserActivity";
 
         private OzKernelServiceConnection _serviceConnection;
+        private OzActivityState _state;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -21,6 +22,8 @@ namespace Ozeki.Droid
             OzLog.Info(LOG_TAG, "Opening " + Intent.GetStringExtra("url"));
 
             _serviceConnection = new OzKernelServiceConnection();
+            // Binding ends after OnResume, so the state is told again once the service is there.
+            _serviceConnection.OnConnected += (sender, e) => _serviceConnection.SendMessage_ActivityStateModified(_state);
             var serviceClass = OzKernelService.GetServiceClass(this);
             if (serviceClass != null)
                 BindService(new Intent(this, serviceClass), _serviceConnection, Bind.AutoCreate);
@@ -29,21 +32,33 @@ namespace Ozeki.Droid
         protected override void OnResume()
         {
             base.OnResume();
-            _serviceConnection.SendMessage_ActivityStateModified(OzActivityState.Resumed);
+            _state = OzActivityState.Resumed;
+            _serviceConnection.SendMessage_ActivityStateModified(_state);
         }
 
         protected override void OnPause()
         {
-            _serviceConnection.SendMessage_ActivityStateModified(OzActivityState.Paused);
+            _state = OzActivityState.Paused;
+            _serviceConnection.SendMessage_ActivityStateModified(_state);
             base.OnPause();
         }
 
         protected override void OnDestroy()
         {
-            _serviceConnection.SendMessage_ActivityStateModified(OzActivityState.Destroyed);
+            _state = OzActivityState.Destroyed;
+            _serviceConnection.SendMessage_ActivityStateModified(_state);
             if (_serviceConnection.IsBound)
                 UnbindService(_serviceConnection);
             base.OnDestroy();
+        }
+
+        /// <summary>
+        /// The page's JavaScript bridge: the page hands the program a browser callback message (an
+        /// encoded OzBCM), which goes on to the kernel service.
+        /// </summary>
+        public void OnBrowserNotification(string encodedMessage)
+        {
+            _serviceConnection.SendMessage_BrowserNotification(encodedMessage);
         }
     }
 }

@@ -160,6 +160,7 @@ namespace Ozeki.Droid
 
             Intent intent = new Intent(Android.App.Application.Context, typeof(OzBrowserActivity));
             intent.PutExtra("url", chatGuiUrl);
+            intent.AddFlags(ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(intent);
         }
         private void messageManager_OnActivityStateModified(object sender, OzActivityState e)
@@ -313,6 +314,7 @@ namespace Ozeki.Droid
             serviceStatusChannel.SetSound(null, null); // Silence the notification channel
 
             _notifManager.CreateNotificationChannel(serviceStatusChannel);
+            _notifManager.CreateNotificationChannel(new NotificationChannel(OzNotificationManager.CHANNEL_ID_CHATS, "Chats", NotificationImportance.High));
         }
         private void cancelNotification()
         {
@@ -446,6 +448,9 @@ namespace Ozeki.Droid
         {
             OzLog.Debug(LOG_TAG, $"OnStartCommand, flags: {flags}, startId: {startId}");
             logRuntimeInfo();
+            // A second start command (a relaunch, or the boot receiver) finds the kernel running.
+            if (BootLoader.BootState != BootLoader.BootLoaderState.Stopped)
+                return StartCommandResult.StickyCompatibility;
             startKernelAsync();
             showNotification_ServiceStarting();
             return StartCommandResult.StickyCompatibility;

@@ -48,6 +48,8 @@ namespace Ozeki.Droid
                     return "MSG_OPEN_EMBEDDED_BROWSER";
                 case MSG_ACTIVITY_STATE_MODIFIED:
                     return "MSG_ACTIVITY_STATE_MODIFIED";
+                case MSG_BROWSER_NOTIFICATION:
+                    return "MSG_BROWSER_NOTIFICATION";
                 default:
                     return what.ToString();
             }

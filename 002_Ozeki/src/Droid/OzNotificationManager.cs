@@ -369,7 +369,7 @@ namespace Ozeki.Droid
             // Singular or plural by count, e.g. 1 gives "You have 1 unread message!".
             string title = "You have " + formattedMessageLines.Length + " unread" + (formattedMessageLines.Length > 1 ? " messages!" : " message!");
 
-            if (!String.IsNullOrEmpty(tickerText))
+            if (String.IsNullOrEmpty(tickerText))
                 tickerText = title;
 
             builder.SetTicker(tickerText);

@@ -74,6 +74,7 @@ namespace Ozeki.Droid
             // Each call starts a new activity with the URL, so Show and Reload behave the same.
             var intent = new Intent(Android.App.Application.Context, typeof(OzBrowserActivity));
             intent.PutExtra("url", desc.URL);
+            intent.AddFlags(ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(intent);
         }
 

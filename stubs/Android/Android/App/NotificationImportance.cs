@@ -4,5 +4,6 @@ namespace Android.App
     public enum NotificationImportance
     {
         Min = 1,
+        High = 4,
     }
 }

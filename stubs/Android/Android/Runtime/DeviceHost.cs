@@ -161,6 +161,14 @@ namespace Android.Runtime
         #region Activities
 
         /// <summary>
+        /// The activities on the screen, the latest last.
+        /// </summary>
+        public static Activity[] Activities
+        {
+            get { lock (_sync) return _activities.ToArray(); }
+        }
+
+        /// <summary>
         /// Starts the activity as the launcher does, and waits until it has run OnCreate, OnStart and
         /// OnResume.
         /// </summary>
@@ -351,7 +359,7 @@ namespace Android.Runtime
         }
 
         /// <summary>
-        /// A service neither started nor bound is destroyed.
+        /// A service neither started nor bound is destroyed; its foreground notification goes with it.
         /// </summary>
         static void stopIfIdle(ServiceRecord record)
         {
@@ -360,7 +368,11 @@ namespace Android.Runtime
                 if (record.Started || record.Connections.Count > 0 || !_services.Remove(record.Type))
                     return;
             }
-            record.Process.MainLooper.Post(() => record.Instance.OnDestroy());
+            record.Process.MainLooper.Post(() =>
+            {
+                record.Instance.OnDestroy();
+                record.Instance.StopForeground(true);
+            });
         }
 
         #endregion

@@ -1,4 +1,5 @@
-// Stand-in for the Android API: Java.Net.URLConnection, reading through System.Net.Http.
+// Stand-in for the Android API: Java.Net.URLConnection, reading through System.Net.Http. The phone's
+// network reaches this machine only: a URL of any other host fails as an unreachable one.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -19,7 +20,8 @@ namespace Java.Net
         }
 
         /// <summary>
-        /// Sends the GET request on first use and hands back the body; an error status throws.
+        /// Sends the GET request on first use and hands back the body; an error status, or a host
+        /// other than this machine (loopback), throws.
         /// </summary>
         public Stream InputStream
         {
@@ -27,6 +29,8 @@ namespace Java.Net
             {
                 if (_stream != null)
                     return _stream;
+                if (!Uri.IsLoopback)
+                    throw new IOException("Network is unreachable: " + Uri.Host);
 
                 _client = new HttpClient(CreateHandler());
                 _response = _client.GetAsync(Uri, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();

@@ -17,6 +17,8 @@ namespace Android.Hardware.Camera2
         }
 
         public static readonly Key FlashInfoAvailable = new Key("android.flash.info.available");
+        public static readonly Key SensorOrientation = new Key("android.sensor.orientation");
+        public static readonly Key ScalerStreamConfigurationMap = new Key("android.scaler.streamConfigurationMap");
 
         readonly bool _flash;
 
@@ -30,6 +32,10 @@ namespace Android.Hardware.Camera2
         /// </summary>
         public object Get(Key key)
         {
+            if (key == SensorOrientation)
+                return Android.Runtime.CameraPicture.SensorOrientation;
+            if (key == ScalerStreamConfigurationMap)
+                return new Params.StreamConfigurationMap();
             return key == FlashInfoAvailable ? (object)_flash : null;
         }
     }

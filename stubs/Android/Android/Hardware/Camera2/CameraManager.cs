@@ -27,6 +27,17 @@ namespace Android.Hardware.Camera2
         }
 
         /// <summary>
+        /// The callback hears OnOpened (or OnError when the camera is open already) on the handler's
+        /// looper; an unknown camera id throws.
+        /// </summary>
+        public void OpenCamera(string cameraId, CameraDevice.StateCallback callback, Android.OS.Handler handler)
+        {
+            if (!CameraPresent || cameraId != "0")
+                throw new ArgumentException("No camera with id " + cameraId);
+            CameraDevice.Open(cameraId, callback, handler);
+        }
+
+        /// <summary>
         /// As on a phone, a null or unknown camera id, or a camera without a flash, throws.
         /// </summary>
         public void SetTorchMode(string cameraId, bool enabled)

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Android.Graphics;
+using Ozeki;
+using Ozeki.Droid;
+using Ozeki.Media;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The phone's camera streams into its connection, which saves snapshots; the vision connections
+    /// find the face and the text of the camera's generated scene; the sound player beeps.
+    /// </summary>
+    [Collection("Phone")]
+    public class CameraTests
+    {
+        readonly DevicePhone _phone;
+
+        public CameraTests(DevicePhone phone)
+        {
+            _phone = phone;
+        }
+
+        static OzC_AndroidCamera connectedCamera()
+        {
+            var camera = OzConnectionManager.Instance.GetItems().OfType<OzC_AndroidCamera>().First();
+            camera.Connect();
+            Assert.Equal(OzConnectionState.CONNECTED, camera.ConnectionState);
+            return camera;
+        }
+
+        /// <summary>
+        /// The next frame of the camera, as a bitmap.
+        /// </summary>
+        static Bitmap nextFrame(OzC_Camera camera)
+        {
+            var frames = new Frames();
+            var connector = new MediaConnector();
+            connector.Connect(camera.VideoChannel, frames);
+            try
+            {
+                Assert.True(frames.Received.TryTake(out var frame, 5000), "no frame");
+                return BitmapFactory.DecodeByteArray(frame.Data, 0, frame.Data.Length);
+            }
+            finally
+            {
+                connector.Dispose();
+            }
+        }
+
+        sealed class Frames : VideoReceiver
+        {
+            public BlockingCollection<VideoData> Received { get; } = new BlockingCollection<VideoData>();
+
+            protected override void OnDataReceived(object sender, VideoData data)
+            {
+                Received.TryAdd(data);
+            }
+        }
+
+        [Fact]
+        public void CameraConnectsAtStartAndDeliversFrames()
+        {
+            _phone.WaitFor(@"\[Camera1\] Connected$", 0);
+            var frame = nextFrame(connectedCamera());
+            Assert.Equal((640, 480), (frame.Width, frame.Height));
+        }
+
+        [Fact]
+        public void SnapshotIsSavedAsPng()
+        {
+            var camera = connectedCamera();
+            nextFrame(camera);
+            var mark = _phone.Type($"chat {camera.Name} snapshot");
+            var line = _phone.WaitFor($@"from {camera.Name} to admin: Snapshot saved: \S+\.png$", mark);
+            var snapshot = BitmapFactory.DecodeFile(line.Substring(line.IndexOf("Snapshot saved: ") + 16));
+            Assert.Equal((640, 480), (snapshot.Width, snapshot.Height));
+        }
+
+        [Fact]
+        public void MjpegReceiverServesTheCameraPicture()
+        {
+            var camera = connectedCamera();
+            var receiver = OzMJPEGVideoReceiverFactory.Instance.CreateVideoReceiver();
+            var connector = new MediaConnector();
+            connector.Connect(camera.VideoChannel, receiver);
+            nextFrame(camera);
+            connector.Dispose();
+
+            var output = new MemoryStream();
+            receiver.WriteFrame(output);
+            var bytes = output.ToArray();
+            var text = Encoding.ASCII.GetString(bytes);
+            var header = "--frame\r\nContent-Type: image/jpeg\r\nContent-Length: ";
+            Assert.StartsWith(header, text);
+            int end = text.IndexOf("\r\n\r\n");
+            var picture = BitmapFactory.DecodeByteArray(bytes, end + 4, int.Parse(text.Substring(header.Length, end - header.Length)));
+            Assert.NotEqual(0, picture.GetPixel(0, 0));
+        }
+
+        [Fact]
+        public void FaceDetectorReportsTheFaceWithABeep()
+        {
+            connectedCamera();
+            var face = OzConnectionManager.Instance.GetItems().OfType<OzVision_Android_Face>().First();
+            var mark = _phone.Type($"connect {face.Name}");
+            try
+            {
+                _phone.WaitFor($@"from {face.Name} to : Camera1: Face detected\. Position: \d+,\d+, size: \d+x\d+$", mark);
+                _phone.WaitFor("^Sound: beep.wav$", mark);
+            }
+            finally
+            {
+                face.Disconnect("");
+            }
+        }
+
+        [Fact]
+        public void TextRecognizerReadsTheText()
+        {
+            connectedCamera();
+            var text = OzConnectionManager.Instance.GetItems().OfType<OzVision_Android_Text>().First();
+            var mark = _phone.Type($"connect {text.Name}");
+            try
+            {
+                _phone.WaitFor($"from {text.Name} to : Camera1: CAMERA 0$", mark);
+            }
+            finally
+            {
+                text.Disconnect("");
+            }
+        }
+
+        [Fact]
+        public void SoundPlayerPlaysTheBeep()
+        {
+            var mark = _phone.Mark;
+            new OzSoundPlayerAndroid().PlayAudioResource(Ozeki.Platform.Ext.Android.Resource.Raw.beep);
+            _phone.WaitFor("^Sound: beep.wav$", mark);
+        }
+
+        [Fact]
+        public void SoundPlayerRefusesAMissingSound()
+        {
+            Assert.Throws<InvalidOperationException>(() => new OzSoundPlayerAndroid().PlayAudioResource(0x7f07ffff));
+        }
+
+        [Fact]
+        public void DisconnectedCameraTakesNoSnapshot()
+        {
+            var camera = connectedCamera();
+            camera.Disconnect("test");
+            try
+            {
+                var mark = _phone.Type($"chat {camera.Name} snapshot");
+                _phone.WaitFor($"from {camera.Name} to admin: No snapshot: the camera is not connected$", mark);
+            }
+            finally
+            {
+                camera.Connect();
+            }
+        }
+
+        [Fact]
+        public void CameraInUseDoesNotConnect()
+        {
+            connectedCamera();
+            var twin = new OzC_AndroidCamera { Name = "CameraTwin", Settings = new OzVideoDeviceSettings { DeviceID = "0" } };
+            var mark = _phone.Mark;
+            twin.Connect();
+            Assert.Equal(OzConnectionState.ERROR, twin.ConnectionState);
+            _phone.WaitFor(@"\[CameraTwin\] Connecting failed: the camera did not start \(Unknown\)$", mark);
+        }
+
+        [Fact]
+        public void UnknownCameraDoesNotConnect()
+        {
+            var ghost = new OzC_AndroidCamera { Name = "CameraGhost", Settings = new OzVideoDeviceSettings { DeviceID = "7" } };
+            var mark = _phone.Mark;
+            ghost.Connect();
+            Assert.Equal(OzConnectionState.ERROR, ghost.ConnectionState);
+            _phone.WaitFor(@"\[CameraGhost\] Connecting failed: no camera 7$", mark);
+        }
+    }
+}
