@@ -36,7 +36,7 @@ namespace Tests
         {
             var c = new DependencyContainer();
             var transports = new TransportFactoryContainer();
-            transports.TryAddFactory(new UDPRealTransportFactory("127.0.0.1", 41000, 41999), TransportShareMode.Exclusive);
+            transports.TryAddFactory(new UDPRealTransportFactory("127.0.0.1", 27500, 27999), TransportShareMode.Exclusive);
             c.AddDependency<ITransportFactoryContainer>(() => transports);
             c.AddDependency<NatTransportContainer>(() => new NatTransportContainer(c));
             c.AddDependency<INatTransportFactory>(c.Resolve<NatTransportContainer>);

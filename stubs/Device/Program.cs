@@ -82,7 +82,8 @@ namespace Device
 
                 if (Commands.TryGetValue(words[0], out var command))
                     command(words.Skip(1).ToArray());
-                else if (!SmsCommands.Handle(words[0], words.Skip(1).ToArray()) && !SensorCommands.Handle(words[0], words.Skip(1).ToArray()))
+                else if (!SmsCommands.Handle(words[0], words.Skip(1).ToArray()) && !SensorCommands.Handle(words[0], words.Skip(1).ToArray())
+                    && !CameraCommands.Handle(words[0], words.Skip(1).ToArray()))
                     Console.WriteLine("unknown command");
             }
 

@@ -113,7 +113,7 @@ namespace Ozeki.Network
                 {
                     var attr = new UsernameAttribute { Value = RemoteServer.UserName };
                     Request.AddAttribute(attr);
-                    var msgInt = new MessageIntegrityAttribute(false);
+                    var msgInt = new MessageIntegrityAttribute(false) { Password = RemoteServer.Password };
                     Request.AddAttribute(msgInt);
                 }
             }

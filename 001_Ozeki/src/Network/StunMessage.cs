@@ -268,7 +268,7 @@ namespace Ozeki.Network
                 realm = realmAttribute.Value;
             }
 
-            // bytes holds only the attribute bytes written so far, with no header.
+            // bytes holds the header and the attribute bytes written so far.
             integrity.CreateIntegrity(_authType, username, realm, bytes);
         }
 
@@ -334,14 +334,14 @@ namespace Ozeki.Network
                 if (attr.Type == AttributeType.MESSAGE_INTEGRITY)
                 {
                     // The integrity value is computed before its own bytes are copied, so it
-                    // covers only the attributes before it.
-                    UpdateMessageIntegrity(result);
+                    // covers the header and the attributes before it.
+                    UpdateMessageIntegrity(MessagePrefix(result, offset, offset + attr.TotalLength));
                     UpdateMessageLength(true);
                     Array.Resize(ref result, _messageLength);
                 }
                 if (attr.Type == AttributeType.FINGERPRINT)
                 {
-                    ((FingerprintAttribute)attr).GenerateValue(result);
+                    ((FingerprintAttribute)attr).GenerateValue(MessagePrefix(result, offset, _messageLength));
                 }
                 
                 Array.Copy(attr.GetBytes(), 0, result, offset, attr.TotalLength);
@@ -357,6 +357,19 @@ namespace Ozeki.Network
                     offset += padding;
                 }
             }
+            return result;
+        }
+
+        /// <summary>
+        /// The header, with lengthField as its length, and the first count attribute bytes: what
+        /// MESSAGE-INTEGRITY and FINGERPRINT cover (RFC 5389 15.4, 15.5).
+        /// </summary>
+        private byte[] MessagePrefix(byte[] attributes, int count, int lengthField)
+        {
+            byte[] result = GetHeaderBytes();
+            Array.Copy(Bigendian.GetBigendianBytes((UInt16)lengthField), 0, result, 2, 2);
+            Array.Resize(ref result, HEADER_LENGTH + count);
+            Array.Copy(attributes, 0, result, HEADER_LENGTH, count);
             return result;
         }
 

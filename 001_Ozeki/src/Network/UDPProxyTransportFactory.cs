@@ -10,7 +10,7 @@ namespace Ozeki.Network
 {
     /// <summary>
     /// Hands out UDP transports that share one pooled socket per local port. Incoming datagrams are
-    /// routed to a transport by the sum of the remote and local endpoint hash codes, and a datagram
+    /// routed to a transport by a key of the remote and local endpoint hash codes, and a datagram
     /// from an unseen remote peer creates a new transport for it.
     /// </summary>
     public class UDPProxyTransportFactory : BaseTransportFactory
@@ -228,9 +228,10 @@ namespace Ozeki.Network
                 }
                 IPEndPoint localIPEndPoint = token.Socket.LocalEndPoint as IPEndPoint;
                 UDPProxyTransport transport = null;
-                // The key is the remote hash plus the local hash. Adding, removing and rekeying
-                // all use this sum, so they must stay in step.
-                if (!_proxyTransports.TryGetValue(remoteIPEndPoint.GetHashCode() + localIPEndPoint.GetHashCode(), out transport))
+                // The key is the remote hash times 31 plus the local hash (not their sum, which two
+                // transports addressing each other would share). Adding, removing and rekeying all
+                // use this key, so they must stay in step.
+                if (!_proxyTransports.TryGetValue(remoteIPEndPoint.GetHashCode() * 31 + localIPEndPoint.GetHashCode(), out transport))
                 {
                     LogManager.LogWithCode(_logger, 10110, LocalAddress, remoteIPEndPoint.Address, remoteIPEndPoint.Port);
                     UDPProxyTransport t = new UDPProxyTransport(localIPEndPoint, remoteIPEndPoint, token.Socket);
@@ -247,7 +248,7 @@ namespace Ozeki.Network
                         // Counted so the token and socket are not removed while this transport
                         // exists.
                         token.IncrementTransportsNumber();
-                        _proxyTransports.TryAdd(remoteIPEndPoint.GetHashCode() + t.LocalEndPoint.GetHashCode(), t);
+                        _proxyTransports.TryAdd(remoteIPEndPoint.GetHashCode() * 31 + t.LocalEndPoint.GetHashCode(), t);
 
                         var callback = token.Callback;
                         if (callback != null) callback(this, new GenericEventArgs<ITransport>(t));
@@ -309,7 +310,7 @@ namespace Ozeki.Network
             if (e.Item.NewEndPoint.Equals(e.Item.OldEndPoint))
                 return;
 
-            if (_proxyTransports.ContainsKey(e.Item.NewEndPoint.GetHashCode() + transport.LocalEndPoint.GetHashCode()))
+            if (_proxyTransports.ContainsKey(e.Item.NewEndPoint.GetHashCode() * 31 + transport.LocalEndPoint.GetHashCode()))
             {
                 e.Item.Result = false;
                 return;
@@ -318,11 +319,11 @@ namespace Ozeki.Network
             if (e.Item.OldEndPoint != null)
             {
                 // Rekeys the transport under its new remote endpoint.
-                _proxyTransports.TryRemove(e.Item.OldEndPoint.GetHashCode() + transport.LocalEndPoint.GetHashCode());
-                _proxyTransports.TryAdd(e.Item.NewEndPoint.GetHashCode() + transport.LocalEndPoint.GetHashCode(), transport);
+                _proxyTransports.TryRemove(e.Item.OldEndPoint.GetHashCode() * 31 + transport.LocalEndPoint.GetHashCode());
+                _proxyTransports.TryAdd(e.Item.NewEndPoint.GetHashCode() * 31 + transport.LocalEndPoint.GetHashCode(), transport);
             }
             else
-                _proxyTransports.TryAdd(e.Item.NewEndPoint.GetHashCode() + transport.LocalEndPoint.GetHashCode(), transport);
+                _proxyTransports.TryAdd(e.Item.NewEndPoint.GetHashCode() * 31 + transport.LocalEndPoint.GetHashCode(), transport);
         }
 
         /// <summary>
@@ -417,7 +418,7 @@ namespace Ozeki.Network
                 token.DecrementTransportsNumber();
                 if (transport.RemoteEndPoint != null)
                 {
-                    _proxyTransports.TryRemove(transport.RemoteEndPoint.GetHashCode() + transport.LocalEndPoint.GetHashCode());
+                    _proxyTransports.TryRemove(transport.RemoteEndPoint.GetHashCode() * 31 + transport.LocalEndPoint.GetHashCode());
                 }
 
                 transport.ConnectionChanged -= ProxyTransport_ConnectionChanged;

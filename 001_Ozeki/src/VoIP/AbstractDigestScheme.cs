@@ -63,7 +63,7 @@ namespace Ozeki.VoIP
 
             // Encoding.Default is the machine's ANSI code page, so non-ASCII user names or
             // passwords can hash differently on other machines.
-            var hash = algorithm.ComputeHash(Encoding.Default.GetBytes(key));
+            var hash = algorithm.ComputeHash(System.Text.Encoding.Default.GetBytes(key));
             var sb = new StringBuilder();
             for (var i = 0; i < hash.Length; i++)
             {

@@ -158,7 +158,7 @@ namespace Ozeki.VoIP
       {
         byte[] bytes;
 
-        bytes = Converters.ToByteArray(_frequencyGenerator1400.Generate(800, 50));
+        bytes = Common.Converters.ToByteArray(_frequencyGenerator1400.Generate(800, 50));
         memStream.Write(bytes, 0, bytes.Length);
 
         // The bytes are copied into a new stream because the using block disposes memStream on
@@ -213,13 +213,13 @@ namespace Ozeki.VoIP
       {
         // The handshake is 1400 Hz, then the 0 Hz generator as a gap, then 2300 Hz, all generated
         // with the same arguments.
-        byte[] bytes = Converters.ToByteArray(_frequencyGenerator1400.Generate(100, 50));
+        byte[] bytes = Common.Converters.ToByteArray(_frequencyGenerator1400.Generate(100, 50));
         memStream.Write(bytes, 0, bytes.Length);
 
-        byte[] bytes0 = Converters.ToByteArray(_frequencyGenerator0.Generate(100, 50));
+        byte[] bytes0 = Common.Converters.ToByteArray(_frequencyGenerator0.Generate(100, 50));
         memStream.Write(bytes0, 0, bytes0.Length);
 
-        byte[] bytes1 = Converters.ToByteArray(_frequencyGenerator2300.Generate(100, 50));
+        byte[] bytes1 = Common.Converters.ToByteArray(_frequencyGenerator2300.Generate(100, 50));
         memStream.Write(bytes1, 0, bytes1.Length);
 
         return new MemoryStream(memStream.ToArray());

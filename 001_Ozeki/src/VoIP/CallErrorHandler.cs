@@ -54,7 +54,7 @@ namespace Ozeki.VoIP
                 return;
             }
 
-            if (e.TerminationReason == DialogTerminationReason.CallEnded)
+            if (e.TerminationReason == DialogTerminationReason.Normal)
             {
                 return; //This error is normal.
             }

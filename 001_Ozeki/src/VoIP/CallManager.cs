@@ -54,7 +54,7 @@ namespace Ozeki.VoIP
                 IPBXSessionCall ipbxCall = callFactory.CreateOutgoingServerCall(blockedExtension, new DialParameters(caller.DialInfo));
                 if (ipbxCall == null)
                 {
-                    caller.Invite.SendResponse(new InviteResponseArgs(ResponseCodes.BusyHere));
+                    caller.Invite.SendResponse(new InviteResponseArgs((int)ResponseCodes.BusyHere));
                     return true;
                 }
                 

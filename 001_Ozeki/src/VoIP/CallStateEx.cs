@@ -9,7 +9,7 @@ namespace Ozeki.VoIP
         public static bool IsPendingCall(this CallState state)
         {
             return
-                state == CallState.None
+                state == CallState.Created
                 || state.IsRinging()
                 || state.IsInSetupCall();
         }

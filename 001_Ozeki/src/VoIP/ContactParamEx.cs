@@ -9,7 +9,7 @@ namespace Ozeki.VoIP
         // Return value (OzTuple<bool, TransportType>):
         //      item1 : bool indicating if transport type is specified, otherwise UDP is defaulted
         //      item2 : TransportType, parsed out if known, default to UDP
-        internal static OzTuple<bool, TransportType> GetTransportType(ContactParam contact)
+        internal static OzTuple<bool, TransportType> GetTransportType(this ContactParam contact)
         {
             TransportType type = TransportType.Other;
 

@@ -8,7 +8,7 @@ namespace Ozeki.VoIP {
         public bool DoesCreateDialog(Request req) {
             // REFER is not a built-in method type, so it arrives as Unknown and is matched by its
             // token.
-            return req.RequestLine.Method.Type == MethodType.Unknown && req.RequestLine.Method.Token.Equals("REFER");
+            return req.RequestLine.Method.Type == MethodType.Extension && req.RequestLine.Method.Token.Equals("REFER");
         }
 
 

@@ -28,7 +28,7 @@ namespace Ozeki.VoIP
 				{
 					// The text is re-encoded as UTF-8 before deserializing, and the position is
 					// rewound so the reader starts at the first byte.
-					byte[] buf = Encoding.UTF8.GetBytes(content);
+					byte[] buf = System.Text.Encoding.UTF8.GetBytes(content);
 					ms.Write(buf, 0, buf.Length);
 					ms.Position = 0;
 

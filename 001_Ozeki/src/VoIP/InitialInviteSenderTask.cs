@@ -28,7 +28,7 @@ namespace Ozeki.VoIP
             LogManager.LogWithCode(Logger, 70033, "Sending initial INVITE. CSeq:" + InviteArgs.CSeq + ", UserID:" + InviteArgs.UserID);
 
             // Initial INVITE starts the call, after the ACK received finish the call initialization
-            if (SIPCall.CallState == CallState.Initiating)
+            if (SIPCall.CallState == CallState.Created)
             {
                 // Only the first INVITE moves Initiating to Setup; later retries keep their state.
                 SIPCall.CallStateManager.SetState(CallState.Setup, 0, "Calling");
@@ -58,11 +58,11 @@ namespace Ozeki.VoIP
             Invite = request;
 
             // Now add the task to the request container
-            CallRequestTaskID requestId = new CallRequestTaskID("INVITE", request.CSeq.Value, request.CallID.Value, isSender: true);
+            CallRequestTaskID requestId = new CallRequestTaskID("INVITE", request.CSeq.Value, request.CallID.Value, send: true);
             SIPCall.SIPRequestContainer.Add(requestId, this);
 
             // CANCEL needs this transaction ID; without it SendCancel refuses.
-            SIPCall.InitialInviteTransactionID = Media.TransactionID.GetTransactionID(request);
+            SIPCall.InitialInviteTransactionID = TransactionID.GetTransactionID(request);
 
             OfferAnswerState = new OutgoingInviteOfferAnswerState();
             OfferAnswerState.Invite(headers.MediaDescription, SIPCall.CallState);

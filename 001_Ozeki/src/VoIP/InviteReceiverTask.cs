@@ -25,7 +25,7 @@ namespace Ozeki.VoIP
 
         public override CallRequestTaskID Init()
         {
-            RequestID = new CallRequestTaskID("INVITE", _inviteArgs.CSeq, _inviteArgs.CallID);
+            RequestID = new CallRequestTaskID("INVITE", _inviteArgs.CSeq, _inviteArgs.CallID, false);
             return RequestID;
         }
 
@@ -49,7 +49,7 @@ namespace Ozeki.VoIP
             if (!_reInvite)
             {
                 // Start answering the call, change state to initiating
-                if (this.Call.CallState == CallState.Initiating)
+                if (this.Call.CallState == CallState.Created)
                 {
                     this.Call.CallStateManager.SetState(CallState.Setup, 0, "Calling", true);
                 }
@@ -171,7 +171,7 @@ namespace Ozeki.VoIP
                 stateChanged = true;
             }
 
-            var managerHandler = InviteManager as ISIPInviteReceiver;
+            var managerHandler = InviteManager as ISIPInviteManager;
 
             managerHandler.OnAckReceived2(ackArgs);
 

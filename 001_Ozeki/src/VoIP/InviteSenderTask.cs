@@ -69,7 +69,7 @@ namespace Ozeki.VoIP
                 args.Details.RedirectionInfo = new RedirectionInfo((RedirectionType) args.StatusCode, args.Contact);
             }
 
-            ((ISIPInviteReceiver) InviteManager).OnInviteResponseReceived(args);
+            ((ISIPInviteManager) InviteManager).OnInviteResponseReceived(args);
 
             if (stateChanged)
                 Call.CallStateManager.OnCallStateChanged();

@@ -133,7 +133,7 @@ namespace Ozeki.VoIP
             Call.MediaSession.RemoteOfferSetAcceptedChannels(acceptedMediaTypes);
             // The media manager is updated from the accepted remote description before checking
             // for a usable common channel.
-            Call.InternalMediaManager.ModifyMediaSession(Call.MediaSession.RemoteMediaDescription, null);
+            Call.InternalMediaManager.ModifyMediaSession(Call.MediaSession.RemoteMediaDescription, null, true);
             if (CanAcceptInvite())
             {
                 SendResponseWithSDP(args, code);

@@ -7,7 +7,7 @@ namespace Ozeki.VoIP
     /// Call-level in-dialog message manager. Sending goes to the session manager's receive path,
     /// and receiving raises MessageReceived on this object.
     /// </summary>
-    internal class LocalMessageManager : BaseLocalCallManager, IInDialogInstantMessageManager
+    internal class LocalMessageManager : BaseLocalCallManager, IInDialogInstantMessageManager, IInstantMessageReceiver
     {
         public SessionMessageManager Session { get; private set; }
 

@@ -31,7 +31,7 @@ namespace Ozeki.VoIP
             if (!Int32.TryParse(parts[1], out statusCode)) return null;
             args.StatusCode = statusCode;
             args.ReasonPhrase = parts[2].Trim(new char[] { '\r', '\n' });
-            args.TransferState = statusCode.FromStatusCode();
+            args.TransferState = TransferStateEx.FromStatusCode(statusCode);
 
             return args;
         }

@@ -9,6 +9,12 @@ namespace Ozeki.VoIP
     public class Method : ISIPMessagePart, ISIPCloneable<Method>
     {
 		/// <summary>
+		/// Tokens of extension methods the stack handles.
+		/// </summary>
+		public const string SipInfo = "INFO";
+		public const string SipRefer = "REFER";
+
+		/// <summary>
 		/// Gets a value indicating what type the method has.
 		/// </summary>
 		/// <value>The type.</value>

@@ -50,7 +50,7 @@ namespace Ozeki.VoIP
             var dialogID = DialogID.UASCalculateFromSIPMessage(req);
             if (dialogID == null)
             {
-                Response notExistsResponse = _messageFactory.GenerateResponse(req, SIPStatusCode.OK, includeToTag: true);
+                Response notExistsResponse = _messageFactory.GenerateResponse(req, SIPStatusCode.OK, newToTag: true);
                 UserAgent.TransmitMessage(notExistsResponse);
                 return;
             }

@@ -1,4 +1,6 @@
 using Ozeki.Media;
+using System;
+using System.Linq;
 using System.Collections.Generic;
 
 namespace Ozeki.VoIP;

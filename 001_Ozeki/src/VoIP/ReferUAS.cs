@@ -118,14 +118,14 @@ namespace Ozeki.VoIP
 
 		private void SendBadRequest(Request request)
 		{
-			Response response = messageFactory.GenerateResponse(request, Response.BadRequest.Code);
+			Response response = messageFactory.GenerateResponse(request, ResponseCode.BadRequest);
 			UserAgent.TransmitMessage(response);
 		}
 
 
 		private void SendCallDoesNotExist(Request request)
 		{
-			Response response = messageFactory.GenerateResponse(request, Response.CallDoesNotExist.Code);
+			Response response = messageFactory.GenerateResponse(request, ResponseCode.CallLegOrTransactionDoesNotExist);
 			UserAgent.TransmitMessage(response);
 		}
 
@@ -166,7 +166,7 @@ namespace Ozeki.VoIP
 			if (receiver == null)
 			{
 				Response response = messageFactory.GenerateResponse(req,
-					Response.MethodNotAllowed.Code, false);
+					ResponseCode.MethodNotAllowed, false);
 				UserAgent.TransmitMessage(response);
 				return null;
 			}

@@ -32,6 +32,13 @@ namespace Ozeki.VoIP
         public event EventHandler<InstantMessage> InstantMessageReceived;
         public event EventHandler<InfoData> InfoDataReceived;
         public event EventHandler<CallTypeEventArgs> CallTypeChanged;
+        /// <summary>
+        /// A media channel of the leg's media session received nothing for the time its
+        /// inactivity policy allows.
+        /// </summary>
+        public event EventHandler<MediaDataTimedOutEventArgs> MediaSessionMediaDataTimedOut;
+
+        private MediaSession _mediaSession;
 
         /// <summary>
         /// Works only when the call is wrapped as PBXLocalCall, then LocalCallWrapper, then
@@ -73,6 +80,29 @@ namespace Ozeki.VoIP
             _call.InstantMessageReceived += Call_InstantMessageReceived;
             _call.InfoDataReceived += Call_InfoDataReceived;
             _call.CallTypeChanged += Call_CallTypeChanged;
+
+            _mediaSession = GetMediaSession();
+            if (_mediaSession != null)
+                _mediaSession.MediaDataTimedOut += MediaSession_MediaDataTimedOut;
+        }
+
+        /// <summary>
+        /// The media session of the local call inside the PBXLocalCall / LocalCallWrapper shells;
+        /// null for any other shape.
+        /// </summary>
+        private MediaSession GetMediaSession()
+        {
+            var pbxCall = _call as LocalCallWrapper;
+            var wrapper = pbxCall != null ? pbxCall.InnerCall as LocalCallWrapper : null;
+            var localCall = wrapper != null ? wrapper.InnerCall as LocalCall : null;
+            return localCall != null ? localCall.MediaSession as MediaSession : null;
+        }
+
+        private void MediaSession_MediaDataTimedOut(object sender, MediaDataTimedOutEventArgs e)
+        {
+            var handler = MediaSessionMediaDataTimedOut;
+            if (handler != null)
+                handler(this, e);
         }
 
         private void Call_InstantMessageReceived(object sender, InstantMessage e)
@@ -146,6 +176,8 @@ namespace Ozeki.VoIP
             _call.InstantMessageReceived -= Call_InstantMessageReceived;
             _call.InfoDataReceived -= Call_InfoDataReceived;
             _call.CallTypeChanged -= Call_CallTypeChanged;
+            if (_mediaSession != null)
+                _mediaSession.MediaDataTimedOut -= MediaSession_MediaDataTimedOut;
 
             CodecDetector.Close();
             DisposeMedia();

@@ -54,7 +54,7 @@ namespace Ozeki.VoIP
             if (IsIncomingCall) sb.Append(" [Incoming] ");
             else sb.Append(" [Outgoing] ");
 
-            sb.Append("State:" + RouteState.GetNiceTypeName());
+            sb.Append("State:" + OzA_NiceTypeName.Get(RouteState));
 
             if (IsTransferredCall)
             {

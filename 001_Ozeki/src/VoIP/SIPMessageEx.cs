@@ -16,7 +16,7 @@ namespace Ozeki.VoIP
         /// User-Agent is preferred; Server, as sent in responses, is the fallback; null if neither
         /// exists.
         /// </summary>
-        public static string GetUserAgent(Ozeki.VoIP.SIPMessage msg)
+        public static string GetUserAgent(this Ozeki.VoIP.SIPMessage msg)
         {
             UserAgentHeader uaHeader = msg.GetHeader(HeaderType.UserAgent) as UserAgentHeader;
             if (uaHeader != null)
@@ -33,7 +33,7 @@ namespace Ozeki.VoIP
         /// The name is the whole agent string; for example "Phone 1.2.3 beta" gives version
         /// "1.2.3".
         /// </summary>
-        public static Ozeki.Common.OzTuple<string, string> GetUserAgentNameVersion(Ozeki.VoIP.SIPMessage msg)
+        public static Ozeki.Common.OzTuple<string, string> GetUserAgentNameVersion(this Ozeki.VoIP.SIPMessage msg)
         {
             string name = null;
             string version = null; 
@@ -57,7 +57,7 @@ namespace Ozeki.VoIP
             return System.Text.RegularExpressions.Regex.Match(server, versionPattern).Value;
         }
 
-        public static IEnumerable<SIPAddress> GetContacts(Ozeki.VoIP.SIPMessage msg)
+        public static IEnumerable<SIPAddress> GetContacts(this Ozeki.VoIP.SIPMessage msg)
         {
             var contactAddresses = new List<SIPAddress>();
             var contactHeaders = msg.GetHeaders<Contact>();
@@ -81,13 +81,13 @@ namespace Ozeki.VoIP
         /// </summary>
         /// <param name="msg">The SIP message.</param>
         /// <returns>The first contact address, or null if there is none.</returns>
-        public static SIPAddress GetContact(Ozeki.VoIP.SIPMessage msg)
+        public static SIPAddress GetContact(this Ozeki.VoIP.SIPMessage msg)
         {
             // Null when the message has no addressed Contact.
             return GetContacts(msg).FirstOrDefault();
         }
 
-        public static List<string> GetAllowedMethods(Ozeki.VoIP.SIPMessage msg)
+        public static List<string> GetAllowedMethods(this Ozeki.VoIP.SIPMessage msg)
         {
             var allowMethods = new List<string>();
             // Only the first Allow header is read.
@@ -102,7 +102,7 @@ namespace Ozeki.VoIP
             return allowMethods;
         }
 
-        public static List<string> GetAcceptContentTypes(Ozeki.VoIP.SIPMessage msg)
+        public static List<string> GetAcceptContentTypes(this Ozeki.VoIP.SIPMessage msg)
         {
             var acceptContentTypes = new List<string>();
             // Only the first Accept header is read, with each range in its wire form.

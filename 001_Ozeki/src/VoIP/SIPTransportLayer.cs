@@ -506,9 +506,9 @@ namespace Ozeki.VoIP
 
                 if (transport == null)
                 {
-                    // Ws and Stcp get their own error code, since a null transport here means the
+                    // Stcp gets its own error code, since a null transport here means the
                     // protocol has no factory.
-                    if (protocol == TransportType.Ws || protocol == TransportType.Stcp)
+                    if (protocol == TransportType.Stcp)
                         throw new VoIPException(10009,
                             "Cannot create SIP transport: Not supported protocol (" + protocol + ")", null);
 
@@ -788,7 +788,7 @@ namespace Ozeki.VoIP
 
             // The packet bytes are decoded as UTF-8 before any manipulator or depacketizer sees
             // them.
-            var message = Encoding.UTF8.GetString(genericEventArgs.Item.Item2);
+            var message = System.Text.Encoding.UTF8.GetString(genericEventArgs.Item.Item2);
 
             SIPPacketReceived(transport, remoteEP, transportInfo, message);
         }
@@ -822,7 +822,7 @@ namespace Ozeki.VoIP
                     // If logging the raw text throws, it is logged again as Base64 of its ASCII
                     // bytes. ASCII encoding replaces every non-ASCII character with '?', so that
                     // Base64 text is not a lossless copy.
-                    string base64Message = Convert.ToBase64String(Encoding.ASCII.GetBytes(message));
+                    string base64Message = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(message));
                     LogManager.LogWithCode(_logger, 30012, base64Message);
                 }
 

@@ -155,7 +155,7 @@ namespace Ozeki.VoIP
             lock (this.Call.Sync)
             {
                 // correct missing callID and cSeq in response
-                id = new CallRequestTaskID("INVITE", args.CSeq, args.CallID);
+                id = new CallRequestTaskID("INVITE", args.CSeq, args.CallID, false);
 
                 if (string.IsNullOrEmpty(id.CallID))
                     id.CallID = (_currentRequest != null) ? _currentRequest.RequestID.CallID : string.Empty;

@@ -10,7 +10,7 @@ namespace Ozeki.VoIP
     /// each public action enqueues a task under Call.Sync and then asks the scheduler to start the
     /// next one.
     /// </summary>
-    internal class ScheduledLocalInviteManager : BaseLocalCallManager, ILocalInviteManager, ILocalInviteReceiverTask
+    internal class ScheduledLocalInviteManager : BaseLocalCallManager, ILocalInviteManager, ILocalInviteReceiverTask, IAckReceiver
     {
         private readonly IByeManager _byeUA;
         private SessionInviteManager _session;

@@ -103,8 +103,8 @@ internal class SessionEventStateHandler : ICallEventInvocatorBase
                 case P2PEventStates.Setup:
                     // Setup only applies to legs that are still None. Re-entering Setup after
                     // progress does not reset states that are already running.
-                    if (CallerState.Type == CallEventStates.None &&
-                        CalleeState.Type == CallEventStates.None)
+                    if (CallerState.Type == CallEventStates.Initial &&
+                        CalleeState.Type == CallEventStates.Initial)
                     {
                         SetCallerState(CallEventStates.Setup);
                         SetCalleeState(CallEventStates.Setup);

@@ -10,7 +10,7 @@ namespace Ozeki.VoIP
         /// </summary>
         public static void Start(ISessionCall caller, ISessionCall callee)
         {
-            if (caller.CallState == CallState.OutgoingCall)
+            if (caller.CallState == CallState.Created)
                 caller.Start();
             else
                 callee.Invite.SendInitialInvite(caller.Invite.IncomingInviteArgs);

@@ -12,7 +12,7 @@ namespace Ozeki.VoIP {
 		/// Every SUBSCRIBE request, matched case-insensitively, may create a dialog.
 		/// </summary>
 		public bool DoesCreateDialog(Request req) {
-			if (req.RequestLine.Method.Type != MethodType.EXTENSION)
+			if (req.RequestLine.Method.Type != MethodType.Extension)
 				return false;
 
 			if (req.RequestLine.Method.Token.ToUpper() != "SUBSCRIBE")

@@ -139,7 +139,7 @@ namespace Ozeki.VoIP
             var contact = GetContact(req);
             // The 202 response is built first so that its generated To tag forms the dialog ID of
             // the new subscription.
-            var okResp = _messageFactory.GenerateResponse(req, SIPStatusCode.Accepted, includeToTag: true);
+            var okResp = _messageFactory.GenerateResponse(req, SIPStatusCode.Accepted, newToTag: true);
             var dialogID = DialogID.UASCalculateFromSIPMessage(okResp);
             var account = req.RequestLine.Uri.ToSIPAddress();
             var subscription = _subscriptionManager.CreateActiveSubscription(uaInstance, account, contact.ToSIPAddress(), 
@@ -158,7 +158,7 @@ namespace Ozeki.VoIP
             else
             {
                 _subscriptionManager.RemoveSubscription(subscription);
-                Response notAcceptedResponse = _messageFactory.GenerateResponse(req, SIPStatusCode.BadEvent, includeToTag: true, 
+                Response notAcceptedResponse = _messageFactory.GenerateResponse(req, SIPStatusCode.BadEvent, newToTag: true, 
                     toTag: okResp.To.TagParam.Value);
                 UserAgent.TransmitMessage(notAcceptedResponse);
             }
@@ -198,7 +198,7 @@ namespace Ozeki.VoIP
 
         private void SendBadRequest(Request req)
         {
-            Response badReqResp = _messageFactory.GenerateResponse(req, SIPStatusCode.BadRequest, includeToTag: true);
+            Response badReqResp = _messageFactory.GenerateResponse(req, SIPStatusCode.BadRequest, newToTag: true);
             UserAgent.TransmitMessage(badReqResp);
         }
 

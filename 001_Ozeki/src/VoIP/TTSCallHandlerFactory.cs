@@ -1,4 +1,5 @@
 using System;
+using Ozeki.Common;
 
 namespace Ozeki.VoIP
 {

@@ -167,7 +167,7 @@ namespace Ozeki.VoIP
         void transaction_TransactionTerminated(object sender, EventArgs e)
         {
             var transaction = (AbstractTransaction)sender;
-            OnTransactionTerminated(transaction, TransactionTermination.Terminated);
+            OnTransactionTerminated(transaction, TransactionTermination.Finished);
         }
 
         private void SubscribeTransactionEvents(AbstractTransaction transaction)

@@ -19,8 +19,8 @@ namespace Ozeki.VoIP
             if (Call.CallState.IsInCall() && OtherParty.CallState.IsInCall())
                 _transferType = TransferType.AttendedTransfer;
 
-            if (Call.CallState.IsInSetupCall() || Call.CallState == CallState.Initial ||
-                OtherParty.CallState.IsInSetupCall() || OtherParty.CallState == CallState.Initial)
+            if (Call.CallState.IsInSetupCall() || Call.CallState == CallState.Created ||
+                OtherParty.CallState.IsInSetupCall() || OtherParty.CallState == CallState.Created)
                 _transferType = TransferType.BlindTransfer;
         }
 

@@ -109,7 +109,7 @@ namespace Ozeki.VoIP
             {
                 // With an outbound proxy, only the host part of the proxy is used, while the port
                 // still comes from the resolved account endpoint.
-                remoteAddress = account.OutboundProxy.SplitAddress().Item1;
+                remoteAddress = IPHelper.SplitAddress(account.OutboundProxy).Item1;
             }
 
             //createAndConnectTransport

@@ -22,7 +22,7 @@ namespace Ozeki.Droid
             OzLog.Info(LOG_TAG, "Opening " + Intent.GetStringExtra("url"));
 
             _serviceConnection = new OzKernelServiceConnection();
-            // Binding ends after OnResume, so the state is told again once the service is there.
+            // The service connects only after OnResume, so the state is sent again once it has.
             _serviceConnection.OnConnected += (sender, e) => _serviceConnection.SendMessage_ActivityStateModified(_state);
             var serviceClass = OzKernelService.GetServiceClass(this);
             if (serviceClass != null)
