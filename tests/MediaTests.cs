@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The device-free jobs of 001 Media: custom audio in and out, recording, file playback,
+    /// The device-free jobs of 001 Media: custom audio in and out, recording, file playback, gain,
     /// tones, G.711 and DTMF.
     /// </summary>
     public class MediaTests
@@ -83,6 +83,27 @@ namespace Tests
         public void WaveReaderRejectsDataThatIsNoWaveFile()
         {
             Assert.Throws<MediaException>(() => new WaveFileReader(new MemoryStream(new byte[100])));
+        }
+
+        [Fact]
+        public void GainControlScalesAndClampsTheSamples()
+        {
+            var sender = new GenericAudioSender();
+            var gain = new GainControl { Decibel = -20 };
+            var receiver = new GenericAudioReceiver(new AudioFormat());
+            short[] received = null;
+            receiver.DataReceived += (s, e) => received = e.Data.ToShortArray();
+            var connector = new MediaConnector();
+            connector.Connect(sender, gain);
+            connector.Connect(gain, receiver);
+
+            var samples = new short[] { 1000, -2000, 30000 };
+            sender.Send(new AudioData(new AudioFormat(), samples.ToByteArray(), 0));
+            Assert.Equal(new short[] { 100, -200, 3000 }, received);
+
+            gain.Decibel = 20;
+            sender.Send(new AudioData(new AudioFormat(), samples.ToByteArray(), 0));
+            Assert.Equal(new short[] { 10000, -20000, 32767 }, received);
         }
 
         [Fact]

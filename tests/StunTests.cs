@@ -13,7 +13,8 @@ namespace Tests
 {
     /// <summary>
     /// The STUN jobs of 001 Network: the wire format with MESSAGE-INTEGRITY and FINGERPRINT
-    /// (RFC 5389 15.4, 15.5), and NAT discovery (RFC 3489) against a STUN responder on 127.0.0.1.
+    /// (RFC 5389 15.4, 15.5), NAT discovery (RFC 3489) and a STUN binding against a STUN responder
+    /// on 127.0.0.1.
     /// </summary>
     public class StunTests
     {
@@ -85,7 +86,10 @@ namespace Tests
                 {
                     IPEndPoint from = null;
                     byte[] request = server.Receive(ref from);
-                    var change = (ChangeRequestAttribute)StunMessage.Parse(request).GetAttribute(AttributeType.CHANGE_REQUEST);
+                    StunMessage message = StunMessage.Parse(request);
+                    if (message == null)
+                        continue;
+                    var change = (ChangeRequestAttribute)message.GetAttribute(AttributeType.CHANGE_REQUEST);
                     if (change != null && (change.ChangeIp || change.ChangePort))
                         continue;
                     var response = new byte[32];
@@ -110,14 +114,19 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The NAT part of the library's dependency graph; UDP transports are registered for NAT
+        /// through NatTransportFactory as TransportFactoryManager does.
+        /// </summary>
         [Fact]
-        public void NatDiscoveryFindsTheMappedAddressAndAFirewall()
+        public void NatDiscoveryAndStunBindingFindTheMappedAddress()
         {
             var c = new DependencyContainer();
             var transports = new TransportFactoryContainer();
-            transports.TryAddFactory(new UDPRealTransportFactory("127.0.0.1", 27000, 27099), TransportShareMode.Exclusive);
             c.AddDependency<ITransportFactoryContainer>(() => transports);
             c.AddDependency<NatTransportContainer>(() => new NatTransportContainer(c));
+            var udp = new NatTransportFactory(new UDPRealTransportFactory("127.0.0.1", 27000, 27099), c.Resolve<NatTransportContainer>());
+            transports.TryAddFactory(udp, TransportShareMode.Exclusive);
             c.AddDependency<INatTransportFactory>(c.Resolve<NatTransportContainer>);
             c.AddDependency<NatRequestSenderFactory>(() => new NatRequestSenderFactory(c));
             c.AddDependency<TraversalMethodFactory>(() => new TraversalMethodFactory(c));
@@ -137,6 +146,12 @@ namespace Tests
                 Assert.True(done.Wait(10000));
                 Assert.Equal(NatType.SymmetricFirewall, info.NatType);
                 Assert.Equal(IPAddress.Loopback, info.PublicAddress);
+
+                ITransport media = udp.CreateTransport(false);
+                var local = new IPEndPoint(IPAddress.Loopback, media.LocalPort);
+                var stun = new NatConfiguration(NatTraversalMethod.STUN, "127.0.0.1:" + ((IPEndPoint)server.Client.LocalEndPoint).Port);
+                Assert.Equal(local, nat.CreateBinding(local, stun, false));
+                nat.DeleteBinding(local);
             }
         }
     }

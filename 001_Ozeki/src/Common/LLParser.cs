@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -75,9 +76,9 @@ namespace Ozeki.Common
         /// Calls f until it returns null and gives the results in order; Idx is set back to where
         /// the failing call started.
         /// </summary>
-        public IEnumerable<object> Many(Func<object> f)
+        public ArrayList Many(Func<object> f)
         {
-            var result = new List<object>();
+            var result = new ArrayList();
             while (true)
             {
                 int start = Idx;
@@ -95,10 +96,10 @@ namespace Ozeki.Common
         /// <summary>
         /// Many that needs at least one result, or fails.
         /// </summary>
-        public IEnumerable<object> Many1(Func<object> f)
+        public ArrayList Many1(Func<object> f)
         {
             var result = Many(f);
-            if (!result.GetEnumerator().MoveNext())
+            if (result.Count == 0)
                 ParseFailed();
             return result;
         }
@@ -136,6 +137,20 @@ namespace Ozeki.Common
             if (Data == null || Idx > Length)
                 return null;
             var regex = _regexCache.GetOrAdd(pattern, p => new Regex(@"\G(?:" + p + ")", RegexOptions.CultureInvariant));
+            var match = regex.Match(Data, Idx, Length - Idx);
+            if (!match.Success || match.Length == 0)
+                return null;
+            Idx += match.Length;
+            return match.Value;
+        }
+
+        /// <summary>
+        /// PRegex with a ready regex, whose pattern starts with '^' for Idx.
+        /// </summary>
+        public string PRegex(Regex regex)
+        {
+            if (Data == null || Idx > Length)
+                return null;
             var match = regex.Match(Data, Idx, Length - Idx);
             if (!match.Success || match.Length == 0)
                 return null;
@@ -195,6 +210,14 @@ namespace Ozeki.Common
         public string PToken()
         {
             return PRegex(@"[A-Za-z0-9\-\.!%\*_\+`'~]+");
+        }
+
+        /// <summary>
+        /// An RFC 3261 word, as in Call-ID: a token that may also hold ( ) &lt; &gt; : \ " / [ ] ? { }.
+        /// </summary>
+        public string PWord()
+        {
+            return PRegex(@"[A-Za-z0-9\-\.!%\*_\+`'~\(\)<>:\\""/\[\]\?\{\}]+");
         }
 
         /// <summary>

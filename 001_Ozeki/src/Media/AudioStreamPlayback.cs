@@ -22,6 +22,11 @@ namespace Ozeki.Media
         protected byte[] buffer;
 
         /// <summary>
+        /// Raised with each frame after it is sent.
+        /// </summary>
+        public event EventHandler<AudioData> MediaDataSent;
+
+        /// <summary>
         /// Gets or sets if player has to be repeated.
         /// </summary>
         public bool Loop { get { return loop; } protected set { loop = value; } }
@@ -144,6 +149,9 @@ namespace Ozeki.Media
 
                 AudioData audioData = new AudioData(MediaFormat, buffer, timeStamp);
                 SendMediaData(audioData);
+                var handler = MediaDataSent;
+                if (handler != null)
+                    handler(this, audioData);
             }
         }
 

@@ -27,5 +27,13 @@ namespace Ozeki.Media
             }
             return active;
         }
+
+        /// <summary>
+        /// The audio type of an SDP codec name and clock rate, for example "PCMU" at 8000 Hz.
+        /// </summary>
+        public static AudioType FromCodecName(this string codecName, int sampleRate)
+        {
+            return CodecPayloadTypeEx.FromCodecName(codecName, sampleRate).ToAudioType();
+        }
     }
 }

@@ -35,5 +35,17 @@ namespace Ozeki.Network
                 return null;
             }
         }
+
+        /// <summary>
+        /// The host without a port (port 0). With waitForResolving2sec a name lookup is given at
+        /// most 2 seconds, and null is returned when it takes longer.
+        /// </summary>
+        public static IPEndPoint CreateIPEndPoint(string host, bool waitForResolving2sec)
+        {
+            if (!waitForResolving2sec)
+                return CreateIPEndPoint(host);
+            var lookup = System.Threading.Tasks.Task.Run(() => CreateIPEndPoint(host));
+            return lookup.Wait(2000) ? lookup.Result : null;
+        }
     }
 }

@@ -68,36 +68,43 @@ namespace Ozeki.VoIP
                     return true;
 
                 // This side holds no password for a party it is a client of.
-                SendForbidden(req, null);
+                SendForbidden(req, authInfo, null);
                 return false;
             }
 
             authInfo.InstanceInfo = extension.InstanceInfo;
             if (!pbx.OnAuthenticationRequired(extension, authInfo))
+            {
+                LogManager.LogWithCode(_logger, 83006, authInfo.RequestMethod);
                 return true;
+            }
 
+            LogManager.LogWithCode(_logger, 83007, authInfo.ID, authInfo.CSeq, authInfo.RequestMethod, authInfo.CallID);
             Credentials credentials = GetCredentials(req);
             if (credentials == null)
             {
-                SendChallenge(req, false);
+                LogManager.LogWithCode(_logger, 83009, authInfo.ID);
+                SendChallenge(req, authInfo, false);
                 return false;
             }
 
             FillCredentials(authInfo, credentials, req);
             if (!IsNonceValid(req, authInfo.Nonce))
             {
-                SendChallenge(req, true);
+                LogManager.LogWithCode(_logger, 83016, authInfo.ID);
+                SendChallenge(req, authInfo, true);
                 return false;
             }
 
             AuthenticationResult result = pbx.OnAuthenticationRequest(extension, authInfo);
             if (result == null || !result.AuthenticationAccepted)
             {
-                LogManager.LogWithCode(_logger, 0, new object[] { string.Format("Authentication failed {0}", authInfo) });
-                SendForbidden(req, result);
+                LogManager.LogWithCode(_logger, 83020, authInfo.ID);
+                SendForbidden(req, authInfo, result);
                 return false;
             }
 
+            LogManager.LogWithCode(_logger, 83019, authInfo.ID);
             extension.AuthName = authInfo.AuthName;
             _authContainer.AddOrUpdate(extension.ClientID, extension);
             return true;
@@ -120,7 +127,14 @@ namespace Ozeki.VoIP
                 return false;
 
             DigestElement response = expected.GetResponseItem(DigElementType.DResponse);
-            return response != null && string.Equals(response.Value, requestAuthInfo.Response, StringComparison.OrdinalIgnoreCase);
+            if (response == null || !string.Equals(response.Value, requestAuthInfo.Response, StringComparison.OrdinalIgnoreCase))
+            {
+                LogManager.LogWithCode(_logger, 83027, requestAuthInfo.ID, requestAuthInfo.Response, response != null ? response.Value : null);
+                return false;
+            }
+
+            LogManager.LogWithCode(_logger, 83028, requestAuthInfo.ID);
+            return true;
         }
 
         private RequestAuthenticationInfo CreateAuthInfo(Request req)
@@ -197,9 +211,11 @@ namespace Ozeki.VoIP
             return unchecked(value.TTL - Environment.TickCount) > 0;
         }
 
-        private void SendChallenge(Request req, bool stale)
+        private void SendChallenge(Request req, RequestAuthenticationInfo authInfo, bool stale)
         {
             string nonce = Guid.NewGuid().ToString("N");
+            LogManager.LogWithCode(_logger, 83003, nonce);
+            LogManager.LogWithCode(_logger, 83021, authInfo.ID);
             _nonces[CreateNonceKey(req)] = new ClientNonceValue
             {
                 Nonce = nonce,
@@ -211,8 +227,9 @@ namespace Ozeki.VoIP
             _userAgent.TransmitMessage(response);
         }
 
-        private void SendForbidden(Request req, AuthenticationResult result)
+        private void SendForbidden(Request req, RequestAuthenticationInfo authInfo, AuthenticationResult result)
         {
+            LogManager.LogWithCode(_logger, 83023, authInfo.ID);
             string reasonPhrase = result != null && !string.IsNullOrEmpty(result.ReasonPhrase) ? result.ReasonPhrase : "Forbidden";
             string warning = result != null && !string.IsNullOrEmpty(result.WarningMessage) ? result.WarningMessage : _configurator.Authentication_UnauthWarningMessage;
 

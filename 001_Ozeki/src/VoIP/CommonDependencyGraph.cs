@@ -139,7 +139,7 @@ namespace Ozeki.VoIP
 
         private void RegisterMediaObjects(DependencyContainer container, string sessionName)
         {
-            container.AddDependency<ICodecFactoryManager>(() => new SelectableCodecManagerWrapper(), true);
+            container.AddDependency<ICodecFactoryManager>(() => new CodecFactoryManager(), true);
             container.AddDependency<ISRTPCryptoSuiteFactory>(() => new SRTPCryptoSuiteFactory(), true);
             container.AddDependency<ISDPCodecDescriptionFactory>(() => new CodecDescriptionFactory(container), true);
             container.AddDependency<IMediaDescriptionFactory>(() => new MediaDescriptionFactory(container, sessionName), true);

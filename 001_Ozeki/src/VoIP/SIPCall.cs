@@ -232,6 +232,25 @@ namespace Ozeki.VoIP
             return true;
         }
 
+        /// <summary>
+        /// Raised when an INVITE with Replaces names this call's dialog; the argument is the new
+        /// call that takes this call's place.
+        /// </summary>
+        internal event EventHandler<SIPCall> Replaced;
+
+        /// <summary>
+        /// The new call takes this call's place; with hangUp this call is then ended with BYE.
+        /// </summary>
+        public void Replace(SIPCall call, bool hangUp)
+        {
+            EventHandler<SIPCall> handler = Replaced;
+            if (handler != null)
+                handler(this, call);
+
+            if (hangUp)
+                Bye.SendBye();
+        }
+
         public override UserSIPInfo GetSIPInfo()
         {
             return new UserSIPInfo
