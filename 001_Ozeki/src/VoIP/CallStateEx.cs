@@ -35,14 +35,15 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Relies on enum order: every state declared from InCall through InactiveHeld counts as in
-        /// call, so reordering CallState changes this result.
+        /// Relies on enum order: every state declared from LocalHeld through InCall (the held
+        /// states, Transferring and InCall) counts as in call, so reordering CallState changes
+        /// this result.
         /// </summary>
         public static bool IsInCall(this CallState state)
         {
             return
-                state >= CallState.InCall &&
-                state <= CallState.InactiveHeld;
+                state >= CallState.LocalHeld &&
+                state <= CallState.InCall;
         }
 
         public static bool IsHeld(this CallState state)
@@ -53,12 +54,12 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Also order-based: any state declared after InactiveHeld counts as ended, plus Error
-        /// wherever it is declared.
+        /// Also order-based: any state declared after InCall counts as ended, plus Error wherever
+        /// it is declared.
         /// </summary>
         public static bool IsCallEnded(this CallState state)
         {
-            return state > CallState.InactiveHeld || state == CallState.Error;
+            return state > CallState.InCall || state == CallState.Error;
         }
 
         /// <summary>

@@ -37,6 +37,10 @@ namespace Ozeki.VoIP
 
             CallStateManager = new CallStateManager(Logger);
             CallStateManager.CallStateChanged += CallStateManager_CallStateChanged;
+            // An incoming call exists because its INVITE is on the way, so it starts in Setup
+            // (reported with the next state change).
+            if (isIncoming)
+                CallStateManager.SetState(CallState.Setup, 0, "Incoming call", false);
             RequestContainer = new CallRequestTaskContainer();
             CallRequestScheduler = new CallRequestScheduler(Logger.Name, RequestContainer);
             CSequencer = new CSequencer();

@@ -39,6 +39,8 @@ namespace Ozeki.VoIP
                 dialParams.SRTPMode = line.Config.SRTPMode;
 
             AbstractLocalCall localCall = _localCallFactory.CreateOutgoingCall(dialParams, line);
+            // The dialed number and the caller ID become addresses at the line's domain.
+            dialParams.DialInfo.SetDefaults(line.UAInstance.InstanceInfo.Identity);
 
             var basicInfo = new SIPCallBasicInfo
             {

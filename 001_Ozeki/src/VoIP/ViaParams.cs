@@ -43,10 +43,10 @@ namespace Ozeki.VoIP
         {
             if (ViaType == ViaParamsType.Extension)
                 return new ViaParams(Name, Value);
-            // The 7-character "z9hG4bK" prefix is stripped here, and the constructor does not add
-            // it back.
+            // The branch is copied with its "z9hG4bK" prefix, so a response built from the cloned
+            // Via keeps the request's transaction ID.
             if (ViaType == ViaParamsType.Branch)
-                return new ViaParams(ViaType, Value.Substring(7));
+                return new ViaParams(ViaType, Value);
 
             return new ViaParams(ViaType, Value);
         }
