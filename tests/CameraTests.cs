@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Android.App;
+using Android.Gms.Vision;
+using Android.Gms.Vision.Faces;
 using Android.Graphics;
 using Ozeki;
 using Ozeki.Droid;
@@ -71,46 +75,74 @@ namespace Tests
         }
 
         [Fact]
-        public void SnapshotIsSavedAsPng()
+        public void SnapshotIsSavedAsPngOfThePicture()
         {
             var camera = connectedCamera();
-            nextFrame(camera);
-            var mark = _phone.Type($"chat {camera.Name} snapshot");
-            var line = _phone.WaitFor($@"from {camera.Name} to admin: Snapshot saved: \S+\.png$", mark);
-            var snapshot = BitmapFactory.DecodeFile(line.Substring(line.IndexOf("Snapshot saved: ") + 16));
-            Assert.Equal((640, 480), (snapshot.Width, snapshot.Height));
+            var file = System.IO.Path.Combine(_phone.DataDir, "quadrants.png");
+            using (var stream = File.Create(file))
+                VideoFilterTests.Quadrants().Compress(Bitmap.CompressFormat.Png, 100, stream);
+            var mark = _phone.Type("camera " + file);
+            _phone.WaitFor("^camera: the cameras see ", mark);
+            try
+            {
+                // The frame on its way when the picture changed may be of the scene; the later ones are not.
+                for (int i = 0; i < 3; i++)
+                    nextFrame(camera);
+                mark = _phone.Type($"chat {camera.Name} snapshot");
+                var line = _phone.WaitFor($@"from {camera.Name} to admin: Snapshot saved: \S+\.png$", mark);
+                var snapshot = BitmapFactory.DecodeFile(line.Substring(line.IndexOf("Snapshot saved: ") + 16));
+                Assert.Equal((640, 480), (snapshot.Width, snapshot.Height));
+                VideoFilterTests.AssertQuadrants(snapshot, 0, 1, 2, 3);
+            }
+            finally
+            {
+                mark = _phone.Type("camera scene");
+                _phone.WaitFor("^camera: the cameras see the scene$", mark);
+            }
         }
 
         [Fact]
-        public void MjpegReceiverServesTheCameraPicture()
+        public void MjpegReceiverWritesEachPictureWithItsPartHeader()
         {
             var camera = connectedCamera();
             var receiver = OzMJPEGVideoReceiverFactory.Instance.CreateVideoReceiver();
+            var output = new MemoryStream();
+            receiver.WriteFrame(output);
             var connector = new MediaConnector();
             connector.Connect(camera.VideoChannel, receiver);
             nextFrame(camera);
             connector.Dispose();
-
-            var output = new MemoryStream();
             receiver.WriteFrame(output);
+
             var bytes = output.ToArray();
             var text = Encoding.ASCII.GetString(bytes);
             var header = "--frame\r\nContent-Type: image/jpeg\r\nContent-Length: ";
-            Assert.StartsWith(header, text);
-            int end = text.IndexOf("\r\n\r\n");
-            var picture = BitmapFactory.DecodeByteArray(bytes, end + 4, int.Parse(text.Substring(header.Length, end - header.Length)));
-            Assert.NotEqual(0, picture.GetPixel(0, 0));
+            var pictures = new List<Bitmap>();
+            for (int start = 0; start < bytes.Length; )
+            {
+                Assert.Equal(header, text.Substring(start, header.Length));
+                int end = text.IndexOf("\r\n\r\n", start);
+                int length = int.Parse(text.Substring(start + header.Length, end - start - header.Length));
+                pictures.Add(BitmapFactory.DecodeByteArray(bytes, end + 4, length));
+                start = end + 4 + length;
+            }
+            // The blank default picture before the first frame, then the camera's.
+            Assert.Equal(2, pictures.Count);
+            Assert.Equal(0, pictures[0].GetPixel(0, 0));
+            Assert.NotEqual(0, pictures[1].GetPixel(0, 0));
         }
 
         [Fact]
         public void FaceDetectorReportsTheFaceWithABeep()
         {
-            connectedCamera();
+            var found = (Face)new FaceDetector.Builder(Application.Context).Build()
+                .Detect(new Frame.Builder().SetBitmap(nextFrame(connectedCamera())).Build()).ValueAt(0);
             var face = OzConnectionManager.Instance.GetItems().OfType<OzVision_Android_Face>().First();
             var mark = _phone.Type($"connect {face.Name}");
             try
             {
-                _phone.WaitFor($@"from {face.Name} to : Camera1: Face detected\. Position: \d+,\d+, size: \d+x\d+$", mark);
+                // The largest face the detector finds on the camera's picture.
+                _phone.WaitFor($@"from {face.Name} to : Camera1: Face detected\. Position: {(int)found.Position.X},{(int)found.Position.Y}, size: {(int)found.Width}x{(int)found.Height}$", mark);
                 _phone.WaitFor("^Sound: beep.wav$", mark);
             }
             finally

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Provider;
@@ -143,6 +145,91 @@ namespace Tests
 
             var mark = _phone.Type("sensor relative_humidity 40");
             _phone.WaitFor("^sensor: the phone has no relative_humidity sensor$", mark);
+        }
+
+        [Fact]
+        public void StartListsTheDeviceConnections()
+        {
+            var mark = _phone.Type("list");
+            foreach (var line in new[] { @"Accelerometer1 \(Accelerometer\)", @"LightSensor1 \(Light Sensor\)", @"OrientationSensor1 \(Orientation sensor\)",
+                @"ChargerMonitor1 \(Charger Monitor\): CONNECTED", @"Flashlight1 \(Flashlight\)", @"NFCReader1 \(NFC reader\)", @"GPS1 \(GPS\)" })
+                _phone.WaitFor("^" + line, mark);
+        }
+
+        [Fact]
+        public void AxisReadingIsShownReadAndSentWhereTheConfigAsks()
+        {
+            var accelerometer = connected<OzC_AndroidSensor_Accelerometer>();
+            const string reading = "X=0.1m/s²;Y=9.8m/s²;Z=0.2m/s²;";
+            accelerometer.Config.RealTimeMeasurementData = true;
+            accelerometer.Config.AutoMessage = false;
+            var mark = _phone.Type("sensor accelerometer 0.1 9.8 0.2");
+            _phone.Type($"chat {accelerometer.Name} read");
+            // The first reading of the accelerometer after the mark is the answer to read, not a message of its own.
+            Assert.EndsWith("to admin: " + reading, _phone.WaitFor($"from {accelerometer.Name} to \\w*: X=", mark));
+
+            mark = _phone.Type($"show {accelerometer.Name}");
+            _phone.WaitFor("^  Measurement / Y: 9.8 m/s²$", mark);
+
+            accelerometer.Config.AutoMessage = true;
+            mark = _phone.Type("sensor accelerometer 0.1 9.8 0.2");
+            _phone.WaitFor($"Message from connection {accelerometer.Name}: from {accelerometer.Name} to : {reading}$", mark);
+        }
+
+        [Fact]
+        public void FlashlightTestFormSwitchesAndBlinks()
+        {
+            var flashlight = connected<OzC_Flashlight>();
+            _phone.Type($"chat {flashlight.Name} off");
+            var mark = _phone.Type($"form {flashlight.Name}");
+            _phone.WaitFor(@"\[1\] switch: off$", mark);
+            mark = _phone.Type("click 1");
+            _phone.WaitFor("^Torch: on$", mark);
+            mark = _phone.Type("click 1");
+            _phone.WaitFor("^Torch: off$", mark);
+
+            mark = _phone.Type("set 2 2");
+            _phone.WaitFor(@"\[2\] number: 2 \(1\.\.999\)$", mark);
+            mark = _phone.Type("click Flashing");
+            try
+            {
+                _phone.WaitFor("^Torch: on$", mark);
+                _phone.WaitFor("^Torch: off$", _phone.Mark, 4000);
+            }
+            finally
+            {
+                // Switching on and off ends the blinking.
+                _phone.Type("click 1");
+                _phone.Type("click 1");
+            }
+        }
+
+        [Fact]
+        public void BluetoothPanelSendsTextToThePairedDevice()
+        {
+            var panel = new OzGPC_Bluetooth_GUI();
+            var controls = all(panel).ToList();
+            var button = controls.OfType<OzGPC_Button>().Single(b => b.Label == "Connect");
+            var status = controls.OfType<OzGPC_Label>().Single(l => l.Text == "RemoteDevice is available");
+            var input = controls.OfType<OzGPC_TextArea>().Single(a => a.Name == "Input");
+            var send = controls.OfType<OzGPC_Submit>().Single();
+
+            button.JS.CallOnClick(button);
+            Assert.True(SpinWait.SpinUntil(() => button.Label == "Disconnect" && button.Enabled, 5000), status.Text);
+
+            controls.OfType<OzGPC_TextArea>().Single(a => a.Name == "Output").Value = "hello";
+            var mark = _phone.Mark;
+            send.JS.CallOnClick(send);
+            _phone.WaitFor("^Bluetooth Loopback: hello$", mark);
+            Assert.True(SpinWait.SpinUntil(() => input.Value == "hello\r\n", 5000), input.Value);
+
+            button.JS.CallOnClick(button);
+            Assert.Equal(("Connect", true), (button.Label, button.Enabled));
+        }
+
+        static IEnumerable<OzGPC> all(OzGPC gpc)
+        {
+            return gpc is OzGPC_List list ? list.Items.SelectMany(all).Prepend(gpc) : new[] { gpc };
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace Ozeki.Common
 {
     /// <summary>
-    /// The lowest levels an attached logger receives: SIPLogLevel for entries of the SIP loggers,
+    /// The most detailed levels an attached logger receives: SIPLogLevel for entries of the SIP loggers,
     /// LogLevel for all others. Both start at the level given.
     /// </summary>
     public class LogConfig
@@ -22,7 +22,7 @@ namespace Ozeki.Common
         internal bool Accepts(string logType, LogLevel level)
         {
             var limit = logType == "SIP" ? SIPLogLevel : LogLevel;
-            return level >= limit;
+            return level <= limit;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Ozeki.Common
         /// </summary>
         public static bool NetworkTraceLevelEnabled()
         {
-            return Logger.Configs.Any(config => config.LogLevel <= LogLevel.Trace);
+            return Logger.Configs.Any(config => config.LogLevel >= LogLevel.Trace);
         }
     }
 }

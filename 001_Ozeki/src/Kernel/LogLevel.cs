@@ -1,28 +1,29 @@
 namespace Ozeki
 {
     /// <summary>
-    /// How important a log entry is, from the most detailed to the most severe. The parts name some
-    /// levels in more than one way; those names stand for the same level.
+    /// How important a log entry is. Error to Debug carry the syslog severities (RFC 5424), so an
+    /// entry's level is its syslog severity; the more detailed levels follow Debug. The parts name
+    /// some levels in more than one way; those names stand for the same level.
     /// </summary>
     public enum LogLevel
     {
-        Trace,
-        Debug,
-        Verbose,
-        Detail,
-        Routine,
-        SIP,
-        Info,
-        Message,
-        Notice,
-        Warning,
-        Error,
+        Error = 3,
+        Warning = 4,
+        Notice = 5,
+        Info = 6,
+        Debug = 7,
+        Routine = 8,
+        Detail = 9,
+        Verbose = 10,
+        SIP = 11,
+        Trace = 12,
 
-        FULL = Trace,
-        VERBOSE = Verbose,
-        EXTENDED = Detail,
-        Information = Info,
+        ERROR = Error,
         Warn = Warning,
-        ERROR = Error
+        Information = Info,
+        Message = Info,
+        EXTENDED = Detail,
+        VERBOSE = Verbose,
+        FULL = Trace
     }
 }

@@ -160,9 +160,10 @@ namespace Ozeki.Network
         {
             State = ContextState.Succeeded;
 
-            if (Response.ContainsAttribute(AttributeType.MAPPED_ADDRESS))
+            // An Allocate response (RFC 5766 6.3) gives the relayed address in XOR-RELAYED-ADDRESS.
+            var attr = (MappedAddressAttribute)(Response.GetAttribute(AttributeType.MAPPED_ADDRESS) ?? Response.GetAttribute(AttributeType.XOR_RELAYED_ADDRESS));
+            if (attr != null)
             {
-                var attr = (MappedAddressAttribute)Response.GetAttribute(AttributeType.MAPPED_ADDRESS);
                 MappedAddress = new IPEndPoint(attr.Address, attr.Port);
             }
             OnFinished();

@@ -1,6 +1,7 @@
 namespace Ozeki.Network
 {
     using System;
+    using System.Linq;
     using Ozeki.Common;
 
     /// <summary>
@@ -60,6 +61,15 @@ namespace Ozeki.Network
                 Array.Copy(XOR(Address.GetAddressBytes(), magicCookieBytes), 0, bytes, 4, addressLength);
             }
             return bytes;
+        }
+
+        protected override void ParseValue(byte[] data, int offset)
+        {
+            base.ParseValue(data, offset);
+            // XOR undoes itself: encoding the parsed values gives the plain port and address.
+            byte[] plain = GetValueBytes();
+            Port = Bigendian.BigendianToUInt16(plain, 2);
+            Address = new System.Net.IPAddress(plain.Skip(4).ToArray());
         }
 
         internal override void UpdateValueLength()

@@ -674,7 +674,10 @@ namespace Ozeki.VoIP
             if (routeParams.IsIncomingCall)
             {
                 // Incoming calls get an error session so the usual created and closed events fire.
-                // The session sends the error response itself.
+                // The session sends the error response itself; a missing error is Not Found, as
+                // in SendErrorResponseToCaller.
+                if (routeParams.Error == null)
+                    routeParams.Error = new RoutingErrorResponse(ResponseCodes.NotFound);
                 CallSession session = CreateErrorSession(caller, routeParams);
                 if (session != null)
                 {

@@ -102,8 +102,12 @@ namespace Ozeki.VoIP
             return _lineFactory.CreatePhoneLine(config);
         }
 
+        /// <summary>
+        /// The line listens on its local address and port, where the peer's requests arrive.
+        /// </summary>
         public IPhoneLine CreateDirectIPPhoneLine(DirectIPPhoneLineConfig config)
         {
+            _sipTransportLayer.ListenPort(config.LocalAddress, config.LocalPort, config.TransportType);
             return _lineFactory.CreateDirectIPPhoneLine(config);
         }
 

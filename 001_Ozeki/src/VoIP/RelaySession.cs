@@ -180,9 +180,9 @@ namespace Ozeki.VoIP
             lock (Sync)
             {
                 LogManager.LogWithCode(Logger, 85067, "caller", e.SessionState);
-                // Relies on Start having set _relayState; a state change reported before then has
-                // no state object to handle it.
-                _relayState.Caller_SessionStateChanged(e);
+                // A state change reported before Start (an error session is never started) has no
+                // state object to handle it.
+                _relayState?.Caller_SessionStateChanged(e);
             }
         }
 
@@ -191,7 +191,7 @@ namespace Ozeki.VoIP
             lock (Sync)
             {
                 LogManager.LogWithCode(Logger, 85067, "callee", e.SessionState);
-                _relayState.Callee_SessionStateChanged(e);
+                _relayState?.Callee_SessionStateChanged(e);
             }
         }
 

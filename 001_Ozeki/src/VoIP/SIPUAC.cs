@@ -12,7 +12,7 @@ namespace Ozeki.VoIP
         private readonly TransportManager _transport;
         private readonly OptionsManager _options;
         private readonly InstantMessageManager _instantMessaging;
-        private readonly RegisterManager _register;
+        private readonly AbstractRegisterManager _register;
         private readonly KeepAliveManager _keepAlive;
 
         public SIPUAC(SIPUACInstanceInfo instanceInfo, SIPClientNetworkInfo networkInfo, PhoneLineConfiguration config, DependencyContainer container)
@@ -31,8 +31,9 @@ namespace Ozeki.VoIP
             _instantMessaging = new InstantMessageManager(baseArgs);
             OwnContainer.AddDependency<IInstantMessageReceiver>(() => _instantMessaging, true);
 
-            _register = new RegisterManager(baseArgs, config, _transport);
-            OwnContainer.AddDependency<IRegisterReceiver>(() => _register, true);
+            // A line that needs no registration (a direct IP line) only renews its transport.
+            _register = config.SIPAccount.RegistrationRequired ? (AbstractRegisterManager)new RegisterManager(baseArgs, config, _transport) : new NoRegisterManager(baseArgs, _transport);
+            OwnContainer.AddDependency<IRegisterReceiver>(() => (IRegisterReceiver)_register, true);
 
             _keepAlive = new KeepAliveManager(baseArgs, config, _register, _options);
             Subscribe = new SubscribeManager(baseArgs);

@@ -16,6 +16,7 @@ namespace Ozeki.VoIP
         private readonly IIDFactory _idFactory;
         private readonly ClientSessionContainer _clientSessions;
         private readonly SessionDependencies _sessionDependencies;
+        private readonly ISIPTransportLayer _sipTransportLayer;
 
         public SoftphoneCallFactory(DependencyContainer container)
         {
@@ -23,6 +24,7 @@ namespace Ozeki.VoIP
             _sipCallFactory = container.Resolve<ISIPCallFactory>();
             _idFactory = container.Resolve<IIDFactory>();
             _clientSessions = container.Resolve<ClientSessionContainer>();
+            _sipTransportLayer = container.Resolve<ISIPTransportLayer>();
             // A softphone relays no media: without a PBX call factory the sessions stay
             // point-to-point.
             _sessionDependencies = new SessionDependencies(null, new SessionContainer(), null);
@@ -49,10 +51,18 @@ namespace Ozeki.VoIP
                 IsIncoming = false,
                 Owner = line.UAInstance
             };
-            if (!string.IsNullOrEmpty(remoteAddress) && !basicInfo.UpdateInitialOutgoingTransportInfo(remoteAddress, remotePort))
-                return null;
+            DialInfo dialInfo = dialParams.DialInfo;
+            if (!string.IsNullOrEmpty(remoteAddress))
+            {
+                if (!basicInfo.UpdateInitialOutgoingTransportInfo(remoteAddress, remotePort))
+                    return null;
+                // The line's local socket is connected to the remote, as for a direct IP message.
+                _sipTransportLayer.CreateAndConnectTransport(basicInfo.TransportInfo);
+                // A direct IP call dials the number at the remote address.
+                dialInfo = new DialInfo(dialInfo.Dialed, dialInfo.CallerDisplay, dialInfo.CallerID, new SIPAddress(dialInfo.Dialed, dialInfo.Dialed, remoteAddress + ":" + remotePort), dialInfo.SIPCallerID);
+            }
 
-            SIPCall sipCall = _sipCallFactory.CreateOutgoingCall(line, basicInfo, dialParams.DialInfo);
+            SIPCall sipCall = _sipCallFactory.CreateOutgoingCall(line, basicInfo, dialInfo);
             sipCall.DialogIDChanged += (sender, e) => _clientSessions.TryAddSession(sipCall.DialogID, sipCall);
 
             CallSession session = CreateSession(localCall, sipCall);

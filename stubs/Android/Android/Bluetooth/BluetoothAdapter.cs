@@ -5,7 +5,8 @@ using System.Text.RegularExpressions;
 namespace Android.Bluetooth
 {
     /// <summary>
-    /// The radio is on and no device is paired with the phone.
+    /// The radio is on and one device is paired with the phone: a loopback peer that echoes what it
+    /// gets (see BluetoothSocket).
     /// </summary>
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
@@ -13,11 +14,13 @@ namespace Android.Bluetooth
         {
         }
 
+        internal const string LoopbackAddress = "00:11:22:33:44:55";
+
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
 
         public bool IsEnabled => true;
 
-        public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice>();
+        public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice> { new BluetoothDevice(LoopbackAddress) };
 
         /// <summary>
         /// "00:11:22:AA:BB:CC" form, upper-case hex only, as on Android.

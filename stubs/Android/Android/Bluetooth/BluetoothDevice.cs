@@ -10,11 +10,14 @@ namespace Android.Bluetooth
 
         public string Address { get; }
 
-        public string Name => null;
+        /// <summary>
+        /// "Loopback" for the paired peer; null for any other (unknown) device.
+        /// </summary>
+        public string Name => Address == BluetoothAdapter.LoopbackAddress ? "Loopback" : null;
 
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid)
         {
-            return new BluetoothSocket();
+            return new BluetoothSocket(this);
         }
     }
 }
