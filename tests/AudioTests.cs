@@ -177,6 +177,10 @@ namespace Tests
         }
     }
 
+    /// <summary>
+    /// Tests whose audio must keep real time (the device's microphone and speaker, calls and
+    /// conferences carrying tones) run alone, after the others.
+    /// </summary>
     [CollectionDefinition("Audio", DisableParallelization = true)]
     public class AudioCollection
     {

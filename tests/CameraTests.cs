@@ -98,6 +98,9 @@ namespace Tests
             {
                 mark = _phone.Type("camera scene");
                 _phone.WaitFor("^camera: the cameras see the scene$", mark);
+                // Frames of the quadrants may still be on their way; the tests after this one want the scene.
+                for (int i = 0; i < 3; i++)
+                    nextFrame(camera);
             }
         }
 

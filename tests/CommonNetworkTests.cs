@@ -230,6 +230,9 @@ namespace Tests
                 {
                     IPEndPoint from = null;
                     byte[] message = server.Receive(ref from);
+                    // A message the server cannot read (too short, or an attribute too short) is dropped.
+                    if (message.Length < 20 || Attributes(message).TryGetValue(0x0012, out var peer) && peer.Length < 8)
+                        continue;
                     int type = (message[0] << 8) | message[1];
                     var attributes = Attributes(message);
                     byte[] body;

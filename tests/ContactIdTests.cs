@@ -7,6 +7,7 @@ namespace Tests
     /// <summary>
     /// The Contact ID receiver of 001 VoIP decodes an alarm message sent as DTMF tones.
     /// </summary>
+    [Collection("Audio")]
     public class ContactIdTests
     {
         /// <summary>

@@ -153,7 +153,7 @@ namespace Tests
         public void G711CodecsOfTheCodecManagerRoundTrip()
         {
             var manager = new CodecFactoryManager();
-            Assert.Equal(new[] { "PCMU", "PCMA" }, manager.GetEnabledCodecs(MediaType.Audio).Select(c => c.Name));
+            Assert.Equal(new[] { "PCMU", "PCMA", "telephone-event" }, manager.GetEnabledCodecs(MediaType.Audio).Select(c => c.Name));
 
             short[] pcm = new FrequencyGenerator(440).Generate(20, 50);
             foreach (var type in new[] { CodecPayloadType.PCMU, CodecPayloadType.PCMA })
@@ -166,7 +166,7 @@ namespace Tests
             }
 
             manager.DisableCodec((int)CodecPayloadType.PCMU);
-            Assert.Equal(new[] { "PCMA" }, manager.GetEnabledCodecs(MediaType.Audio).Select(c => c.Name));
+            Assert.Equal(new[] { "PCMA", "telephone-event" }, manager.GetEnabledCodecs(MediaType.Audio).Select(c => c.Name));
         }
 
         [Fact]

@@ -111,7 +111,7 @@ namespace Tests
             var answer = negotiator.GenerateChannelAnswer(offer, mode, 5000, SRTPMode.None);
             Assert.Equal(CommunicationMode.ReceiveOnly, answer.CommunicationMode);
             Assert.Equal(5000, answer.Port);
-            Assert.Equal(new[] { "PCMA" }, answer.SupportedCodecs.Select(codec => codec.Name));
+            Assert.Equal(new[] { "PCMA", "telephone-event" }, answer.SupportedCodecs.Select(codec => codec.Name));
 
             var secure = negotiator.GenerateUnicastChannelOffer(MediaType.Audio, 5002, MediaProtocol.RTP_SAVP, CommunicationMode.SendReceive);
             Assert.Equal(0, negotiator.GenerateChannelAnswer(secure, CommunicationMode.SendReceive, 5000, SRTPMode.None).Port);

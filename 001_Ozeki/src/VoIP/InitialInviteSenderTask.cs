@@ -44,25 +44,31 @@ namespace Ozeki.VoIP
             if (Call.BasicInfo.Replaces != null)
                 headers.ExtensionHeaders.Replaces = new ReplacesInfo(Call.BasicInfo.Replaces);
 
-            // Create INVITE request
-            var request = InviteSenderUA.SendInvite(SIPCall, headers);
-
-            if (request == null)
+            Request request;
+            // Sent and registered under the call's lock: a challenge answered at once re-keys the
+            // task (OnOutgoingRequestAuthenticated, same lock) only after it is registered.
+            lock (Call.Sync)
             {
-                LogManager.LogWithCode(Logger, 70033, "Sending initial INVITE failed. No request created. CSeq:" + InviteArgs.CSeq.ToString());
+                // Create INVITE request
+                request = InviteSenderUA.SendInvite(SIPCall, headers);
 
-                OnFinished();
-                return false;
+                if (request == null)
+                {
+                    LogManager.LogWithCode(Logger, 70033, "Sending initial INVITE failed. No request created. CSeq:" + InviteArgs.CSeq.ToString());
+
+                    OnFinished();
+                    return false;
+                }
+
+                Invite = request;
+
+                // Now add the task to the request container
+                CallRequestTaskID requestId = new CallRequestTaskID("INVITE", request.CSeq.Value, request.CallID.Value, send: true);
+                SIPCall.SIPRequestContainer.Add(requestId, this);
+
+                // CANCEL needs this transaction ID; without it SendCancel refuses.
+                SIPCall.InitialInviteTransactionID = TransactionID.GetTransactionID(request);
             }
-
-            Invite = request;
-
-            // Now add the task to the request container
-            CallRequestTaskID requestId = new CallRequestTaskID("INVITE", request.CSeq.Value, request.CallID.Value, send: true);
-            SIPCall.SIPRequestContainer.Add(requestId, this);
-
-            // CANCEL needs this transaction ID; without it SendCancel refuses.
-            SIPCall.InitialInviteTransactionID = TransactionID.GetTransactionID(request);
 
             OfferAnswerState = new OutgoingInviteOfferAnswerState();
             OfferAnswerState.Invite(headers.MediaDescription, SIPCall.CallState);

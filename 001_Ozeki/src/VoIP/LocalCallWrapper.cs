@@ -91,7 +91,15 @@ namespace Ozeki.VoIP
         public override void Unhold() { InnerCall.Unhold(); }
         public override void HangUp() { InnerCall.HangUp(); }
         public override void BlindTransfer(string target) { InnerCall.BlindTransfer(target); }
-        public override void AttendedTransfer(ICall target) { InnerCall.AttendedTransfer(target); }
+        /// <summary>
+        /// A target that the softphone handed out (a ProtectedPhoneCall) is given as the call it
+        /// wraps, the call that its session knows.
+        /// </summary>
+        public override void AttendedTransfer(ICall target)
+        {
+            var handedOut = target as ProtectedPhoneCall;
+            InnerCall.AttendedTransfer(handedOut != null ? handedOut.InnerCall : target);
+        }
         public override void Replace(AbstractLocalCall call) { InnerCall.Replace(call); }
         public override bool StartDTMFSignal(DtmfNamedEvents signal) { return InnerCall.StartDTMFSignal(signal); }
         public override bool StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { return InnerCall.StartDTMFSignal(signal, mode); }

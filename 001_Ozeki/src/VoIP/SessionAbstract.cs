@@ -120,6 +120,10 @@ namespace Ozeki.VoIP
         {
             lock (Sync)
             {
+                // A REFER that replaces a dialog unknown here (a phone's attended transfer, whose
+                // target is a call of the transferor) names no call: the session's owner takes it.
+                if (target == null)
+                    return;
                 LogManager.LogWithCode(Logger, 85058, transferor.Owner.ExtensionID, transferee.Owner.ExtensionID, target.Owner.ExtensionID);
                 if (TransferIsInProgress(transferor, transferee))
                 {

@@ -116,8 +116,9 @@ namespace Ozeki.VoIP
 
             if (phoneLine.TransportInfo != null)
             {
-                // Closes every connection recorded for this line's local endpoint and protocol.
-                List<TransportInfo> transports = this.lineContainer.GetTransports(phoneLine.TransportInfo);
+                // Closes every connection recorded for this line's local endpoint and protocol. A
+                // copy is walked, as a packet still arriving may record another connection.
+                List<TransportInfo> transports = new List<TransportInfo>(this.lineContainer.GetTransports(phoneLine.TransportInfo));
 
                 foreach (var transport in transports)
                 {

@@ -10,6 +10,7 @@ namespace Ozeki.VoIP
         private readonly object _sync = new object();
         private bool _accepted;
         private bool _rejected;
+        private readonly IUpperSession _session;
 
         public ISessionCall Transferor { get; private set; }
         public ISessionCall Transferee { get; private set; }
@@ -23,6 +24,7 @@ namespace Ozeki.VoIP
         {
             Transferor = transferor;
             Transferee = transferee;
+            _session = session;
         }
 
         /// <summary>
@@ -62,7 +64,8 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// Reports the state to the transferor as a NOTIFY (when notifyTransferor is set), then to
-        /// OnNotify.
+        /// OnNotify. A completed or failed transfer ends the transfer in the session: it becomes
+        /// TransferCompleted (the session then hangs up the transferor) or TransferFailed.
         /// </summary>
         public void NotifyTransferState(TransferState transferState, bool notifyTransferor)
         {
@@ -70,6 +73,11 @@ namespace Ozeki.VoIP
                 Transferor.Transfer.NotifyTransferStateChanged(new TransferStateChangedEventArgs(GetStatusCode(transferState), null, transferState));
 
             OnNotify(transferState);
+
+            if (transferState == TransferState.Completed)
+                _session.SetSessionState(SessionState.TransferCompleted);
+            else if (transferState.IsTransferFailed())
+                _session.SetSessionState(SessionState.TransferFailed);
         }
 
         protected virtual void OnNotify(TransferState transferState)
