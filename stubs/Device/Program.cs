@@ -69,7 +69,13 @@ namespace Device
             if (launcher == null)
                 Console.WriteLine("No launcher activity found");
             else
+            {
                 DeviceHost.Launch(launcher);
+                // Commands typed ahead (a script on standard input) wait until the app's kernel
+                // has started, as a user waits for the app; at most a minute.
+                for (int i = 0; i < 600 && Ozeki.BootLoader.BootState != Ozeki.BootLoader.BootLoaderState.Started; i++)
+                    System.Threading.Thread.Sleep(100);
+            }
 
             string line;
             while ((line = input.ReadLine()) != null)
