@@ -137,8 +137,9 @@ namespace Ozeki.Droid
 			{
 				SetGPSConfig();
 			}
-			// Each call adds another subscription, so a second Init on the same instance forwards
-			// every fix twice.
+			// A loaded connection runs Init twice (OnDeserializedByOzF2 and the init step), so the
+			// handler is taken off first: each fix is forwarded once.
+			OzAndroidGPS.Instance.OnGPSDataReceived -= Instance_OnGPSDataReceived;
 			OzAndroidGPS.Instance.OnGPSDataReceived += Instance_OnGPSDataReceived;
 		}
 

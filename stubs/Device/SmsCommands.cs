@@ -1,6 +1,8 @@
 // Stand-in for the phone (not an Android API): the SMS device command (an SMS arrives on a SIM) and
-// the commands of the GUI front end that list, show and send through the kernel's connections.
+// the commands of the GUI front end that list, show, configure and send through the kernel's connections.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Android.Runtime;
@@ -11,7 +13,7 @@ namespace Device
     public static class SmsCommands
     {
         /// <summary>
-        /// Runs sms, list, show, send, and connect/disconnect (the GUI's connect button); false for any other command. The words may start with the
+        /// Runs sms, list, show, config, send, and connect/disconnect (the GUI's connect button); false for any other command. The words may start with the
         /// command itself.
         /// </summary>
         public static bool Handle(string command, string[] words)
@@ -47,6 +49,15 @@ namespace Device
                         return true;
                     }
                     show(args[0]);
+                    return true;
+
+                case "config":
+                    if (args.Length != 1 && args.Length < 3)
+                    {
+                        Console.WriteLine("usage: config <connection> [<field> <value>]");
+                        return true;
+                    }
+                    config(args[0], args.Length > 1 ? args[1] : null, string.Join(" ", args.Skip(2)));
                     return true;
 
                 case "send":
@@ -116,6 +127,82 @@ namespace Device
                 }
                 Console.WriteLine($"  {details.Section} / {details.Label ?? details.Name ?? property.Name}: {value}");
             }
+        }
+
+        /// <summary>
+        /// The connection's settings form as the GUI draws it: the [OzA_Form] fields of the connection
+        /// and of its config, and those of their sub-forms, each with its label and value. With a
+        /// field and a value, sets the field and hands the changed settings to the kernel.
+        /// </summary>
+        static void config(string name, string field, string value)
+        {
+            var connection = find(name);
+            if (connection == null)
+                return;
+            var visited = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            var fields = formFields(connection, visited).Concat(formFields(connection.Config, visited)).ToList();
+            if (field == null)
+            {
+                Console.WriteLine(connection.Name + " settings:");
+                foreach (var (owner, property, form) in fields)
+                    Console.WriteLine($"  {property.Name} ({label(form, property)}): {Convert.ToString(property.GetValue(owner), CultureInfo.InvariantCulture)}");
+                return;
+            }
+
+            var (target, setting, attribute) = fields.FirstOrDefault(f => string.Equals(f.Property.Name, field, StringComparison.OrdinalIgnoreCase));
+            if (setting == null || setting.SetMethod?.IsPublic != true || attribute.Type == typeof(OzGPC_Label))
+            {
+                Console.WriteLine($"config: {connection.Name} has no field {field} to set");
+                return;
+            }
+            object parsed;
+            try
+            {
+                var type = setting.PropertyType;
+                parsed = type.IsEnum ? Enum.Parse(type, value, true)
+                    : type == typeof(TimeSpan) ? TimeSpan.Parse(value, CultureInfo.InvariantCulture)
+                    : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
+            {
+                Console.WriteLine($"config: {setting.Name} takes a {setting.PropertyType.Name} value, not {value}");
+                return;
+            }
+            var old = setting.GetValue(target);
+            setting.SetValue(target, parsed);
+            if (OzConnectionManager.Instance.Update(connection))
+                Console.WriteLine($"config: {connection.Name} {setting.Name}: {Convert.ToString(setting.GetValue(target), CultureInfo.InvariantCulture)}");
+            else
+                setting.SetValue(target, old);
+        }
+
+        /// <summary>
+        /// The object's [OzA_Form] properties; a property whose value has such properties itself is
+        /// a sub-form, whose fields are given in its place.
+        /// </summary>
+        static IEnumerable<(object Owner, PropertyInfo Property, OzA_FormAttribute Form)> formFields(object owner, HashSet<object> visited)
+        {
+            if (owner == null || !visited.Add(owner))
+                yield break;
+            foreach (var property in owner.GetType().GetProperties())
+            {
+                var form = property.GetCustomAttributes<OzA_FormAttribute>().FirstOrDefault();
+                if (form == null)
+                    continue;
+                var value = property.GetValue(owner);
+                if (value != null && value.GetType().GetProperties().Any(p => p.IsDefined(typeof(OzA_FormAttribute))))
+                {
+                    foreach (var subField in formFields(value, visited))
+                        yield return subField;
+                }
+                else
+                    yield return (owner, property, form);
+            }
+        }
+
+        static string label(OzA_FormAttribute form, PropertyInfo property)
+        {
+            return new[] { form.Label, form.After }.FirstOrDefault(text => !string.IsNullOrEmpty(text)) ?? property.Name;
         }
 
         /// <summary>

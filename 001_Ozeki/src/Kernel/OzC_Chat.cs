@@ -55,6 +55,11 @@ namespace Ozeki
         {
         }
 
+        internal void CallConfigUpdated()
+        {
+            ConfigUpdated(Config);
+        }
+
         [OnDeserialized]
         void onDeserialized(StreamingContext context)
         {

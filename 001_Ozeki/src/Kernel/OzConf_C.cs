@@ -9,6 +9,7 @@ namespace Ozeki
     public class OzConf_C
     {
         [DataMember]
+        [OzA_Form("ConnectOnStartup", typeof(OzGPC_CheckBox), Label = "Connect on startup")]
         public virtual bool ConnectOnStartup { get; set; }
     }
 }

@@ -84,6 +84,49 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Adds an item loaded from the saved settings.
+        /// </summary>
+        protected bool AddLoaded(T item)
+        {
+            return add(item, OzCreateAction.Loaded);
+        }
+
+        /// <summary>
+        /// Takes the changed settings of an item; false, with the constraint's text logged, when a
+        /// constraint refuses them.
+        /// </summary>
+        public bool Update(T item)
+        {
+            lock (_items)
+            {
+                foreach (var constraint in _constraints)
+                {
+                    if (!constraint.Update(item))
+                    {
+                        OzLogger.Log(LogSource, LogLevel.Warning, "Cannot update " + item + ": " + constraint);
+                        return false;
+                    }
+                }
+            }
+            Updated(item);
+            return true;
+        }
+
+        /// <summary>
+        /// Called when an item was taken, made new or loaded.
+        /// </summary>
+        protected virtual void Added(T item, OzCreateAction createAction)
+        {
+        }
+
+        /// <summary>
+        /// Called when an item's changed settings were taken.
+        /// </summary>
+        protected virtual void Updated(T item)
+        {
+        }
+
+        /// <summary>
         /// The list of the items for the GUI.
         /// </summary>
         public OzGPC Admin()
@@ -94,14 +137,15 @@ namespace Ozeki
         /// <summary>
         /// An item without a name is named after its type; once taken, it sets itself up.
         /// </summary>
-        bool add(T item)
+        bool add(T item, OzCreateAction createAction = OzCreateAction.Created)
         {
             var named = item as OzManagedItemWithName;
             if (named != null && string.IsNullOrEmpty(named.Name))
                 named.Name = item.CreateName(item.GetType());
             if (!addChecked(item))
                 return false;
-            item.InitLoadedOrCreated(OzCreateAction.Created);
+            item.InitLoadedOrCreated(createAction);
+            Added(item, createAction);
             return true;
         }
 

@@ -44,6 +44,7 @@ namespace Ozeki
             foreach (var loader in loaders)
                 loader.CreateApps(context);
 
+            OzConnectionManager.Instance.Load();
             OzFeatureManager.Instance.StartAll();
 
             // The connections whose settings say so connect once every feature has started.

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Ozeki
 {
@@ -6,6 +7,7 @@ namespace Ozeki
     /// One level of a protocol stack. It sends the data handed down to it (PerformSendData) and
     /// passes what it receives, and the outcome of its submits, up to the stack.
     /// </summary>
+    [DataContract(Namespace = "Ozeki", Name = "OzP")]
     public abstract class OzP : IDisposable
     {
         readonly object _sync = new object();

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 
@@ -7,10 +11,15 @@ namespace Ozeki
 {
     /// <summary>
     /// JSON serialization of data contracts. A saved file names the object's type on its first
-    /// line, so Load gives back an object of the type that was saved.
+    /// line, so Load gives back an object of the type that was saved. A member may hold any data
+    /// contract class of the program (a connection's settings are of the connection's own type).
     /// </summary>
     public static class OzSerialize
     {
+        static readonly Lazy<Type[]> KnownTypes = new Lazy<Type[]>(() => typeof(OzSerialize).Assembly.GetTypes()
+            .Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.IsDefined(typeof(DataContractAttribute), false))
+            .ToArray());
+
         public static string Serialize(object obj)
         {
             return Serialize(obj, obj.GetType());
@@ -20,7 +29,7 @@ namespace Ozeki
         {
             using (var stream = new MemoryStream())
             {
-                new DataContractJsonSerializer(type).WriteObject(stream, obj);
+                new DataContractJsonSerializer(type, KnownTypes.Value).WriteObject(stream, obj);
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
@@ -33,7 +42,7 @@ namespace Ozeki
         static object Deserialize(string json, Type type)
         {
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
-                return new DataContractJsonSerializer(type).ReadObject(stream);
+                return new DataContractJsonSerializer(type, KnownTypes.Value).ReadObject(stream);
         }
 
         public static void Save(object obj, string path)
