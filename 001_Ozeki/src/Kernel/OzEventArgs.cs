@@ -7,7 +7,7 @@ namespace Ozeki
     /// </summary>
     public class OzEventArgs<T> : EventArgs
     {
-        public T Item { get; }
+        public T Item { get; set; }
 
         public OzEventArgs(T item)
         {
