@@ -15,7 +15,7 @@ namespace Ozeki.Droid
     [OzA_NiceTypeName("Flashlight")]
     [OzA_Icon("Flashlight_TypeIcon.svg", Mini16x16 = "Flashlight.svg")]
     [OzA_FormHeader(DescriptionLabel = "Use your Android flashlight.")]
-    [OzA_Description("Use your Android flashlight.", Description100 = "Use your Android flashlight.")]
+    [OzA_Description("Use your Android flashlight.", Description100 = "Android charging listener forwards charging state and battery level data to OZEKI.")]
     public class OzC_Flashlight : OzC_Chat,IOzTestFormProvider
     {
 
