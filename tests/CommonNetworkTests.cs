@@ -100,21 +100,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits for the first packet the transport receives.
-        /// </summary>
-        static Func<string> Receiver(ITransport transport)
-        {
-            string text = null;
-            var received = new ManualResetEventSlim();
-            transport.PacketReceived += (s, e) =>
-            {
-                text = Encoding.UTF8.GetString(e.Item.Item2);
-                received.Set();
-            };
-            return () => received.Wait(5000) ? text : null;
-        }
-
-        /// <summary>
         /// The client trusts the server through a test CA in the user's root store, taken out again
         /// at the end.
         /// </summary>
@@ -145,12 +130,12 @@ namespace Tests
                     Assert.True(factory.ListenPort(28150, (s, e) =>
                     {
                         accepted = e.Item;
-                        atServer = Receiver(accepted);
+                        atServer = TransportTests.Receiver(accepted);
                         accept.Set();
                     }));
 
                     ITransport client = factory.CreateTransport(false);
-                    var atClient = Receiver(client);
+                    var atClient = TransportTests.Receiver(client);
                     Assert.True(client.Connect("127.0.0.1", 28150));
                     Assert.True(accept.Wait(5000));
 

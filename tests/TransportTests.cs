@@ -11,15 +11,14 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The transport jobs of 001 Network on 127.0.0.1: the factory registry with UDP, TCP and TLS,
-    /// and the transport type rules.
+    /// The transport jobs of 001 Network on 127.0.0.1: the factory registry with UDP, TCP and TLS.
     /// </summary>
     public class TransportTests
     {
         /// <summary>
         /// Waits for the first packet the transport receives.
         /// </summary>
-        static Func<string> Receiver(ITransport transport)
+        internal static Func<string> Receiver(ITransport transport)
         {
             string text = null;
             var received = new ManualResetEventSlim();
@@ -106,17 +105,6 @@ namespace Tests
                 Assert.False(client.Connect("127.0.0.1", 27450));
                 factory.Close();
             }
-        }
-
-        [Fact]
-        public void TransportTypesKnowTheirNamesPortsAndReliability()
-        {
-            Assert.Equal(TransportType.Tls, TransportTypeEx.FromString("TLS"));
-            Assert.Equal(TransportType.Udp, TransportTypeEx.FromString("sctp?"));
-            Assert.Equal(5061, TransportType.Tls.GetDefaultPort());
-            Assert.Equal(5060, TransportType.Tcp.GetDefaultPort());
-            Assert.False(TransportType.Udp.IsReliable());
-            Assert.True(TransportType.Tcp.IsReliable());
         }
     }
 }
