@@ -54,6 +54,31 @@ namespace Tests
         }
 
         [Fact]
+        public void SubscribersTabSubscribesAndUnsubscribesAnAddress()
+        {
+            var light = connected<OzC_AndroidSensor_Light>();
+            light.Config.RealTimeMeasurementData = true;
+            var charger = OzConnectionManager.Instance.GetItems().OfType<OzCCharger>().First();
+            _phone.Type("battery 80 none");
+            foreach (var name in new[] { charger.Name, light.Name })
+            {
+                _phone.Type($"form {name} Subscribers");
+                _phone.Type("set Address +3630111222");
+                _phone.WaitFor(@"^- \+3630111222$", _phone.Type("click Subscribe"));
+            }
+            var mark = _phone.Type("sensor light 80");
+            _phone.WaitFor($@"from {light.Name} to \+3630111222: 80 lx$", mark);
+            mark = _phone.Type("battery 80 usb");
+            _phone.WaitFor($@"from {charger.Name} to \+3630111222: on$", mark);
+
+            _phone.Type("click Unsubscribe");
+            mark = _phone.Type("sensor light 81");
+            // The charger's subscriber still gets "off", after whatever the reading sent.
+            _phone.Type("battery 80 none");
+            Assert.EndsWith("off", _phone.WaitFor(@"to \+3630111222: (81 lx|off)$", mark));
+        }
+
+        [Fact]
         public void ChargerAnswersTheBatteryLevel()
         {
             var charger = OzConnectionManager.Instance.GetItems().OfType<OzCCharger>().First();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Android.Locations;
@@ -383,6 +384,16 @@ namespace Ozeki.Droid
 
             // Adds the subscribers power that charger ON/OFF notifications are sent through.
             CreatePower(typeof(OzPowerSubscribers));
+        }
+
+        /// <summary>
+        /// The Subscribers tab, where the addresses that get the ON/OFF notifications are managed.
+        /// </summary>
+        public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+        {
+            var tabs = base.GetTabs(r);
+            tabs.Add(new OzProvidedTabPage("Subscribers", PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.Admin(), "events.svg"));
+            return tabs;
         }
     }
 

@@ -214,23 +214,25 @@ namespace Device
         }
 
         /// <summary>
-        /// form &lt;connection&gt;: prints the connection's test form; its controls are numbered for
-        /// click and set.
+        /// form &lt;connection&gt; [&lt;tab&gt;]: prints the connection's test form, or the named tab
+        /// of its page; its controls are numbered for click and set.
         /// </summary>
         static void form(string[] args)
         {
-            if (args.Length != 1)
+            if (args.Length < 1)
             {
-                Console.WriteLine("usage: form <connection>");
+                Console.WriteLine("usage: form <connection> [<tab>]");
                 return;
             }
             var connection = find(args[0]);
             if (connection == null)
                 return;
-            var gpc = (connection as IOzTestFormProvider)?.GetTestGPC();
+            var tab = string.Join(" ", args.Skip(1));
+            var gpc = tab == "" ? (connection as IOzTestFormProvider)?.GetTestGPC()
+                : (connection as OzC_Chat)?.GetTabs(new OzHttpRequestParams()).FirstOrDefault(t => string.Equals(t.Title, tab, StringComparison.OrdinalIgnoreCase))?.Content;
             if (gpc == null)
             {
-                Console.WriteLine(connection.Name + " has no test form");
+                Console.WriteLine(connection.Name + (tab == "" ? " has no test form" : " has no tab " + tab));
                 return;
             }
             _form = gpc;
@@ -307,7 +309,7 @@ namespace Device
         {
             if (_form == null)
             {
-                Console.WriteLine("No form printed yet (form <connection>)");
+                Console.WriteLine("No form printed yet (form <connection> [<tab>])");
                 return null;
             }
             if (string.IsNullOrEmpty(name))

@@ -26,15 +26,34 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The list of the subscribers.
+        /// The page that manages the subscribers: their list, a field for an address and the
+        /// Subscribe / Unsubscribe buttons that add it to the list and remove it.
         /// </summary>
         public OzGPC Admin()
         {
-            return new OzGPC_ItemTable(() =>
+            OzGPC_List page = new OzGPC_List();
+            OzGPC_TextArea address = new OzGPC_TextArea("Address", "", "", 1, 40);
+            OzGPC_Button subscribe = new OzGPC_Button("Subscribe");
+            subscribe.JS.OnClick += (sender, e) =>
+            {
+                lock (_subscribers)
+                    if (address.Value != "" && !_subscribers.Contains(address.Value))
+                        _subscribers.Add(address.Value);
+            };
+            OzGPC_Button unsubscribe = new OzGPC_Button("Unsubscribe");
+            unsubscribe.JS.OnClick += (sender, e) =>
+            {
+                lock (_subscribers)
+                    _subscribers.Remove(address.Value);
+            };
+            OzGPC_List buttons = new OzGPC_List { Orientation = OzListItemType.Horizontal };
+            buttons.AddItems(subscribe, unsubscribe);
+            page.AddItems(new OzGPC_ItemTable(() =>
             {
                 lock (_subscribers)
                     return _subscribers.ToArray();
-            });
+            }), address, buttons);
+            return page;
         }
     }
 }
