@@ -57,7 +57,7 @@ namespace Tests
         public void SubscribersTabSubscribesAndUnsubscribesAnAddress()
         {
             var light = connected<OzC_AndroidSensor_Light>();
-            light.Config.RealTimeMeasurementData = true;
+            _phone.Type($"config {light.Name} RealTimeMeasurementData true");
             var charger = OzConnectionManager.Instance.GetItems().OfType<OzCCharger>().First();
             _phone.Type("battery 80 none");
             foreach (var name in new[] { charger.Name, light.Name })
