@@ -182,6 +182,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SecondCallToAnExtensionIsRouted()
+        {
+            using (var phones = new Phones(22500, 2))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var (call, callee) = phones.Call(phones.Lines[0], "1001");
+                    call.HangUp();
+                    WaitFor(callee, CallState.Completed);
+                }
+            }
+        }
+
+        [Fact]
         public void CallToAnUnknownNumberIsRefused()
         {
             var pbx = StartPbx(22600);

@@ -82,6 +82,7 @@ namespace Ozeki.VoIP
 
             extension.InstanceInfo.RegInfo.UpdateExpires(expires);
             RegisterExtension(extension, true);
+            _container.Resolve<IServerTransportRemover>().AddRegisterTransportInfo(extension.InstanceInfo.UniqueID, extension.InstanceInfo.Transport);
             SendOK(req, expires);
         }
 
@@ -120,6 +121,7 @@ namespace Ozeki.VoIP
                 _authContainer.TryRemove(extension.ClientID);
                 _uaContainer.RemoveUAS(extension.ClientID);
                 _uaContainer.RemoveUAS(new SIPClientID(extension.InstanceInfo.Transport, extension.InstanceInfo.Identity));
+                _container.Resolve<IServerTransportRemover>().RemoveRegisterTransportInfo(extension.InstanceInfo.UniqueID);
                 extension.InstanceInfo.RegInfo.UpdateRegState(RegState.NotRegistered);
             }
 
