@@ -108,6 +108,17 @@ namespace Tests
         }
 
         [Fact]
+        public void RingingTellsTheSourceOfAnRportRequest()
+        {
+            var container = new SoftphoneDependencyGraph().CreateDependencyContainer(31100, 31199, "test", "test", AuthenticationScheme.DigestMD5);
+            var invite = (Request)new SIP3261ParserEx().Parse(Invite);
+            invite.TransportInfo = new TransportInfo(new IPEndPoint(IPAddress.Loopback, 5060), TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5070));
+            Response ringing = container.Resolve<MessageFactory>().GenerateResponse(invite, 180);
+            Assert.Contains(";rport=5070;received=127.0.0.1", ringing.SIPStringPart());
+            Assert.Equal(5070, ringing.GetReceived().Item2);
+        }
+
+        [Fact]
         public void TamperCheckGivesInertTransports()
         {
             var container = new SoftphoneDependencyGraph().CreateDependencyContainer(31100, 31199, "test", "test", AuthenticationScheme.DigestMD5);

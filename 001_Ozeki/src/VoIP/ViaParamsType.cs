@@ -1,7 +1,8 @@
 namespace Ozeki.VoIP
 {
     /// <summary>
-    /// Kind of a Via header parameter.
+    /// Kind of a Via header parameter; Default, Extension and ViaExtension name the one kind of
+    /// parameter without a fixed name (rport, for example).
     /// </summary>
     public enum ViaParamsType
     {
@@ -10,7 +11,7 @@ namespace Ozeki.VoIP
         Received,
         MAddr,
         Ttl,
-        Extension,
-        ViaExtension
+        Extension = Default,
+        ViaExtension = Default
     }
 }
