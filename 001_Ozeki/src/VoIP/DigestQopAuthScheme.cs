@@ -30,25 +30,9 @@ namespace Ozeki.VoIP
             string realm = null;
             string opaque = null;
 
-            if (!challange.AuthScheme.Equals("Digest"))
+            if (!DigestWithoutQopScheme.ReadChallenge(challange, out nonce, out realm, out opaque))
             {
                 return null;
-            }
-
-            foreach (var digestElement in challange.AuthParam)
-            {
-                switch (digestElement.Type)
-                {
-                    case DigElementType.Nonce:
-                        nonce = digestElement.Value;
-                        break;
-                    case DigElementType.Realm:
-                        realm = digestElement.Value;
-                        break;
-                    case DigElementType.Opaque:
-                        opaque = digestElement.Value;
-                        break;
-                }
             }
 
             // Without a given client nonce a fresh one is made; each credential is the first use

@@ -23,28 +23,9 @@ namespace Ozeki.VoIP
 
             // Only the exact, case-sensitive scheme name "Digest" is answered; any other scheme
             // gives null.
-            if (!challange.AuthScheme.Equals("Digest"))
+            if (!ReadChallenge(challange, out nonce, out realm, out opaque))
             {
                 return null;
-            }
-
-            // Later elements of the same type overwrite earlier ones; elements of other types are
-            // ignored.
-            foreach (var digestElement in challange.AuthParam)
-            {
-                switch (digestElement.Type)
-                {
-                    case DigElementType.Nonce:
-                        nonce = digestElement.Value;
-                        break;
-                    case DigElementType.Realm:
-                        realm = digestElement.Value;
-                        break;
-                    case DigElementType.Opaque:
-                        opaque = digestElement.Value;
-                        break;
-                }
-
             }
 
             // Returns null only when every input named here is null and opaque is present; in
@@ -97,6 +78,42 @@ namespace Ozeki.VoIP
 
         }
 
+
+        /// <summary>
+        /// Reads the nonce, realm and opaque of a "Digest" challenge (null when missing); false
+        /// for any other scheme.
+        /// </summary>
+        internal static bool ReadChallenge(Challenge challange, out string nonce, out string realm, out string opaque)
+        {
+            nonce = null;
+            realm = null;
+            opaque = null;
+
+            if (!challange.AuthScheme.Equals("Digest"))
+            {
+                return false;
+            }
+
+            // Later elements of the same type overwrite earlier ones; elements of other types are
+            // ignored.
+            foreach (var digestElement in challange.AuthParam)
+            {
+                switch (digestElement.Type)
+                {
+                    case DigElementType.Nonce:
+                        nonce = digestElement.Value;
+                        break;
+                    case DigElementType.Realm:
+                        realm = digestElement.Value;
+                        break;
+                    case DigElementType.Opaque:
+                        opaque = digestElement.Value;
+                        break;
+                }
+
+            }
+            return true;
+        }
 
         /// <summary>
         /// Adds the algorithm name to every challenge this scheme creates.
