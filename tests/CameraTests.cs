@@ -171,6 +171,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TextDetectorReportsEachNewTextAndHoldsTheLastOne()
+        {
+            Bitmap picture(params string[] lines)
+            {
+                var bitmap = Bitmap.CreateBitmap(320, 240, Bitmap.Config.Argb8888);
+                var canvas = new Canvas(bitmap);
+                canvas.DrawRect(new Rect(0, 0, 320, 240), new Paint { Color = Color.White });
+                for (int i = 0; i < lines.Length; i++)
+                    canvas.DrawText(lines[i], 20, 80 + 100 * i, new Paint { TextSize = 40 });
+                return bitmap;
+            }
+            var reported = new List<string>();
+            var detector = new OzAndroidTextDetector(60);
+            detector.OnDetectionOccured += (sender, e) => reported.Add(e.TextArgs.DetectedText.Text);
+            detector.TextDetector.Process(picture("STOP", "EXIT 12"));
+            // The last text again, within the delay.
+            detector.TextDetector.Process(picture("EXIT 12"));
+            Assert.Equal(new[] { "STOP", "EXIT 12" }, reported);
+        }
+
+        [Fact]
         public void SoundPlayerPlaysTheBeep()
         {
             var mark = _phone.Mark;

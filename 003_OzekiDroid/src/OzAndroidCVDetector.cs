@@ -5,12 +5,14 @@ namespace Ozeki.Droid
 {
     /// <summary>
     /// Runs a detector (made by ConstructDetector) on the frames that its ProcesserHandler gets, and
-    /// raises OnDetectionOccured for the detections it lets through: at most one per Delay seconds.
+    /// raises OnDetectionOccured for the detections it lets through: a detection equal to the last one
+    /// raised (any face, as faces have no equality of their own) at most once per Delay seconds.
     /// </summary>
     public abstract class OzAndroidCVDetector<T> : IDisposable where T : OzAndroidCVDetectionArgs
     {
         private readonly object _sync = new object();
         private DateTime _lastRaised = DateTime.MinValue;
+        private object _last;
 
         protected OzAndroidCVDetector(int delay)
         {
@@ -34,15 +36,16 @@ namespace Ozeki.Droid
         protected abstract IImageProcesserWrapper ConstructDetector();
 
         /// <summary>
-        /// True (and the time is taken) when something was detected and Delay seconds have passed since
-        /// the last detection raised.
+        /// True (and the detection and the time are taken) when something was detected that differs
+        /// from the last detection raised, or Delay seconds have passed since then.
         /// </summary>
         protected bool CanRaiseEvent(object detected)
         {
             lock (_sync)
             {
-                if (detected == null || DateTime.UtcNow - _lastRaised < TimeSpan.FromSeconds(Delay))
+                if (detected == null || (detected.Equals(_last) || detected is OzFace_Android) && DateTime.UtcNow - _lastRaised < TimeSpan.FromSeconds(Delay))
                     return false;
+                _last = detected;
                 _lastRaised = DateTime.UtcNow;
                 return true;
             }
