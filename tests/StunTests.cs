@@ -75,10 +75,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers classic binding requests with the sender's MAPPED-ADDRESS, but, having only
-        /// 127.0.0.1, none that ask for another address or port.
+        /// Answers classic binding requests with the sender's MAPPED-ADDRESS (its address, or the
+        /// mapped one that a NAT in between would give it) and the CHANGED-ADDRESS if one is given,
+        /// but, having only 127.0.0.1, none that ask for another address or port.
         /// </summary>
-        static void Respond(UdpClient server)
+        static void Respond(UdpClient server, IPAddress mapped = null, IPEndPoint changed = null)
         {
             try
             {
@@ -92,17 +93,14 @@ namespace Tests
                     var change = (ChangeRequestAttribute)message.GetAttribute(AttributeType.CHANGE_REQUEST);
                     if (change != null && (change.ChangeIp || change.ChangePort))
                         continue;
-                    var response = new byte[32];
+                    var response = new byte[changed == null ? 32 : 44];
                     response[0] = 0x01;
                     response[1] = 0x01;
-                    response[3] = 12;
+                    response[3] = (byte)(response.Length - 20);
                     Array.Copy(request, 4, response, 4, 16);
-                    response[21] = 0x01;
-                    response[23] = 8;
-                    response[25] = 0x01;
-                    response[26] = (byte)(from.Port >> 8);
-                    response[27] = (byte)from.Port;
-                    from.Address.GetAddressBytes().CopyTo(response, 28);
+                    Address(response, 20, 0x0001, new IPEndPoint(mapped ?? from.Address, from.Port));
+                    if (changed != null)
+                        Address(response, 32, 0x0005, changed);
                     server.Send(response, response.Length, from);
                 }
             }
@@ -115,35 +113,61 @@ namespace Tests
         }
 
         /// <summary>
-        /// The NAT part of the library's dependency graph; UDP transports are registered for NAT
-        /// through NatTransportFactory as TransportFactoryManager does.
+        /// A STUN address attribute (type, length 8, family IPv4, port, address) at the offset.
         /// </summary>
-        [Fact]
-        public void NatDiscoveryAndStunBindingFindTheMappedAddress()
+        static void Address(byte[] message, int offset, int type, IPEndPoint ep)
+        {
+            message[offset + 1] = (byte)type;
+            message[offset + 3] = 8;
+            message[offset + 5] = 0x01;
+            message[offset + 6] = (byte)(ep.Port >> 8);
+            message[offset + 7] = (byte)ep.Port;
+            ep.Address.GetAddressBytes().CopyTo(message, offset + 8);
+        }
+
+        /// <summary>
+        /// The NAT part of the library's dependency graph on UDP ports first to last; UDP transports
+        /// are registered for NAT through NatTransportFactory as TransportFactoryManager does.
+        /// </summary>
+        internal static DependencyContainer NatContainer(int first, int last, out NatTransportFactory udp)
         {
             var c = new DependencyContainer();
             var transports = new TransportFactoryContainer();
             c.AddDependency<ITransportFactoryContainer>(() => transports);
             c.AddDependency<NatTransportContainer>(() => new NatTransportContainer(c));
-            var udp = new NatTransportFactory(new UDPRealTransportFactory("127.0.0.1", 27000, 27099), c.Resolve<NatTransportContainer>());
+            udp = new NatTransportFactory(new UDPRealTransportFactory("127.0.0.1", first, last), c.Resolve<NatTransportContainer>());
             transports.TryAddFactory(udp, TransportShareMode.Exclusive);
             c.AddDependency<INatTransportFactory>(c.Resolve<NatTransportContainer>);
             c.AddDependency<NatRequestSenderFactory>(() => new NatRequestSenderFactory(c));
             c.AddDependency<TraversalMethodFactory>(() => new TraversalMethodFactory(c));
-            var nat = new NatManager(c);
+            return c;
+        }
+
+        /// <summary>
+        /// What NAT discovery from 127.0.0.1 with the STUN server finds.
+        /// </summary>
+        static NatInfo Discover(NatManager nat, UdpClient server)
+        {
+            NatInfo info = null;
+            var done = new ManualResetEventSlim();
+            Assert.True(nat.BeginDiscover("127.0.0.1", server.Client.LocalEndPoint.ToString(), result =>
+            {
+                info = result;
+                done.Set();
+            }));
+            Assert.True(done.Wait(10000));
+            return info;
+        }
+
+        [Fact]
+        public void NatDiscoveryAndStunBindingFindTheMappedAddress()
+        {
+            var nat = new NatManager(NatContainer(27000, 27099, out var udp));
 
             using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 new Thread(() => Respond(server)) { IsBackground = true }.Start();
-                NatInfo info = null;
-                var done = new ManualResetEventSlim();
-                Assert.True(nat.BeginDiscover("127.0.0.1", "127.0.0.1:" + ((IPEndPoint)server.Client.LocalEndPoint).Port, result =>
-                {
-                    info = result;
-                    done.Set();
-                }));
-
-                Assert.True(done.Wait(10000));
+                var info = Discover(nat, server);
                 Assert.Equal(NatType.SymmetricFirewall, info.NatType);
                 Assert.Equal(IPAddress.Loopback, info.PublicAddress);
 
@@ -152,6 +176,23 @@ namespace Tests
                 var stun = new NatConfiguration(NatTraversalMethod.STUN, "127.0.0.1:" + ((IPEndPoint)server.Client.LocalEndPoint).Port);
                 Assert.Equal(local, nat.CreateBinding(local, stun, false));
                 nat.DeleteBinding(local);
+            }
+        }
+
+        /// <summary>
+        /// Behind a symmetric NAT each server sees another mapped address: the first server's
+        /// changed address (test I again) sees 127.0.0.3 where the first saw 127.0.0.2.
+        /// </summary>
+        [Fact]
+        public void NatDiscoveryFindsASymmetricNat()
+        {
+            var nat = new NatManager(NatContainer(27400, 27499, out _));
+            using (var first = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var second = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                new Thread(() => Respond(first, IPAddress.Parse("127.0.0.2"), (IPEndPoint)second.Client.LocalEndPoint)) { IsBackground = true }.Start();
+                new Thread(() => Respond(second, IPAddress.Parse("127.0.0.3"))) { IsBackground = true }.Start();
+                Assert.Equal(NatType.SymmetricNAT, Discover(nat, first).NatType);
             }
         }
     }

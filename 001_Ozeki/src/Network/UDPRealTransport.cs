@@ -198,13 +198,6 @@ namespace Ozeki.Network
 
                 if (closed == 1)
                     return;
-                // A non-null token marks args superseded by a later Connect; they are released and
-                // the loop on them ends.
-                if(e.UserToken != null)
-                {
-                    socketEventArgsPool.RemoveReceiveSocketEventArgs(e);
-                    return;
-                }
                 byte[] buffer = null; IPEndPoint endPoint = null;
                 int bytesReceived = e.BytesTransferred;
 
@@ -221,6 +214,14 @@ namespace Ozeki.Network
                 if (buffer != null && endPoint != null)
                 {
                     OnPacketReceived(endPoint, buffer);
+                }
+
+                // A non-null token marks args superseded by a later Connect; the datagram they
+                // picked up is delivered above, then they are released and the loop on them ends.
+                if(e.UserToken != null)
+                {
+                    socketEventArgsPool.RemoveReceiveSocketEventArgs(e);
+                    return;
                 }
 
                 if (closedFlag)
