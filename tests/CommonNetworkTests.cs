@@ -216,12 +216,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A TURN server cut down from RFC 5766 (no authentication, one allocation): Allocate
+        /// A TURN server cut down from RFC 5766 (no authentication without a user, one allocation): Allocate
         /// (6.2) answers with XOR-RELAYED-ADDRESS, LIFETIME and XOR-MAPPED-ADDRESS;
         /// CreatePermission (9.2) installs the peer's address; the DATA of a Send indication (10.2)
-        /// goes from the relayed address to a permitted XOR-PEER-ADDRESS.
+        /// goes from the relayed address to a permitted XOR-PEER-ADDRESS. With a user, an Allocate
+        /// without that USERNAME and a MESSAGE-INTEGRITY is challenged (RFC 5389 10.2.2): 401 with
+        /// REALM and NONCE.
         /// </summary>
-        static void Turn(UdpClient server, UdpClient relay)
+        static void Turn(UdpClient server, UdpClient relay, string user = null)
         {
             var permitted = new HashSet<IPAddress>();
             try
@@ -236,7 +238,14 @@ namespace Tests
                     int type = (message[0] << 8) | message[1];
                     var attributes = Attributes(message);
                     byte[] body;
-                    if (type == 0x0003 && attributes.TryGetValue(0x0019, out var transport) && transport[0] == 17)
+                    byte error = 0;
+                    if (type == 0x0003 && user != null && !(attributes.TryGetValue(0x0006, out var name) && Encoding.UTF8.GetString(name) == user && attributes.ContainsKey(0x0008)))
+                    {
+                        error = 0x10;
+                        body = Attribute(0x0009, new byte[] { 0, 0, 4, 1 }).Concat(Attribute(0x0014, Encoding.ASCII.GetBytes("loopback")))
+                            .Concat(Attribute(0x0015, Encoding.ASCII.GetBytes("n0nce"))).ToArray();
+                    }
+                    else if (type == 0x0003 && attributes.TryGetValue(0x0019, out var transport) && transport[0] == 17)
                         body = Attribute(0x0016, XorAddress((IPEndPoint)relay.Client.LocalEndPoint))
                             .Concat(Attribute(0x000D, new byte[] { 0, 0, 0x02, 0x58 }))
                             .Concat(Attribute(0x0020, XorAddress(from))).ToArray();
@@ -252,7 +261,7 @@ namespace Tests
                             relay.Send(attributes[0x0013], attributes[0x0013].Length, ReadXorAddress(attributes[0x0012]));
                         continue;
                     }
-                    var response = new byte[] { 0x01, message[1], (byte)(body.Length >> 8), (byte)body.Length }
+                    var response = new byte[] { 0x01, (byte)(message[1] | error), (byte)(body.Length >> 8), (byte)body.Length }
                         .Concat(message.Skip(4).Take(16)).Concat(body).ToArray();
                     server.Send(response, response.Length, from);
                 }
@@ -308,6 +317,23 @@ namespace Tests
                 Assert.True(received.Wait(5000));
                 Assert.Equal("RTP payload", Encoding.ASCII.GetString(received.Result.Buffer));
                 Assert.Equal(relay.Client.LocalEndPoint, received.Result.RemoteEndPoint);
+                turn.Close();
+                udp.Close();
+            }
+        }
+
+        [Fact]
+        public void TurnAnswersTheChallengeWithTheConfiguredCredentials()
+        {
+            var c = StunTests.NatContainer(28400, 28499, out var udp);
+            using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                new Thread(() => Turn(server, relay, "alice")) { IsBackground = true }.Start();
+                var local = new IPEndPoint(IPAddress.Loopback, udp.CreateTransport(false).LocalPort);
+                var config = new NatConfiguration { TraversalMethodType = NatTraversalMethod.TURN, StunServer = new NatRemoteServer(server.Client.LocalEndPoint.ToString(), "alice", "secret") };
+                var turn = c.Resolve<TraversalMethodFactory>().Create(local, config);
+                Assert.Equal(relay.Client.LocalEndPoint, turn.GetPublicAddress());
                 turn.Close();
                 udp.Close();
             }

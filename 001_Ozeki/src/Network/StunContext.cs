@@ -70,7 +70,7 @@ namespace Ozeki.Network
         /// </summary>
         public StunMessage Response { get; private set; }
 
-        public NatRemoteServer RemoteServer { get; private set; }
+        public NatRemoteServer RemoteServer { get; internal set; }
 
         public IPEndPoint MappedAddress { get; protected set; }
 

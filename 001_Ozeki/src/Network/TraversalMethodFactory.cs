@@ -45,7 +45,7 @@ namespace Ozeki.Network
                 case NatTraversalMethod.STUN:
                     return new StunMethod(localEndPoint, natTransport);
                 case NatTraversalMethod.TURN:
-                    return new TurnMethod(localEndPoint, natTransport);
+                    return new TurnMethod(localEndPoint, natTransport) { Server = natConfig.StunServer };
                 // Any other method type, including ones not listed here, falls back to using the
                 // local end point unchanged.
                 default:

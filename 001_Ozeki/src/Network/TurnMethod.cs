@@ -31,11 +31,16 @@ namespace Ozeki.Network
             KeepAliveInterval = (int) allocationLifeTime - 10000;
         }
 
+        /// <summary>
+        /// The configured server, whose credentials answer its challenges (401) to the requests.
+        /// </summary>
+        internal NatRemoteServer Server { get; set; }
+
         protected override IPEndPoint GetMappedAddress()
         {
             AutoResetEvent.Reset();
 
-            AllocateRequest allocateReq = new AllocateRequest(_allocationLifetime);
+            AllocateRequest allocateReq = new AllocateRequest(_allocationLifetime) { RemoteServer = Server };
             allocateReq.Finished += AllocateRequest_Finished;
             SendRequest(allocateReq);
             // Waits for twice the request timeout; on timeout the earlier mapped address, or null,
@@ -47,7 +52,7 @@ namespace Ozeki.Network
 
         protected override void DoKeepAlive()
         {
-            RefreshRequest refreshReq = new RefreshRequest();
+            RefreshRequest refreshReq = new RefreshRequest { RemoteServer = Server };
             refreshReq.Finished += KeepAliveRequest_Finished;
             SendRequest(refreshReq);
         }
@@ -79,7 +84,7 @@ namespace Ozeki.Network
             AutoResetEvent.Reset();
 
             CreatePermissionRequest permissionRequest =
-                new CreatePermissionRequest(IPEndPointResolver.CreateIPEndPoint(remoteAddress, 0).Address);
+                new CreatePermissionRequest(IPEndPointResolver.CreateIPEndPoint(remoteAddress, 0).Address) { RemoteServer = Server };
             permissionRequest.Finished += CreatePermissionRequest_Finished;
             SendRequest(permissionRequest);
             AutoResetEvent.WaitOne();
