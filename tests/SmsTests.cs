@@ -69,6 +69,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SmsThatFailedToSendCanBeSentAgain()
+        {
+            var sim = OzConnectionManager.Instance.GetItems().OfType<OzC_SMSClient_Android>().First(c => c.Name == "SIM1");
+            var message = new OzMessage { Text = "again" };
+            // The radio refuses a message without a recipient.
+            Assert.Equal(OzProcResult.Rejected, sim.In(new OzMessageDeliveryTask(message, "")));
+            Assert.Equal(OzProcResult.Successful, sim.In(new OzMessageDeliveryTask(message, "+3670000000")));
+        }
+
+        [Fact]
         public void SmsForTheOtherSimCardIsDropped()
         {
             var mark = _phone.Type("sms 2 +3612345678 for the second SIM");

@@ -725,6 +725,16 @@ namespace Ozeki.Droid
             }
             catch (Exception ex)
             {
+                // The PDU registered above is taken back, so the message can be sent again; an
+                // earlier send's PDU under the same ID stays.
+                if (OutstandingPDUs.TryGetValue(pdu.Msg.ID, out var registered) && registered == pdu)
+                {
+                    OutstandingPDUs.Remove(pdu.Msg.ID);
+                }
+                if (UnderDeliveryPDUs.TryGetValue(pdu.Msg.ID, out registered) && registered == pdu)
+                {
+                    UnderDeliveryPDUs.Remove(pdu.Msg.ID);
+                }
                 OzLogger.Log(LogSource, LogLevel.Error, "Sending SMS failed due to an exception: " + ex.Message);
                 return OzProcResult.Rejected;
             }
