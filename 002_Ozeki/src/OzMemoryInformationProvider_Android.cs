@@ -40,9 +40,8 @@ namespace Ozeki
 		{
 			var mi = new ActivityManager.MemoryInfo();
 			ActivityManager.GetMemoryInfo(mi);
-            // This is total minus available memory in KiB; 8 GiB total and 3 GiB available gives
-            // 5242880.
-            return (ulong)(mi.TotalMem - mi.AvailMem) / 1024;
+            // The available memory in KiB; 3 GiB available gives 3145728.
+            return (ulong)mi.AvailMem / 1024;
         }
 
 		public override ulong FreeVirtualMemory()
