@@ -11,7 +11,7 @@ namespace Ozeki.Media
         /// Initializes a RawRecorder which writes output to the specified file.
         /// </summary>
         /// <param name="path">Path of the file the output is written to.</param>
-        public RawRecorder(string path) : this(File.OpenWrite(path))
+        public RawRecorder(string path) : this(File.Create(path))
         {
         }
 
