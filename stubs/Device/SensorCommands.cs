@@ -22,6 +22,12 @@ namespace Device
         static readonly List<OzGPC> _controls = new List<OzGPC>();
 
         /// <summary>
+        /// The number of values a reading of each sensor type has, by type number (Accelerometer = 1
+        /// to GeomagneticRotationVector = 20), as Android's SensorEvent gives them.
+        /// </summary>
+        static readonly int[] _valueCounts = { 0, 3, 3, 3, 3, 1, 1, 1, 1, 3, 3, 5, 1, 1, 6, 4, 6, 1, 1, 1, 5 };
+
+        /// <summary>
         /// Runs sensor, battery, nfc, location, chat, form, click and set; false for any other
         /// command. The words may start with the command itself.
         /// </summary>
@@ -76,14 +82,14 @@ namespace Device
 
         /// <summary>
         /// sensor &lt;type&gt; &lt;values...&gt;: a reading of the phone's sensor of the type (its
-        /// Android name, e.g. light, accelerometer, magnetic_field).
+        /// Android name, e.g. light, accelerometer, magnetic_field), with the type's number of values.
         /// </summary>
         static void sensor(string[] args)
         {
             SensorType type;
             float[] values;
             if (args.Length < 2 || !Enum.TryParse(args[0].Replace("_", ""), true, out type) || type == SensorType.All
-                || !tryParseAll(args.Skip(1), out values))
+                || !tryParseAll(args.Skip(1), out values) || (uint)type >= _valueCounts.Length || values.Length != _valueCounts[(int)type])
             {
                 Console.WriteLine("usage: sensor <type> <values...>");
                 return;
