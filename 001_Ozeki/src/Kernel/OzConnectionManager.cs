@@ -36,8 +36,9 @@ namespace Ozeki
         {
             try
             {
-                OzFileManager.CreateDirIfNe(ConnectionDir);
-                OzSerialize.Save(item, Path.Combine(ConnectionDir, item.ID + ".json"));
+                var dir = ConnectionDir;
+                OzFileManager.CreateDirIfNe(dir);
+                OzSerialize.Save(item, Path.Combine(dir, item.ID + ".json"));
             }
             catch (Exception ex)
             {
@@ -51,9 +52,10 @@ namespace Ozeki
         /// </summary>
         internal void Load()
         {
-            if (!Directory.Exists(ConnectionDir))
+            var dir = ConnectionDir;
+            if (!Directory.Exists(dir))
                 return;
-            foreach (var file in Directory.GetFiles(ConnectionDir, "*.json").OrderBy(File.GetCreationTimeUtc))
+            foreach (var file in Directory.GetFiles(dir, "*.json").OrderBy(File.GetCreationTimeUtc))
             {
                 try
                 {
