@@ -220,6 +220,21 @@ namespace Ozeki.Droid
         }
 
         /// <summary>
+        /// Provides additional tabs on Monitor.
+        /// </summary>
+        /// <returns>Additional monitor tabs.</returns>
+        /// <param name="r">HTTP request parameters.</param>
+        public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+        {
+            List<OzProvidedTabPage> tabs = base.GetTabs(r);
+            if (PowerHost.HasPower<OzPowerSubscribers>())
+            {
+                tabs.Add(new OzProvidedTabPage("Subscribers", PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.Admin(), "events.svg"));
+            }
+            return tabs;
+        }
+
+        /// <summary>
         /// Empty constructor, default inicializator of Android NFC Reader.
         /// </summary>
         public OzC_NFCReaderAndroid()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
@@ -361,6 +362,21 @@ namespace Ozeki.Droid
             CreatePower(typeof(OzPowerSubscribers));
         }
         #endregion
+
+        /// <summary>
+        /// Provides additional tabs on Monitor.
+        /// </summary>
+        /// <returns>Additional monitor tabs.</returns>
+        /// <param name="r">HTTP request parameters.</param>
+        public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+        {
+            List<OzProvidedTabPage> tabs = base.GetTabs(r);
+            if (PowerHost.HasPower<OzPowerSubscribers>())
+            {
+                tabs.Add(new OzProvidedTabPage("Subscribers", PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.Admin(), "events.svg"));
+            }
+            return tabs;
+        }
 
         public override OzGPC GetTestGPC()
         {

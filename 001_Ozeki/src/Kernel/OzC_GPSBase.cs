@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Ozeki
@@ -34,6 +35,21 @@ namespace Ozeki
         {
             base.CreatePowers();
             CreatePower(typeof(OzPowerSubscribers));
+        }
+
+        /// <summary>
+        /// Provides additional tabs on Monitor.
+        /// </summary>
+        /// <returns>Additional monitor tabs.</returns>
+        /// <param name="r">HTTP request parameters.</param>
+        public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+        {
+            List<OzProvidedTabPage> tabs = base.GetTabs(r);
+            if (PowerHost.HasPower<OzPowerSubscribers>())
+            {
+                tabs.Add(new OzProvidedTabPage("Subscribers", PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.Admin(), "events.svg"));
+            }
+            return tabs;
         }
 
         protected void CallGPSDataReceived(OzGPSData data)
