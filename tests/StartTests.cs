@@ -38,7 +38,9 @@ namespace Tests
                         started.Set();
                 };
                 device.BeginOutputReadLine();
-                Assert.True(started.Wait(60000), output.ToString());
+                bool ready = started.Wait(60000);
+                lock (output)
+                    Assert.True(ready, output.ToString());
                 foreach (var command in commands.Append("quit"))
                     device.StandardInput.WriteLine(command);
                 Assert.True(device.WaitForExit(60000));
