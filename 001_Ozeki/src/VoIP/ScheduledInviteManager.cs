@@ -263,7 +263,11 @@ namespace Ozeki.VoIP
             // Responses are matched to our own outgoing INVITE by CSeq and Call-ID in the SIP
             // container.
             CallRequestTaskID id = new CallRequestTaskID("INVITE", args.CSeq, args.CallID, true);
-            ICallRequestTask task = Call.SIPRequestContainer.GetRequest(id);
+            ICallRequestTask task;
+            // Under the call's lock, so a response that arrives while the INVITE is being sent
+            // finds its task registered.
+            lock (this.Call.Sync)
+                task = Call.SIPRequestContainer.GetRequest(id);
 
             if (task == null)
                 return;

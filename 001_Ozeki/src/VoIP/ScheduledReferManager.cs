@@ -119,7 +119,9 @@ namespace Ozeki.VoIP
             // Outgoing REFER tasks are keyed as local (true) in the SIP request container; a
             // response with no matching task is ignored.
             CallRequestTaskID taskID = new CallRequestTaskID("REFER", args.CSeq, args.CallID, true);
-            var task = this.Call.SIPRequestContainer.GetRequest(taskID);
+            ICallRequestTask task;
+            lock (this.Call.Sync)
+                task = this.Call.SIPRequestContainer.GetRequest(taskID);
             if (task == null)
                 return;
 
