@@ -41,15 +41,15 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// After acknowledging the target's OK, a re-invite carrying the target's media is passed
-        /// to the invocator. This leg's state is not changed here.
+        /// A re-invite carrying the target's media is passed to the invocator, then the target's
+        /// OK is acknowledged: a re-INVITE the target sends on the ACK is thus handled after the
+        /// session has taken the target's media. This leg's state is not changed here.
         /// </summary>
         internal override void OnOKResponseReceived(InviteResponseArgs e)
         {
             AckArgs ack = new AckArgs();
             ack.CSeq = e.CSeq;
             ack.CallID = e.CallID;
-            Call.Invite.SendACK(ack);
 
             int cSeq = GeneratePBXCSeq();
             string callID = GeneratePBXCallID();
@@ -58,6 +58,7 @@ namespace Ozeki.VoIP
             req.CallID = callID;
             req.MediaDescription = e.MediaDescription;
             InvocatorBase.OnReInviteRequested(CallParty, Call, req);
+            Call.Invite.SendACK(ack);
         }
     }
 }
