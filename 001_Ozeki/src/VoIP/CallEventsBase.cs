@@ -228,10 +228,7 @@ namespace Ozeki.VoIP
             // 400 and above failure.
             if (e.StatusCode < 200)
             {
-                // Under the session lock, as the callee's state changes are: a 2xx handled at
-                // the same time on another thread puts the session in call only after this.
-                lock (_sync)
-                    CalleeState.OnProvisonalResponseReceived(e);
+                CalleeState.OnProvisonalResponseReceived(e);
             }
             else if (e.StatusCode < 300)
             {
@@ -304,8 +301,7 @@ namespace Ozeki.VoIP
 
         private void Callee_CallStateChanged(object sender, CallStateChangedArgs e)
         {
-            lock (_sync)
-                CalleeState.CallStateChanged(e);
+            CalleeState.CallStateChanged(e);
         }
 
         /// <summary>
