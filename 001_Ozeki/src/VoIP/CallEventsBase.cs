@@ -228,7 +228,10 @@ namespace Ozeki.VoIP
             // 400 and above failure.
             if (e.StatusCode < 200)
             {
-                CalleeState.OnProvisonalResponseReceived(e);
+                // Under the session lock: a 2xx handled at the same time on another thread sets
+                // the session in call only after this has set it ringing.
+                lock (_sync)
+                    CalleeState.OnProvisonalResponseReceived(e);
             }
             else if (e.StatusCode < 300)
             {
