@@ -107,6 +107,10 @@ namespace Tests
             catch (ObjectDisposedException)
             {
             }
+            catch (NullReferenceException)
+            {
+                // Receive on a UdpClient that the test has disposed between two requests.
+            }
             catch (SocketException)
             {
             }
