@@ -151,7 +151,7 @@ namespace Ozeki.Common
 		{
 			RawProgress progressInfo = new RawProgress(); // No needed for this operation
 
-			return OzAES.AESEncryptFile(inputFile, outputFile, key, ref progressInfo);
+			return OzAES.AESDecryptFile(inputFile, outputFile, key, ref progressInfo);
 		}
 
 		private byte[] GenerateRandomByteArray()
