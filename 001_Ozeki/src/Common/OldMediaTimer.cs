@@ -49,7 +49,13 @@ namespace Ozeki.Common
                         var eventHandler = eventHandlerPair.Value;
                         // Handlers run one after another on the worker thread, with the timer
                         // instance as sender.
-                        if (eventHandler != null) eventHandler.Invoke(eventHandlerPair.Key, EventArgs.Empty);
+                        try
+                        {
+                            if (eventHandler != null) eventHandler.Invoke(eventHandlerPair.Key, EventArgs.Empty);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
             }, TaskCreationOptions.LongRunning);
@@ -70,7 +76,13 @@ namespace Ozeki.Common
                     foreach (var eventHandlerPair in ms30AllEventHandler)
                     {
                         var eventHandler = eventHandlerPair.Value;
-                        if (eventHandler != null) eventHandler.Invoke(eventHandlerPair.Key, EventArgs.Empty);
+                        try
+                        {
+                            if (eventHandler != null) eventHandler.Invoke(eventHandlerPair.Key, EventArgs.Empty);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
             }, TaskCreationOptions.LongRunning);
@@ -164,11 +176,13 @@ namespace Ozeki.Common
             if (this.period == 20)
             {
                 ms30AllEventHandler.TryRemove(this);
+                Ms20AllEventHandler.TryRemove(this);
                 Ms20AllEventHandler.TryAdd(this, this.tick);
             }
             else
             {
                 Ms20AllEventHandler.TryRemove(this);
+                ms30AllEventHandler.TryRemove(this);
                 ms30AllEventHandler.TryAdd(this, this.tick);
             }
         }
