@@ -22,7 +22,7 @@ namespace Ozeki.Common
         {
             // The host-only constructor leaves timeStamp at DateTime.MinValue; month names follow
             // the current culture.
-            return string.Format("{0} {1}", timeStamp.ToString("MMM dd hh:mm:ss"), hostName);
+            return string.Format("{0} {1}", timeStamp.ToString("MMM dd HH:mm:ss"), hostName);
         }
     }
 }
