@@ -8,6 +8,6 @@ namespace Ozeki.Common
     None = 0,
     VM_FC = 1,
     VM_FZ = 2,
-    VM_FS = 80000000,
+    VM_FS = unchecked((int)0x80000000),
   }
 }
