@@ -49,7 +49,7 @@ namespace Ozeki.Media
 		/// Collection of WaveFormat instances of the device.
 		/// Represents the formats the device can possibly use for audio transmission.
 		/// </summary>
-		public List<WaveFormat> SupportedFormats { get; private set; }
+		public List<WaveFormat> SupportedFormats { get; internal set; }
 
 		/// <summary>
 		/// The number of channels.

@@ -108,9 +108,10 @@ namespace Ozeki.Media
         /// <returns>Returns the AudioDeviceInfoBuilder instance</returns>
         public AudioDeviceInfoBuilder SetSupportedFormats(List<SupportedWaveFormat> supportedFormats)
         {
-            // Stores the caller's list reference in the supportedFormats field. Later changes to
-            // that list show up in the built object.
+            // Stores the caller's list reference in the supportedFormats field, and the matching
+            // WaveFormat list in the SupportedFormats property.
             _audioDeviceInfo.supportedFormats = supportedFormats;
+            _audioDeviceInfo.SupportedFormats = supportedFormats.ConvertAll(format => format.AsWaveFormat());
             return this;
         }
 
