@@ -24,10 +24,10 @@ namespace Ozeki.Media
 
         private ILog logger = LogManager.GetLogger("Audio.FrequencyReceiver");
         /// <summary>
-        /// The timer is static, so every instance shares one timer. Starting or disposing any
-        /// instance affects the others.
+        /// Each instance has its own timer, so starting or disposing one instance does not
+        /// affect the others.
         /// </summary>
-        private static Timer _timer;
+        private Timer _timer;
 
         /// <summary>
         /// Starts the frequency receiver.
@@ -163,7 +163,7 @@ namespace Ozeki.Media
         private bool _findFrequency;
         void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _timer.Stop();
+            Stop();
             LogManager.LogWithCode(logger, 50508, new object[] { "Frequency receiver timeout - timer elapsed" });
             var ev = FrequencyTimeOut;
             if (ev != null) ev(this, new EventArgs());
@@ -171,7 +171,7 @@ namespace Ozeki.Media
 
         public void Dispose()
         {
-            // This sets the shared timer to null for all instances.
+            // This sets this instance's timer to null.
             Stop();
             if (_timer != null)
             {
