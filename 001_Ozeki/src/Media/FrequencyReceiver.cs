@@ -18,10 +18,10 @@ namespace Ozeki.Media
         int _frequency;
         int _timeout;
         /// <summary>
-        /// Static, so one timer is shared by every instance; Start, Stop and Dispose on any
-        /// instance act on it.
+        /// Each instance has its own timer; Start, Stop and Dispose act on this instance's
+        /// timer only.
         /// </summary>
-        static System.Timers.Timer _timer;
+        System.Timers.Timer _timer;
         bool _enabled;
         bool _findFrequency;
         public event EventHandler<EventArgs> FrequencyFound;
@@ -166,7 +166,7 @@ namespace Ozeki.Media
         }
 
         /// <summary>
-        /// Disposes the shared static timer, which affects other instances too.
+        /// Disposes this instance's timer.
         /// </summary>
         public void Dispose()
         {
@@ -192,7 +192,7 @@ namespace Ozeki.Media
         int _timeoutDuration;
         int _frequency;
         int _timeout;
-        static System.Timers.Timer _timer;
+        System.Timers.Timer _timer;
         bool _enabled;
         bool _findFrequency;
         public event EventHandler<EventArgs> FrequencyFound;
