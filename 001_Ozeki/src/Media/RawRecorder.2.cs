@@ -8,10 +8,10 @@ namespace Ozeki.Media
     public class RawRecorder : MediaStreamReceiver
     {
         /// <summary>
-        /// File.OpenWrite does not truncate, so a longer existing file keeps its old bytes after
+        /// An existing file at the path is truncated, so none of its old bytes remain after
         /// the recorded data.
         /// </summary>
-        public RawRecorder(string path) : this(File.OpenWrite(path))
+        public RawRecorder(string path) : this(new FileStream(path, FileMode.Create, FileAccess.Write))
         {
         }
  
