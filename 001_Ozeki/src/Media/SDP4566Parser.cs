@@ -1085,7 +1085,7 @@ namespace Ozeki.Media
         {
             if (Idx >= Length) return null;
             var i = Idx;
-            for (; i + 1 < Length && (Data[i] != '\r' && Data[i + 1] != '\n'); i++)
+            for (; i + 1 < Length && (Data[i] != '\r' || Data[i + 1] != '\n'); i++)
             {
             }
             var t = i - Idx;
