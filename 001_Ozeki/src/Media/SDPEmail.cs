@@ -64,8 +64,13 @@ namespace Ozeki.Media
 
         public override string PrintSDPData()
         {
-            // The description is always wrapped in parentheses, so a null description prints
-            // "e=user@host ()".
+            // The description is wrapped in parentheses only when one is present, so a null
+            // description prints "e=user@host".
+            if (string.IsNullOrEmpty(Description))
+            {
+                return "e=" + Username + "@" + Domain + "\r\n";
+            }
+
             return "e=" + Username + "@" + Domain + " (" + Description + ")\r\n";
         }
 
