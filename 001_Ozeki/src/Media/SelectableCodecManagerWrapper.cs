@@ -151,11 +151,13 @@ namespace Ozeki.Media
                     {
                         // On a name match the requested description is registered and enabled as
                         // an alias, so later lookups hit the exact path.
-                        enabledCodecs.Add(codecDescription);
-                        
                         factory = RegisteredCodecFactories[description].Item2;
-                        RegisteredCodecFactories.Add(codecDescription,
-                            new OzTuple<int, ICodecFactory>(codecDescription.CodecPayloadType, factory));
+                        if (!RegisteredCodecFactories.ContainsKey(codecDescription))
+                        {
+                            enabledCodecs.Add(codecDescription);
+                            RegisteredCodecFactories.Add(codecDescription,
+                                new OzTuple<int, ICodecFactory>(codecDescription.CodecPayloadType, factory));
+                        }
                         break;
                     }
                 }
@@ -220,7 +222,7 @@ namespace Ozeki.Media
                     continue;
 
                 if (fmtpString != null)
-                    factory.Item2.CreateCodec(fmtpString);
+                    return factory.Item2.CreateCodec(fmtpString);
                 return factory.Item2.CreateCodec();
             }
 
