@@ -138,12 +138,16 @@ namespace Ozeki.Media
         {
             _dataReceived = true;
 
-            var data = new byte[audioData.Data.Length];
-            Array.Copy(audioData.Data, 0, data, 0, data.Length);
+            byte[] data = null;
+            if (audioData.Data != null)
+            {
+                data = new byte[audioData.Data.Length];
+                Array.Copy(audioData.Data, 0, data, 0, data.Length);
+            }
 
             // 8-bit samples are converted between signed and unsigned form before they reach the
             // device.
-            if (audioData.Format.BitRate == 8)
+            if (audioData.Format.BitRate == 8 && audioData.Data != null)
             {
                 data = Converters.ConvertSignedUnsigned(audioData.Data);
             }
@@ -306,15 +310,18 @@ namespace Ozeki.Media
         /// </summary>
         static Speaker GetSpecificDevice(AudioDeviceInfo info, AudioFormat format, AudioApi audio, WaveformParams waveformParams)
         {
-            var key = GetKey(info);
-            Speaker speaker;
-            CreatedDevices.TryGetValue(key, out speaker);
-            if (speaker != null)
+            lock (CreatedDevices)
+            {
+                var key = GetKey(info);
+                Speaker speaker;
+                CreatedDevices.TryGetValue(key, out speaker);
+                if (speaker != null)
+                    return speaker;
+                speaker = new Speaker(info, format, audio, waveformParams);
+                speaker.Disposed += Speaker_Disposed;
+                CreatedDevices.TryAdd(key, speaker);
                 return speaker;
-            speaker = new Speaker(info, format, audio, waveformParams);
-            speaker.Disposed += Speaker_Disposed;
-            CreatedDevices.TryAdd(key, speaker);
-            return speaker;
+            }
         }
 
         /// <summary>
