@@ -101,7 +101,10 @@ namespace Ozeki.Media
             // converter. Disposed reports the wrapped converter's own state, not this flag.
             if (Interlocked.Exchange(ref disposed, 1) != 0)
                 return;
-            dataConverter.Dispose();
+            lock (sync)
+            {
+                dataConverter.Dispose();
+            }
         }
     }
 }
