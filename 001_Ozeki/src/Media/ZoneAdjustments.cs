@@ -35,8 +35,7 @@ namespace Ozeki.Media
 
         /// <summary>
         /// Produces "z=" followed by each pair as "&lt;time&gt; &lt;offset&gt;", with no CRLF at
-        /// the end. Two pairs currently print as "z=100 1h200 -1h" because nothing is written
-        /// between consecutive pairs.
+        /// the end. Consecutive pairs are separated by a single space, e.g. "z=100 1h 200 -1h".
         /// </summary>
         public string PrintSDPData()
         {
@@ -46,6 +45,8 @@ namespace Ozeki.Media
 
             foreach (var timePair in TimePairs)
             {
+                if (sb.Length > 2)
+                    sb.Append(' ');
                 sb.Append(timePair.Time);
                 sb.Append(' ');
                 sb.Append(timePair.TypedTime.PrintSDPData());
