@@ -114,7 +114,7 @@ namespace Ozeki.Network
         {
             _tempList.Clear();
             // The caller blocks until the Finished handler calls Set. A null context or missing
-            // response returns before Set, which leaves this wait blocked indefinitely.
+            // response also calls Set, with no candidate added.
             _resetEvent.Reset();
             var request = new BindingRequest(false);
             request.Finished += GatherServerReflexiveCandidates_Finished;
@@ -126,8 +126,8 @@ namespace Ozeki.Network
         void GatherServerReflexiveCandidates_Finished(object sender, EventArgs e)
         {
             StunContext ctx = sender as StunContext;
-            if (ctx == null) return;
-            if (ctx.Response == null) return; // Timeout
+            if (ctx == null) { _resetEvent.Set(); return; }
+            if (ctx.Response == null) { _resetEvent.Set(); return; } // Timeout
             IPEndPoint mappedAddress = ctx.MappedAddress;
             if (mappedAddress != null)
             {
@@ -152,8 +152,8 @@ namespace Ozeki.Network
         void AllocateRequest_Finished(object sender, EventArgs e)
         {
             StunContext ctx = sender as StunContext;
-            if (ctx == null) return;
-            if (ctx.Response == null) return; // Timeout
+            if (ctx == null) { _resetEvent.Set(); return; }
+            if (ctx.Response == null) { _resetEvent.Set(); return; } // Timeout
             if (e != null)
             {
                 IPEndPoint mappedAddress = ((AllocateRequest)ctx).MappedAddress;
@@ -305,10 +305,11 @@ namespace Ozeki.Network
         {
             StunContext ctx = sender as StunContext;
             if (ctx == null) return;
-            if (ctx.Response == null) return; // Timeout
-            // An early return on timeout leaves this candidate in the queue, so later responses
-            // then pair with the wrong candidate.
+            if (_keepAliveQueue.Count == 0) return;
+            // The candidate is dequeued before the timeout check, so a timeout keeps the queue in
+            // step with later responses.
             Candidate candidate = _keepAliveQueue.Dequeue();
+            if (ctx.Response == null) return; // Timeout
             if (e != null)
             {
                 if (ctx.Response == null) return; // no response
@@ -343,7 +344,7 @@ namespace Ozeki.Network
                     // candidate is dropped and a new allocation is requested. This call blocks
                     // until that request finishes.
                     Candidates.Remove(candidate);
-                    GatherRelayedCandidates();
+                    Candidates.AddRange(GatherRelayedCandidates());
                 }
             }
         }
