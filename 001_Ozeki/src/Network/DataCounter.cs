@@ -91,9 +91,9 @@ namespace Ozeki.Network
 
         private double ConvertToKBitPerSec(int byteCount)
         {
-            // 1250 bytes gives 10000 bits, which is 10.0 kbit. The multiplication is done in int,
-            // so byteCount must stay below int.MaxValue / 8.
-            return (byteCount * 8) / 1000.0;
+            // 1250 bytes gives 10000 bits, which is 10.0 kbit. The multiplication is done in double,
+            // so it cannot overflow.
+            return (byteCount * 8.0) / 1000.0;
         }
     }
 }
