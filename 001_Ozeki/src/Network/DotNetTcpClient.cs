@@ -172,8 +172,8 @@ namespace Ozeki.Network
             catch (Exception)
             { }
 
-            // The read loop stops silently on zero bytes or an error, and Closed is not raised
-            // here.
+            // On zero bytes or an error the read loop stops and the transport is closed, unless
+            // Close has already run.
             if (received > 0)
             {
                 // The data is copied out because the shared buffer is reused by the next receive.
@@ -183,6 +183,10 @@ namespace Ozeki.Network
                 // Listeners run before the next read starts, so a slow handler holds up further
                 // reading.
                 BeginReceive();
+            }
+            else if (!_closed)
+            {
+                Close();
             }
         }
 
