@@ -103,7 +103,10 @@ namespace Ozeki.Network
                     // In even mode an odd port with no room above it wraps to MinPort; if MinPort
                     // is odd it is then bumped to the next even port.
                     if ((portCounter % 2 == 1) && (portCounter + 1 > MaxPort))
+                    {
+                        portRoundStarted = true;
                         portCounter = MinPort;
+                    }
 
                     // Odd ports are moved up one, e.g. 20001 becomes 20002.
                     if (portCounter % 2 != 0)
