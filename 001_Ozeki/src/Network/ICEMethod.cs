@@ -246,7 +246,7 @@ namespace Ozeki.Network
 
                 // Pair priority = 2^32*min(G,D) + 2*max(G,D) + (G>D ? 1 : 0). With G=10 and D=5
                 // this gives 5*2^32 + 21. A double is used because the value overflows 32 bits.
-                candidatePair.Priority = (System.Math.Pow(2, 32))*System.Math.Min(G, D) + 2*System.Math.Max(G, D) + c;
+                candidatePair.Priority = (System.Math.Pow(2, 32))*System.Math.Min(G, D) + 2.0*System.Math.Max(G, D) + c;
             }
         }
 
