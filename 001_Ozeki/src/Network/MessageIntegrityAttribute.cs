@@ -48,8 +48,10 @@ namespace Ozeki.Network
 
         protected override void ParseValue(byte[] data, int offset)
         {
-            // Sets no value of its own here, so a received hash is not kept in this attribute.
+            // Keeps the received 20-byte hash in this attribute.
             base.ParseValue(data, offset);
+            _value = new byte[20];
+            Array.Copy(data, offset, _value, 0, 20);
         }
 
         internal override void UpdateValueLength()
