@@ -101,6 +101,9 @@ namespace Ozeki.Network
             if (natConfig.TraversalMethodType == NatTraversalMethod.Manual && !string.IsNullOrEmpty(natConfig.StaticPublicAddress))
                 return natConfig.StaticPublicAddress;
 
+            if (natConfig.StunServer == null)
+                return localAddress;
+
             var sender = _requestSenderFactory.Create(localAddress, natConfig.StunServer.GetTransportAddress());
             if (sender == null)
                 return localAddress;
