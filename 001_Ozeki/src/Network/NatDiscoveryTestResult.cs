@@ -7,6 +7,7 @@ namespace Ozeki.Network
     class NatDiscoveryTestResult
     {
         public IPAddress MappedAddress { get; set; }
+        public int MappedPort { get; set; }
         public IPEndPoint ChangedAddress { get; set; }
         public NatType NatType { get; set; }
         public NatDiscoveryTestStates NextState { get; set; }
@@ -177,6 +178,7 @@ namespace Ozeki.Network
             result = new NatDiscoveryTestResult
             {
                 MappedAddress = mappedIP,
+                MappedPort = mappedAddress.Port,
                 NatType = NatType.Unknown,
                 ChangedAddress = new IPEndPoint(changedAddress.Address, (int)changedAddress.Port),
                 NextState = NatDiscoveryTestStates.TestIINat
@@ -241,9 +243,9 @@ namespace Ozeki.Network
             LogManager.LogWithCode(Logger, 40412, State, mappedAddress.Address, _prevTest1Result.MappedAddress);
 
             NatDiscoveryTestResult result;
-            // A different public IP seen from another server address means the mapping depends on
+            // A different public IP or port seen from another server address means the mapping depends on
             // the destination, which is classed as symmetric NAT.
-            if (!mappedAddress.Address.Equals(_prevTest1Result.MappedAddress))
+            if (!mappedAddress.Address.Equals(_prevTest1Result.MappedAddress) || (int)mappedAddress.Port != _prevTest1Result.MappedPort)
             {
                 LogManager.LogWithCode(Logger, 40413, State);
                 result = new NatDiscoveryTestResult
