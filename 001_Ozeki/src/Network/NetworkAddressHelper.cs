@@ -23,8 +23,8 @@ namespace Ozeki.Network
             var remotePort = 80;
             var localIP = GetLocalAddressUsingUdpClient(remote, remotePort);
             // When the network is unavailable the helper returns IPAddress.None, not null, so this
-            // loopback fallback covers only the null case.
-            if (localIP == null)
+            // loopback fallback covers both the null and the IPAddress.None case.
+            if (localIP == null || IPAddress.None.Equals(localIP))
                 return IPAddress.Parse("127.0.0.1");
             return localIP;
         }
@@ -199,11 +199,22 @@ namespace Ozeki.Network
             if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
             {
                 var udpClient = new UdpClient();
-                udpClient.Connect(remoteAddress, remotePort);
-                var localEP = udpClient.Client.LocalEndPoint as IPEndPoint;
-                // The socket is closed right after its local endpoint is read, since it exists
-                // only for the route lookup.
-                udpClient.Close();
+                IPEndPoint localEP;
+                try
+                {
+                    udpClient.Connect(remoteAddress, remotePort);
+                    localEP = udpClient.Client.LocalEndPoint as IPEndPoint;
+                }
+                catch (SocketException)
+                {
+                    return null;
+                }
+                finally
+                {
+                    // The socket is closed right after its local endpoint is read, since it exists
+                    // only for the route lookup.
+                    udpClient.Close();
+                }
 
                 if (localEP == null)
                     return null;
