@@ -227,11 +227,11 @@ namespace Ozeki.Network
                         result = new DataAttribute();
                         break;
                     }
-                // Unknown types fall back to the base class, which keeps the length but reads no
-                // value and writes ValueLength zero bytes.
+                // Unknown types fall back to the base class, which keeps the type and the length
+                // but reads no value and writes ValueLength zero bytes.
                 default:
                     {
-                        result = new STUN_Attribute();
+                        result = new STUN_Attribute { Type = attributeType };
                         break;
                     }
             }
@@ -288,7 +288,9 @@ namespace Ozeki.Network
             // instance then replaces it.
             STUN_Attribute attribute = new STUN_Attribute();
             attribute.ParseHeader(data, offset);
-            attribute = CreateAttribute(attribute.Type, attribute.ValueLength, protocol);
+            AttributeType headerType = attribute.Type;
+            attribute = CreateAttribute(headerType, attribute.ValueLength, protocol);
+            attribute.Type = headerType;
             if(attribute is XorMappedAddressAttribute)
             {
                 ((XorMappedAddressAttribute)attribute).SetTransactionId(transactionId);
