@@ -75,21 +75,12 @@ namespace Ozeki.Network
 				this.RemoteAddress = remoteEndpoint.Address.ToString();
 				this.RemotePort = remoteEndpoint.Port;
 				LogManager.LogWithCode(logger, 10001, this.RemoteAddress, this.RemotePort);
-				// ReceiveAsync returning true means the operation is still pending, so
-				// BytesTransferred is normally 0 here and the packet is not buffered; the real
-				// data comes through Socket_OperationCompleted.
-				if (socket.ReceiveAsync(this.receiveSocketAsyncEventArgs)
-					&& receiveSocketAsyncEventArgs.BytesTransferred > 0
-					&& receiveSocketAsyncEventArgs.SocketError == SocketError.Success)
+				// ReceiveAsync returning false means the receive completed synchronously and
+				// Completed will not fire, so it is processed directly; otherwise the data comes
+				// through Socket_OperationCompleted.
+				if (!socket.ReceiveAsync(this.receiveSocketAsyncEventArgs))
 				{
-					var buffer = new byte[receiveSocketAsyncEventArgs.BytesTransferred];
-					Array.Copy(receiveSocketAsyncEventArgs.Buffer, receiveSocketAsyncEventArgs.Offset, buffer, 0,
-						receiveSocketAsyncEventArgs.BytesTransferred);
-					var packet =
-						new GenericEventArgs<OzTuple<IPEndPoint, byte[]>>(
-							new OzTuple<IPEndPoint, byte[]>(
-								(IPEndPoint) receiveSocketAsyncEventArgs.RemoteEndPoint, buffer));
-					receivedPackets.Add(packet);
+					ReceiveOperation(this.receiveSocketAsyncEventArgs);
 				}
 			}
 		}
@@ -159,6 +150,7 @@ namespace Ozeki.Network
 					{
 						return true;
 					}
+					receiveSocketAsyncEventArgs.Completed -= Socket_OperationCompleted;
 					socket.Disconnect(true);
 				}
 				socket.Connect(remoteEp);
@@ -353,10 +345,9 @@ namespace Ozeki.Network
 				if (!socket.ReceiveAsync(e))
 				{
 					OnDataReceived(buffer);
-					// A synchronous completion is fed back through the dispatcher so the receive
-					// loop continues. Long runs of synchronous completions recurse on this call
-					// stack.
-					Socket_OperationCompleted(socket, e);
+					// A synchronous completion is fed back through the dispatcher on a pool
+					// thread so the receive loop continues without growing this call stack.
+					ThreadPool.QueueUserWorkItem(state => Socket_OperationCompleted(socket, e));
 				}
 				else
 				{
@@ -424,10 +415,9 @@ namespace Ozeki.Network
 				receiveSocketAsyncEventArgs.Completed -= Socket_OperationCompleted;
 				bufferManager.FreeBuffer(receiveSocketAsyncEventArgs);
 				usedSocketEventArgs.TryRemove(receiveSocketAsyncEventArgs);
-				if (!socketEventArgsPool.ReleaseReusable(receiveSocketAsyncEventArgs))
-				{
-					receiveSocketAsyncEventArgs.Dispose();
-				}
+				// A receive may still be pending after socket.Close, so the args are disposed
+				// rather than returned to the pool; disposal waits for that operation to finish.
+				receiveSocketAsyncEventArgs.Dispose();
 				// Args still listed here belong to operations that never completed. They are
 				// disposed, not returned to the pool.
 				foreach (var socketAsyncEventArgsKeyValuePair in usedSocketEventArgs)
