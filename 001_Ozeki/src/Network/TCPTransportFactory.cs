@@ -149,9 +149,12 @@ namespace Ozeki.Network
 				// one, which shares the same socket and args.
 				if (usedPorts.TryAdd(port, new Token(socket, callback, e)))
 				{
-					// A synchronous AcceptAsync completion (false return) is not handled here, so
-					// that connection is not delivered.
-					socket.AcceptAsync(e);
+					// A synchronous AcceptAsync completion (false return) is handled inline, so
+					// that connection is delivered too.
+					if (!socket.AcceptAsync(e))
+					{
+						AcceptOperation(e);
+					}
 				}
 				
 				LogManager.LogWithCode(logger, 10101, port);
@@ -180,17 +183,19 @@ namespace Ozeki.Network
 	    private void AcceptOperation(SocketAsyncEventArgs e)
 		{
 			var portSocket = e.UserToken as Token;
-			var tcpSocket = e.AcceptSocket;
-			if (portSocket.Callback != null)
+			do
 			{
-				// The accepted socket is wrapped as connected, so it begins receiving immediately.
-				var tcpTransport = new TCPTransport(tcpSocket, SocketAsyncEventArgsPool, BufferManager, true);
-				portSocket.Callback(this, new GenericEventArgs<ITransport>(tcpTransport));
-			}
-			// AcceptSocket must be cleared before reuse, or the next AcceptAsync would fail on the
-			// previous socket.
-			e.AcceptSocket = null;
-			portSocket.Socket.AcceptAsync(e);
+				var tcpSocket = e.AcceptSocket;
+				if (portSocket.Callback != null)
+				{
+					// The accepted socket is wrapped as connected, so it begins receiving immediately.
+					var tcpTransport = new TCPTransport(tcpSocket, SocketAsyncEventArgsPool, BufferManager, true);
+					portSocket.Callback(this, new GenericEventArgs<ITransport>(tcpTransport));
+				}
+				// AcceptSocket must be cleared before reuse, or the next AcceptAsync would fail on the
+				// previous socket.
+				e.AcceptSocket = null;
+			} while (!portSocket.Socket.AcceptAsync(e));
 		}
 		/// <inheritdoc/>
 		public override UnsubscribePortResult UnsubscribeListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
