@@ -52,6 +52,7 @@ namespace Ozeki.Network
 
 			while (--maxTry > 0)
 			{
+				bool reserved = false;
 				try
 				{
 					port = NextPort(evenPort);
@@ -63,14 +64,15 @@ namespace Ozeki.Network
 					{
 						continue;
 					}
+					reserved = true;
 					var localEp = IPEndPointResolver.CreateIPEndPoint(LocalAddress, port);
 					if (localEp == null)
 					{
 						LogManager.LogWithCode(logger, 10107, LocalAddress, port);
 						return null;
 					}
-					// TcpClient binds to localEp here; a bind failure lands in the catch and the
-					// loop tries another port, but the reservation is kept.
+					// TcpClient binds to localEp here; a bind failure lands in the catch, which
+					// releases the reservation, and the loop tries another port.
 					var tlsTransport = new TLSTransportSSLStream(new TcpClient(localEp));
 					tlsTransport.EnableServerNameValidation = EnableServerNameValidation;
 					return tlsTransport;
@@ -78,6 +80,11 @@ namespace Ozeki.Network
 				catch (Exception e)
 				{
 					LogManager.LogWithCode(logger, 10106, port, e.Message);
+					if (reserved)
+					{
+						Token tmp;
+						usedPorts.TryRemove(port, out tmp);
+					}
 				}
 			}
 			LogManager.LogWithCode(logger, 10109, this.MinPort, this.MaxPort);
@@ -99,6 +106,8 @@ namespace Ozeki.Network
 			if (localEp == null)
 			{
 				LogManager.LogWithCode(logger, 10107, LocalAddress, localPort);
+				Token removed;
+				usedPorts.TryRemove(localPort, out removed);
 				return null;
 			}
 			TcpClient tcpClient;
@@ -109,6 +118,8 @@ namespace Ozeki.Network
 			catch (Exception e)
 			{
 				LogManager.LogWithCode(logger, 10106, localPort, e.Message);
+				Token removed;
+				usedPorts.TryRemove(localPort, out removed);
 				return null;
 			}
 			var tlsTransport = new TLSTransportSSLStream(tcpClient);
@@ -155,9 +166,15 @@ namespace Ozeki.Network
 					tlsTransport.Certificate = Certificate;
 					// Only connections that pass Validate reach the callback; others are dropped
 					// without a notification.
-					if (tlsTransport.Validate())
+					try
 					{
-						token.Callback(this, new GenericEventArgs<ITransport>(tlsTransport));
+						if (tlsTransport.Validate())
+						{
+							token.Callback(this, new GenericEventArgs<ITransport>(tlsTransport));
+						}
+					}
+					catch (Exception)
+					{
 					}
 				}
 				// Re-arms the accept for the next client. Once the listener is stopped,
@@ -180,10 +197,10 @@ namespace Ozeki.Network
 					return UnsubscribePortResult.NotContains;
 				}
 				Token token;
-				if (usedPorts.TryGetValue(port, out token))
+				if (usedPorts.TryRemove(port, out token))
 				{
-					// The entry stays in usedPorts after stopping, so a later ListenPort on the
-					// same port returns false.
+					// The entry is removed from usedPorts before stopping, so a later ListenPort on
+					// the same port can succeed.
 					token.TcpListener.Stop();
 					LogManager.LogWithCode(logger, 10103, port);
 				}
