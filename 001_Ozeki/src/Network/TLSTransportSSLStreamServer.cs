@@ -185,6 +185,7 @@ namespace Ozeki.Network {
                     sslStream.AuthenticateAsServer(Certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Tls13, true);
                     var data = new byte[tcpclient.ReceiveBufferSize];
                     sslStream.BeginRead(data, 0, data.Length, BeginReadEnd, data);
+                    IsConnected = true;
                 }
    
                 return true;
