@@ -65,7 +65,7 @@ namespace Ozeki.Network
                 return false;
 
             bool result = transport.Connect(remoteHost, remotePort);
-            // IsConnected follows only the connect result; it is not cleared on disconnect.
+            // IsConnected follows the connect result; it is cleared when the transport closes.
             IsConnected = result;
             return result;
         }
@@ -83,38 +83,45 @@ namespace Ozeki.Network
 
         private void Transport_Closed(object sender, EventArgs e)
         {
+            IsConnected = false;
             OnDisconnected();
         }
 
         /// <summary>
-        /// Parses at most one packet per receive; bytes left over wait for the next receive.
+        /// Parses every complete packet in the stream; bytes left over wait for the next receive.
         /// </summary>
         private void ProcessStream()
         {
-            var buff = _stream.Read();
-            int remaining = buff.Length;
-            IProtocolHandler handler = null;
-            object packet = null;
-            foreach (var protocol in _protocols.Protocols)
+            while (true)
             {
-                // The first parser to return a packet wins. The remaining count comes from the
-                // last parser tried, even if none succeeded.
-                packet = protocol.ParsePacket(buff, out remaining);
-                if (packet != null)
+                var buff = _stream.Read();
+                int remaining = buff.Length;
+                IProtocolHandler handler = null;
+                object packet = null;
+                foreach (var protocol in _protocols.Protocols)
                 {
-                    handler = protocol;
-                    break;
+                    // The first parser to return a packet wins. The remaining count comes from the
+                    // last parser tried, even if none succeeded.
+                    packet = protocol.ParsePacket(buff, out remaining);
+                    if (packet != null)
+                    {
+                        handler = protocol;
+                        break;
+                    }
                 }
-            }
 
-            // Bytes consumed = total - remaining; e.g. 100 buffered, 30 remaining: the first 70
-            // are dropped.
-            int length = buff.Length - remaining;
-            _stream.SetPosition(length);
-            // The packet is handed on after the stream is trimmed, so ProcessPacket sees the
-            // stream already advanced.
-            if (handler != null)
-                handler.ProcessPacket(packet);
+                // Bytes consumed = total - remaining; e.g. 100 buffered, 30 remaining: the first 70
+                // are dropped.
+                int length = buff.Length - remaining;
+                _stream.SetPosition(length);
+                // The packet is handed on after the stream is trimmed, so ProcessPacket sees the
+                // stream already advanced.
+                if (handler != null)
+                    handler.ProcessPacket(packet);
+
+                if (handler == null || length <= 0 || remaining <= 0)
+                    break;
+            }
         }
 
         private void CleanUp()
