@@ -164,6 +164,7 @@ namespace Ozeki.Network
                                 return UnsubscribePortResult.NotSuccess;
 
                             token.Callback = null;
+                            RemoveSocket(socket);
                             LogManager.LogWithCode(_logger, 10103, port);
                             return UnsubscribePortResult.Success;
                         }
@@ -359,6 +360,7 @@ namespace Ozeki.Network
                     if (s != null)
                         socketAdded = true;
                     CreateToken(s);
+                    socket1 = s;
                 }
                 return socket1;
             });
