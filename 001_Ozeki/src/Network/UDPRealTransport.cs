@@ -227,10 +227,10 @@ namespace Ozeki.Network
                 if (closedFlag)
                     return;
 
-                // Re-arming on the same args; a synchronous completion recurses, so a long burst
-                // of immediately available datagrams deepens the stack.
+                // Re-arming on the same args; a synchronous completion is handed to the thread pool,
+                // so a long burst of immediately available datagrams does not deepen the stack.
                 if (!socket.ReceiveFromAsync(e))
-                    ReceiveCompleted(e); 
+                    System.Threading.ThreadPool.QueueUserWorkItem(_ => ReceiveCompleted(e));
             }
             catch (ObjectDisposedException)
             {
