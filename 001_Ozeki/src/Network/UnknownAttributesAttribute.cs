@@ -51,9 +51,10 @@ namespace Ozeki.Network
             {
                 var type = (AttributeType)Bigendian.BigendianToUInt16(data, offset + i);
 
-                // Only types missing from the AttributeType enum are kept; known types and the
-                // classic padding are dropped.
-                if(!Enum.IsDefined(typeof(AttributeType), type))
+                // Every reported type is kept; only the classic padding (the last type repeated in
+                // the final slot) is dropped.
+                if (!(IsClassicSTUNAttribute && i == ValueLength - 2 && _attributeTypes.Count > 0 &&
+                      _attributeTypes[_attributeTypes.Count - 1] == type))
                     _attributeTypes.Add(type);
             }
         }
