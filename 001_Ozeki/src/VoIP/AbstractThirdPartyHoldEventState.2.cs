@@ -29,9 +29,8 @@ namespace Ozeki.VoIP
 
             // With no media in the request, the other leg's modes are sent back unchanged.
             if (e.MediaDescription != null) {
-                // Channels are matched by index, so the request is assumed to list no more
-                // channels than the other leg has. An extra channel would index past the end.
-                for (int i = 0; i < e.MediaDescription.MediaChannels.Count; i++) {
+                // Channels are matched by index; channels beyond the other leg's are left out.
+                for (int i = 0; i < e.MediaDescription.MediaChannels.Count && i < newMediaDescription.MediaChannels.Count; i++) {
                     Media.MediaChannelDescription channel = e.MediaDescription.MediaChannels[i];
 
                     // An inactive offer gets an inactive answer.

@@ -24,7 +24,7 @@ internal abstract class AbstractThirdPartyHoldEventState : FailureHandlingEventS
         {
             // Channels are matched by index against the clone. Inactive stays inactive, and
             // sendrecv is answered as sendonly. Any other mode keeps the other party's value.
-            for (int i = 0; i < e.MediaDescription.MediaChannels.Count; i++)
+            for (int i = 0; i < e.MediaDescription.MediaChannels.Count && i < mdesc.MediaChannels.Count; i++)
             {
                 MediaChannelDescription channel = e.MediaDescription.MediaChannels[i];
                 if (channel.CommunicationMode == CommunicationMode.Inactive)
