@@ -98,7 +98,11 @@ namespace Ozeki.VoIP
             // Otherwise "host:port" is split; e.g. "example.org:5070" gives Host "example.org" and
             // Port 5070. A port that does not parse leaves Port null, while Address keeps the full
             // text.
-            var addrParts = uri.Split(':');
+            // A bracketed IPv6 host is kept whole; only a ':' after its closing ']' starts the port.
+            var close = uri.StartsWith("[") ? uri.IndexOf(']') : -1;
+            var addrParts = close >= 0
+                ? new[] { uri.Substring(0, close + 1) }.Concat(uri.Substring(close + 1).Split(':').Skip(1)).ToArray()
+                : uri.Split(':');
             Host = addrParts[0];
             if (addrParts.Length > 1)
                 if (Int32.TryParse(addrParts[1], out var p))
@@ -209,7 +213,9 @@ namespace Ozeki.VoIP
         /// The new instance gets its own lists, but the parameter and header objects are the same
         /// instances as here.
         /// </summary>
-        public AddrSpec SIPClone() => new AddrSpec(Type, Username, Address, _uriParameters, _uriHeaders);
+        public AddrSpec SIPClone() => new AddrSpec(Type, Username,
+            Type == AddrSpecType.AbsoluteUri && UriScheme != "uri" ? UriScheme + ":" + Address : Address,
+            _uriParameters, _uriHeaders);
 
         public string GetUserHost()
         {
