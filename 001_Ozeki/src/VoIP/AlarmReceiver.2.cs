@@ -52,11 +52,10 @@ namespace Ozeki.VoIP
         private MemoryStream _kissoffBuffer;
         private ReceiverStates _state;
         /// <summary>
-        /// These timers are static, so every AlarmReceiver instance shares them, and Dispose on one
-        /// instance nulls them for all.
+        /// These timers belong to this AlarmReceiver instance, and Dispose nulls only its own.
         /// </summary>
-        private static Timer _timerBeforeHandshake;
-        private static Timer _timerBeforeKissoff;
+        private Timer _timerBeforeHandshake;
+        private Timer _timerBeforeKissoff;
         #endregion
 
         #region #-- Private constructors and methods ---
