@@ -23,10 +23,10 @@ namespace Ozeki.VoIP
     private MemoryStream _kissoffBuffer;
 
     /// <summary>
-    /// These are static, so all receivers share these two timer fields.
+    /// Each receiver owns its own two timer fields.
     /// </summary>
-    private static Timer _timerBeforeHandshake;
-    private static Timer _timerBeforeKissoff;
+    private Timer _timerBeforeHandshake;
+    private Timer _timerBeforeKissoff;
 
     private DtmfChainDetector _dtmfDetector;
 
