@@ -379,6 +379,7 @@ namespace Ozeki.VoIP
 			_dtmfBufferSource = null;
 			_started = false;
 			DTMFSendRequested = false;
+			DTMFSending = false;
 			stopTimeoutTimer();
 			if (_interTransmitTimer != null)
 			{
@@ -558,7 +559,7 @@ namespace Ozeki.VoIP
 			DTMFSendRequested = true;
 			DTMFSending = false;
 			_repeatCounter = 0;
-			_repeatCounter = 0;
+			_resendCounter = 0;
 			waitForInterTransmitTime();
 			return true;
 		}
@@ -593,6 +594,7 @@ namespace Ozeki.VoIP
 			else
 			{
 				reportContactIDSendFailure();
+				Stop();
 				reportContactIDSendCompleted();
 			}
 		}
