@@ -40,21 +40,21 @@ namespace Ozeki.VoIP
 
             this._retries.AddOrUpdate(
                 key,
-                (k) => this._maxRetries,
+                (k) => { removed = false; return this._maxRetries; },
                 (k, r) =>
                 {
                     // decrement by one
-                    if (Interlocked.Decrement(ref r) == 0)
-                    {
-                        int val;
-                        // Removing inside the update delegate can race with the store that
-                        // follows, so the key may be written back with 0.
-                        this._retries.TryRemove(key, out val);
-                        removed = true;
-                    }
+                    removed = Interlocked.Decrement(ref r) == 0;
 
                     return r;
                 });
+
+            if (removed)
+            {
+                int val;
+                // Remove after the update has been stored, not inside the update delegate.
+                this._retries.TryRemove(key, out val);
+            }
 
             return removed;
         }
