@@ -56,10 +56,16 @@ namespace Ozeki.VoIP
             }
                 
 
-            eventToRaise.Raise();
-            // The pending flag is cleared only after Raise returns. A re-entrant call made from
-            // inside a handler finds the flag still set and raises nothing.
-            _pendingEvent = false;
+            try
+            {
+                eventToRaise.Raise();
+            }
+            finally
+            {
+                // The pending flag is cleared only after Raise returns or throws. A re-entrant call made from
+                // inside a handler finds the flag still set and raises nothing.
+                _pendingEvent = false;
+            }
 
             // Recurses to raise any following items that became ready while this one ran. The
             // depth grows with each consecutive ready item.
