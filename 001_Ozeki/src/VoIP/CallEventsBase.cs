@@ -355,6 +355,11 @@ namespace Ozeki.VoIP
         {
             LogEnterMethod(string.Format("Response {0} received from caller.", e.StatusCode));
             // Success returns before the exit log, so only failed responses log the exit line.
+            if (e.StatusCode < 200)
+            {
+                CallerState.OnProvisonalResponseReceived(e);
+                return;
+            }
             if (e.IsSuccessful())
             {
                 CallerState.OnOKResponseReceived(e);
