@@ -833,12 +833,15 @@ namespace Ozeki.VoIP
 
             RouteParams routeParams = RouteParams.FromSIPCall(caller);
             routeParams.IsIncomingCall = true;
-            // The destination is given to the router directly and the dialplan is skipped. No
+            // The destination is given to the router directly and the dialplan is skipped. The
             // routing result is processed afterwards.
             routeParams.PreExistingRouteSet.Add(destination);
+            if (routeParams.SessionIds == null)
+                routeParams.SessionIds = new SessionIds(UniqueIdGenerator.GenerateId());
 
             CallRouter router = new CallRouter(DefaultRingTime, routingContainer, DialplanProvider);
-            router.RouteWithoutDialplan(routeParams, destination);
+            RoutingResult result = router.RouteWithoutDialplan(routeParams, destination);
+            ProcessRoutingResult(caller, result, routeParams);
         }
         public void RouteSessionCall(ISessionCall caller, string masterSessionId, string parentSessionId, string sessionId)
         {
