@@ -168,8 +168,7 @@ namespace Ozeki.VoIP
         {
             lock (_sync)
             {
-                // A null list is logged as "null". It is then stored, and the rebuild loop below
-                // throws on it.
+                // A null list is logged as "null". It is then stored as an empty list.
                 var types = videoTypes == null ? "null" : string.Join(",", videoTypes.Select(type => type.ToString()).ToArray());
                 LogManager.LogWithCode(Logger, 70035, sourceID, MediaType.VIDEO, types);
 
@@ -177,7 +176,7 @@ namespace Ozeki.VoIP
                 // sources, so a format dropped by one source stays only if another still reports
                 // it. Example: A=[H264], B=[H264,VP8]; B changes to [H264] and the union becomes
                 // [H264].
-                ConnectedVideoTypes.AddOrUpdate(sourceID, videoTypes, (k, v) => { return videoTypes; });
+                ConnectedVideoTypes.AddOrUpdate(sourceID, videoTypes ?? Enumerable.Empty<VideoType>(), (k, v) => { return videoTypes ?? Enumerable.Empty<VideoType>(); });
                 // The union is replaced with a new list rather than cleared, so a reader holding
                 // the old list never sees it half rebuilt.
                 _inboundVideoTypes = new ConcurrentList<VideoType>();
@@ -201,7 +200,7 @@ namespace Ozeki.VoIP
                 var types = audioTypes == null ? "null" : string.Join(",", audioTypes.Select(type => type.ToString()).ToArray());
                 LogManager.LogWithCode(Logger, 70035, sourceID, MediaType.AUDIO, types);
 
-                ConnectedAudioTypes.AddOrUpdate(sourceID, audioTypes, (k, v) => { return audioTypes; });
+                ConnectedAudioTypes.AddOrUpdate(sourceID, audioTypes ?? Enumerable.Empty<AudioType>(), (k, v) => { return audioTypes ?? Enumerable.Empty<AudioType>(); });
                 _inboundAudioTypes = new ConcurrentList<AudioType>();
                 foreach (var item in ConnectedAudioTypes.Values)
                 {
