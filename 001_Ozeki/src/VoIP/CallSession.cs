@@ -469,6 +469,10 @@ namespace Ozeki.VoIP
         /// </summary>
         private void UpdateStateTime(SessionState newState)
         {
+            if (newState == SessionState)
+            {
+                return;
+            }
             // For example, ringing that began at 10:00:00 and was answered at 10:00:07 gives a
             // ring duration of 7 s.
             if (newState == SessionState.InCall && SessionState.IsRinging())
