@@ -51,18 +51,17 @@ namespace Ozeki.VoIP
         /// <returns></returns>
         internal bool DoesMatchResponse(Response resp)
         {
-            // A response matches when the top Via branches are equal. Failing that, it matches
-            // when the CSeq methods are equal, even with different branches. A missing Via or CSeq
-            // on either side means no match.
+            // A response matches when the top Via branches are equal and the CSeq methods
+            // are equal. A missing Via or CSeq on either side means no match.
             Via viaResp = resp.GetFirstVia();
             Via viaReq = RequestMessage.GetFirstVia();
             if ((viaResp == null) || (viaReq == null))
             {
                 return false;
             }
-            if (viaResp.Branch.Equals(viaReq.Branch))
+            if (!viaResp.Branch.Equals(viaReq.Branch))
             {
-                return true;
+                return false;
             }
             else
             {
