@@ -28,6 +28,8 @@ namespace Ozeki.VoIP
 		/// ConnectReceiver. Guarded by _sync only where callers hold it.
 		/// </summary>
 		private Dictionary<Object, AudioMixerMediaHandler> _conferenceMixers;
+		private readonly List<IAudioSender> _externalSenders = new List<IAudioSender>();
+		private readonly List<IAudioReceiver> _externalReceivers = new List<IAudioReceiver>();
 		private Object _sync;
 		private ILog _logger;
 
@@ -93,6 +95,10 @@ namespace Ozeki.VoIP
 				if (_phoneCalls.TryAdd(call, phoneCallHandler))
 				{
 				    ParticipantCount++;
+					foreach (var externalSender in _externalSenders)
+						AttachToOtherParties(externalSender, null);
+					foreach (var externalReceiver in _externalReceivers)
+						AttachToOtherParties(null, externalReceiver);
 
 					//Subscribe to call related events.
 					call.CallStateChanged += CallStateChanged;
@@ -200,6 +206,7 @@ namespace Ozeki.VoIP
 		{
 			// This runs without taking _sync, unlike the add and remove paths that also touch the
 			// mixer map.
+			lock (_sync) { if (!_externalSenders.Contains(sender)) _externalSenders.Add(sender); }
 			AttachToOtherParties(sender, null);
 		}
 
@@ -209,6 +216,7 @@ namespace Ozeki.VoIP
         /// <param name="sender">The object to disconnect from the conference.</param>
 		public void DisconnectSender(Ozeki.Media.IAudioSender sender)
 		{
+			lock (_sync) { _externalSenders.Remove(sender); }
 			DetachFromOtherParties(sender, null);
 		}
 
@@ -219,6 +227,7 @@ namespace Ozeki.VoIP
         /// <param name="receiver">The object to connect to the conference.</param>
 		public void ConnectReceiver(Ozeki.Media.IAudioReceiver receiver)
 		{
+			lock (_sync) { if (!_externalReceivers.Contains(receiver)) _externalReceivers.Add(receiver); }
 			AttachToOtherParties(null, receiver);
 		}
 
@@ -228,6 +237,7 @@ namespace Ozeki.VoIP
         /// <param name="receiver">The object to disconnect from the conference.</param>
 		public void DisconnectReceiver(Ozeki.Media.IAudioReceiver receiver)
 		{
+			lock (_sync) { _externalReceivers.Remove(receiver); }
 			DetachFromOtherParties(null, receiver);
 		}
 
