@@ -152,12 +152,18 @@ public class ConferenceRoom
     /// </summary>
     public void ConnectSender(IAudioSender sender)
     {
-        AttachToOtherParties(sender);
+        lock (_sync)
+        {
+            AttachToOtherParties(sender);
+        }
     }
 
     public void DisconnectSender(IAudioSender sender)
     {
-        DetachFromOtherParties(sender);
+        lock (_sync)
+        {
+            DetachFromOtherParties(sender);
+        }
     }
 
     /// <summary>
@@ -166,12 +172,18 @@ public class ConferenceRoom
     /// </summary>
     public void ConnectReceiver(IAudioReceiver receiver)
     {
-        AttachToOtherParties(null, receiver);
+        lock (_sync)
+        {
+            AttachToOtherParties(null, receiver);
+        }
     }
 
     public void DisconnectReceiver(IAudioReceiver receiver)
     {
-        DetachFromOtherParties(null, receiver);
+        lock (_sync)
+        {
+            DetachFromOtherParties(null, receiver);
+        }
     }
 
     private void CallStateChanged(object? sender, CallStateChangedArgs e)
@@ -341,7 +353,10 @@ public class ConferenceRoom
 
     private void Dispose(bool disposing)
     {
-        StopConferencing();
+        if (disposing)
+        {
+            StopConferencing();
+        }
     }
 
     ~ConferenceRoom()
