@@ -42,10 +42,10 @@ namespace Ozeki.VoIP
         {
             get
             {
-                // An unset value is stored as Optional on first read, so the getter changes the
-                // object, and a new alarm reports Optional as its type.
+                // An unset value is stored as Preferred on first read, so the getter changes the
+                // object, and a new alarm reports Preferred as its type.
                 if (string.IsNullOrEmpty(MessageTypeValue))
-                    MessageTypeValue = ((int)ContactIdMessageType.Optional).ToString();
+                    MessageTypeValue = ((int)ContactIdMessageType.Preferred).ToString();
                 // A stored value that is not numeric makes this getter throw FormatException.
                 return (ContactIdMessageType) int.Parse(MessageTypeValue);
             }

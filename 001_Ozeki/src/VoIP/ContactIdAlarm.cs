@@ -122,13 +122,13 @@ namespace Ozeki.VoIP
                 "his 2- digit sequence is used to identify the Contact ID message to the receiver. It may be transmitted as either 18 (preferred) or 98 (optional). New receiver implementations shall accept either a 18 or a 98. Note that some older receivers may not accept 98.")]
         [OzA_List("MessageType", Label = "Message type")]
         public ContactIdMessageType MessageType {
-            // Reading the property stores "98" into an empty MessageTypeValue, so a getter call
-            // changes the serialized state.
+            // Reading the property stores "18" (Preferred) into an empty MessageTypeValue, so a
+            // getter call changes the serialized state.
             get
             {
                 if (string.IsNullOrEmpty(MessageTypeValue))
                 {
-                    MessageTypeValue = 98.ToString();
+                    MessageTypeValue = ((int)ContactIdMessageType.Preferred).ToString();
                 }
 
                 // Any integer is cast, including ones with no named enum member. Non-numeric text
