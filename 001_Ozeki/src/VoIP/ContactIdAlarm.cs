@@ -204,9 +204,9 @@ namespace Ozeki.VoIP
         {
             get
             {
-                // The lookup uses the raw text, so the code must match a table key exactly. See
-                // GetEventName for null and unknown codes.
-                return ContactIdEventNames.GetEventName(EventCode);
+                // The lookup uses the raw text, so the code must match a table key exactly. A
+                // missing code is looked up as an empty string; see GetEventName for unknown codes.
+                return ContactIdEventNames.GetEventName(EventCode ?? string.Empty);
             }
         }
 
