@@ -121,11 +121,11 @@ namespace Ozeki.VoIP
 
             _alarmSender.SendNotification(accountNumber, messageType, eventQualifier, eventCode, partitionNumber, zoneNumber);
 
-            // When the handler is already running, the sender started here carries no event
-            // subscriptions, so no send-result events are raised.
+            // When the handler is already running, the sender is started here with its event
+            // subscriptions attached.
             if (_started)
             {
-                _alarmSender.Start();
+                startAlarmSender();
             }
         }
 
@@ -229,8 +229,11 @@ namespace Ozeki.VoIP
                 return;
             }
 
-            // Subscribing again here adds a duplicate handler when the obsolete overload already
-            // subscribed, so events would then fire twice.
+            // Unsubscribing before subscribing keeps a single handler however often the sender
+            // is started or was subscribed already.
+            _alarmSender.ContactIdSendSuccessfull -= alarmSender_ContactIdSendSuccessfull;
+            _alarmSender.ContactIdSendFailed -= alarmSender_ContactIdSendFailed;
+            _alarmSender.ContactIdSendCompleted -= alarmSender_ContactIdSendCompleted;
             _alarmSender.ContactIdSendSuccessfull += alarmSender_ContactIdSendSuccessfull;
             _alarmSender.ContactIdSendFailed += alarmSender_ContactIdSendFailed;
             _alarmSender.ContactIdSendCompleted += alarmSender_ContactIdSendCompleted;
