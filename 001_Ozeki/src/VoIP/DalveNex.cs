@@ -170,6 +170,10 @@ namespace Ozeki.VoIP
 		{
 			lock (this._sync)
 			{
+				if (this._packetSendTimer == null)
+				{
+					return;
+				}
 				this.timeMapper.IncrementExternalTime(this._packetSendTimer.Period);
 				if (this._outgoingEvents.Count == 0)
 				{
