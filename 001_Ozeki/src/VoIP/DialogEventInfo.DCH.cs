@@ -79,7 +79,7 @@ namespace Ozeki.VoIP
 		/// The element name is bound as spelled here, so a document using any other spelling leaves
 		/// ReferredBy null.
 		/// </summary>
-		[XmlElement("referres-by")]
+		[XmlElement("referred-by")]
 		public DialogReferredByInfo ReferredBy { get; set; }
 
 		[XmlElement("local")]
