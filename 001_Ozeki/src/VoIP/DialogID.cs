@@ -59,13 +59,13 @@ namespace Ozeki.VoIP
                 return false;
             DialogID id = (DialogID)obj;
             // The equality is not symmetric. It needs this ID to have both tags set, and matches
-            // when the other ID's local or remote tag equals this local tag. That lets a UAC view
+            // when the other ID has the same two tags, in either order. That lets a UAC view
             // and a UAS view of the same dialog compare equal.
             if (!CallID.Equals(id.CallID)) return false;
             if (LocalTag != null && RemoteTag != null)
             {
-                if ((id.LocalTag != null && LocalTag.Equals(id.LocalTag)) ||
-                    (id.RemoteTag != null && LocalTag.Equals(id.RemoteTag))) return true;
+                if ((id.LocalTag != null && LocalTag.Equals(id.LocalTag) && RemoteTag.Equals(id.RemoteTag)) ||
+                    (id.RemoteTag != null && LocalTag.Equals(id.RemoteTag) && RemoteTag.Equals(id.LocalTag))) return true;
             }
             return false;
         }
@@ -76,15 +76,15 @@ namespace Ozeki.VoIP
         public override int GetHashCode()
         {
             int hashCode = 0;
-            // The local and remote tags are weighted differently in the hash. So (c, a, b) and (c,
-            // b, a) hash apart even when Equals says they match, and a hashed lookup may miss
+            // The local and remote tags are weighted equally in the hash. So (c, a, b) and (c,
+            // b, a) hash alike, as Equals says they match, and a hashed lookup finds
             // them.
             if (CallID != null) hashCode += CallID.GetHashCode();
 
             // The +1 makes an empty-string tag different from a null one. For example, a tag with
             // hash 0 adds 2 here, and a missing tag adds 0.
             if (LocalTag != null) hashCode += 2 * (LocalTag.GetHashCode() + 1);
-            if (RemoteTag != null) hashCode += 4 * (RemoteTag.GetHashCode() + 1);
+            if (RemoteTag != null) hashCode += 2 * (RemoteTag.GetHashCode() + 1);
             return hashCode;
         }
         /// <summary>
