@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 namespace Ozeki.VoIP
@@ -15,11 +16,10 @@ namespace Ozeki.VoIP
         private bool _waitingForDtmfTimeout;
         private int _dtmfTimeoutCount;
         /// <summary>
-        /// Static, so every detector shares one timer. Starting one detector resets the interval
-        /// for all of them, Elapsed fires the handler of each detector that subscribed, and
-        /// disposing any detector disposes the timer for all of them.
+        /// Each detector owns its own timer, so starting, timing out or disposing one detector
+        /// does not affect any other.
         /// </summary>
-        private static Timer _timer;
+        private Timer _timer;
         private bool _enabled;
         private List<DtmfNamedEvents> _receivedDtmfs;
         private DtmfNamedEvents? _lastDtmf;
@@ -32,6 +32,7 @@ namespace Ozeki.VoIP
         /// to dtmfTimeout after each detected frame. Calling Start again throws away any partial
         /// chain without raising the event.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Start(int timeout, int dtmfTimeout, int dtmfNum)
         {
             if (_enabled)
@@ -62,6 +63,7 @@ namespace Ozeki.VoIP
             _dtmfTimeoutCount = 0;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Stop()
         {
             if (!_enabled)
@@ -76,6 +78,7 @@ namespace Ozeki.VoIP
         /// <summary>
         /// Each frame is assumed to be about 20 ms of 8 kHz audio.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ReceiveData(byte[] data)
         {
             if(!_enabled)
@@ -138,10 +141,14 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread, so it can race with ReceiveData and raise the event twice.
+        /// Runs on a thread-pool thread; it is synchronized with ReceiveData and ignored once stopped.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            if (!_enabled)
+                return;
+
             _error = true;
             _waitingForDtmfTimeout = true;
             OnReceivedFinished();
@@ -159,7 +166,7 @@ namespace Ozeki.VoIP
         {
             Stop();
            
-            // Disposing the shared timer here also stops every other detector that uses it.
+            // Disposing the timer here affects only this detector.
             if (_timer != null)
             {
                 _timer.Stop();
