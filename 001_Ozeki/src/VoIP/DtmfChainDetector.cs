@@ -1,6 +1,7 @@
 using Ozeki.Common;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 namespace Ozeki.VoIP
@@ -13,9 +14,9 @@ namespace Ozeki.VoIP
     private int _dtmfTimeoutCount;
 
     /// <summary>
-    /// This is static, so every detector shares one timer.
+    /// Each detector has its own timer.
     /// </summary>
-    private static Timer _timer;
+    private Timer _timer;
     private bool _enabled;
     private List<DtmfNamedEvents> _receivedDtmfs;
     private DtmfNamedEvents? _lastDtmf;
@@ -70,6 +71,7 @@ namespace Ozeki.VoIP
       _enabled = false;
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void ReceiveData(byte[] data)
     {
       if (!_enabled)
@@ -126,10 +128,15 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Raised on a thread-pool thread, so it can run alongside ReceiveData.
+    /// Raised on a thread-pool thread; synchronised with ReceiveData.
     /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void timer_Elapsed(object sender, ElapsedEventArgs e)
     {
+      if (!_enabled)
+      {
+        return;
+      }
       _error = true;
       _waitingForDtmfTimeout = true;
       OnReceivedFinished();
