@@ -44,8 +44,8 @@ namespace Ozeki.VoIP
         /// <returns></returns>
         public override string SIPStringPart()
         {
-            // Printed name is "Error-Uri:" with no space, while the class describes Error-Info.
-            return "Error-Uri:" + Util.InnerSepPrintList(this.ErrorUri.Cast<ISIPMessagePart>(), ", ");
+            // Printed name is "Error-Info:" with no space, matching the header this class describes.
+            return "Error-Info:" + Util.InnerSepPrintList(this.ErrorUri.Cast<ISIPMessagePart>(), ", ");
         }
 
         /// <summary>
