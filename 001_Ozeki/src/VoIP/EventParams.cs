@@ -86,10 +86,9 @@ namespace Ozeki.VoIP {
 			var f1 = EventTemplate.GetEnumerator();
 			var f2 = e.EventTemplate.GetEnumerator();
 			bool c1 = false, c2 = false;
-			// The && short-circuits, so c2 is not advanced once f1 ends. When f1 ends first, c1 is
-			// false and c2 keeps its earlier true, so the result depends on whether e still had
-			// elements.
-			while ((c1 = f1.MoveNext()) && (c2 = f2.MoveNext())) {
+			// The & does not short-circuit, so both enumerators advance on every pass and lists of
+			// different length leave c1 and c2 different.
+			while ((c1 = f1.MoveNext()) & (c2 = f2.MoveNext())) {
 				if (f1.Current == null)
 					return false;
 				if (!f1.Current.Equals(f2.Current))
