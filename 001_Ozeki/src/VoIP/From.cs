@@ -157,9 +157,8 @@ namespace Ozeki.VoIP
 
         internal From(From other, string tag)
         {
-            // Copying from a header that holds only an AddrSpec throws here, because NameAddress
-            // is null.
-            NameAddress = other.NameAddress.SIPClone();
+            // A header that holds only an AddrSpec leaves NameAddress null in the copy.
+            NameAddress = other.NameAddress != null ? other.NameAddress.SIPClone() : null;
             AddrSpec = other.AddrSpec;
             CopyParamsAndReplaceTag(other.FromParam, tag);
         }
