@@ -18,8 +18,8 @@ namespace Ozeki.VoIP
 			// the relay and are dropped.
 			if (args.SessionState.IsSetup() == true || args.SessionState.IsRinging() == true) { }
 			else if (Session.SessionState == SessionState.TransferRequested &&
-						(args.SessionState != SessionState.TransferFailed ||
-						 args.SessionState != SessionState.TransferCompleted ||
+						(args.SessionState != SessionState.TransferFailed &&
+						 args.SessionState != SessionState.TransferCompleted &&
 						 args.SessionState != SessionState.Transferring)) { }
 			else if (args.SessionState == SessionState.InCall)
 			{
@@ -88,8 +88,8 @@ namespace Ozeki.VoIP
 			// Mirror of the caller-side handling, with caller and callee swapped.
 			if (args.SessionState.IsSetup() == true || args.SessionState.IsRinging() == true) { }
 			else if (Session.SessionState == SessionState.TransferRequested &&
-						(args.SessionState != SessionState.TransferFailed ||
-						 args.SessionState != SessionState.TransferCompleted ||
+						(args.SessionState != SessionState.TransferFailed &&
+						 args.SessionState != SessionState.TransferCompleted &&
 						 args.SessionState != SessionState.Transferring)) { }
 			else if (args.SessionState == SessionState.InCall)
 			{
