@@ -74,7 +74,7 @@ namespace Ozeki.VoIP
         {
             var mappingParams = new InboundMappingParams
             {
-                DefaultValue = headers.To,
+                DefaultValue = headers.RequestURI,
                 DisplayField = CallProperty.CalledDisplayName,
                 UserField = CallProperty.CalledNumber,
                 HostField = CallProperty.CalledHostPort
