@@ -119,7 +119,12 @@ namespace Ozeki.VoIP
                     CallerID = sipIdentity.UserName;
                 }
                 else
+                {
+                    string display = CallerDisplay;
                     SIPCallerID = new SIPAddress(CallerID, CallerID, sipIdentity.Address);
+                    if (!string.IsNullOrEmpty(display))
+                        CallerDisplay = display;
+                }
             }
 
             if (SIPDialed == null)
