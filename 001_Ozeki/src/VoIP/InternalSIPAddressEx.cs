@@ -184,14 +184,14 @@ namespace Ozeki.VoIP
 
 
         /// <summary>
-        /// Always writes the "sip:" scheme whatever the address type. Parameters are joined without
-        /// any separator between them.
+        /// Always writes the "sip:" scheme whatever the address type. Parameters are joined with
+        /// a ';' between them.
         /// </summary>
         public static string AsRequestUri(this SIPAddress address)
         {
             var paramStr = string.Empty;
             foreach (var param in address.Parameters)
-                paramStr += param.Name + "=" + param.Value;
+                paramStr += (paramStr.Length > 0 ? ";" : "") + param.Name + "=" + param.Value;
 
             if (string.IsNullOrEmpty(address.UserName))
             {
