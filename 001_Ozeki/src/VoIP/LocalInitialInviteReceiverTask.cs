@@ -227,7 +227,7 @@ namespace Ozeki.VoIP
             };
 
             // Lets the call override the default reason phrase for this status code.
-            response.ReasonPhrase = Call.GetReasonPhrase((int)statusCode, response.ReasonPhrase);
+            response.ReasonPhrase = reasonPhrase ?? Call.GetReasonPhrase((int)statusCode, response.ReasonPhrase);
             return response;
         }
     }
