@@ -33,7 +33,7 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// A 3xx without a Contact is turned into a 400 and fed back through response handling, so
+        /// A 3xx without a Contact is turned into a 400 and passed to the call state update, so
         /// it ends as a failure, not a redirect.
         /// </summary>
         private void RedirectionResponseReceived(InviteResponseArgs e)
@@ -44,7 +44,7 @@ namespace Ozeki.VoIP
                 var badResponse = new InviteResponseArgs(Call.Owner.ExtensionID, 400);
                 badResponse.CallID = e.CallID;
                 badResponse.CSeq = e.CSeq;
-                OnResponseReceived(badResponse);
+                UpdateCallState(badResponse, true);
                 return;
             }
             Call.CallStateManager.SetState(CallState.Forwarding, e.StatusCode, string.Format("Forwarding to {0}@{1}", redirectTarget.UserName, redirectTarget.Address), true);
