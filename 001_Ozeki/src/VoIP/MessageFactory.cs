@@ -280,7 +280,7 @@ namespace Ozeki.VoIP
             // scheme choice.
             if (req.GetHeader(HeaderType.Route) is Route)
             {
-                Util.CopyHeader<Route>(req, HeaderType.Route, rec);
+                Util.CopyHeader<Route>(rec, HeaderType.Route, req);
             }
             return rec;
         }
