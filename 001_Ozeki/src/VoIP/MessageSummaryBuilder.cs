@@ -7,9 +7,11 @@ namespace Ozeki.VoIP {
             var builder = new StringBuilder();
             var message = (messageSummary.MessageWaiting) ? "yes" : "no";
             builder.Append(string.Format("Messages-Waiting: {0}\r\n", message));
-            // The account must be non-null here, although the parser can produce a summary without
+            // The account line is written only when present, as the parser can produce a summary without
             // one.
-            builder.Append(string.Format("Message-Account: {0}\r\n", messageSummary.MessageAccount.AsRequestUri()));
+            if (messageSummary.MessageAccount != null) {
+                builder.Append(string.Format("Message-Account: {0}\r\n", messageSummary.MessageAccount.AsRequestUri()));
+            }
             foreach (var line in messageSummary.MessageSummaryLines) {
                 builder.Append(string.Format("{0}: {1}/{2}", line.MessageContextClass.AsString(), line.NewMessages, line.OldMessages));
                 // The urgent counts are written only when at least one of them is above zero.
