@@ -154,7 +154,7 @@ namespace Ozeki.VoIP
             {
                 IsOptionalHeader = true,
                 AddParams = false,
-                DefaultValue = args.CallerID,
+                DefaultValue = args.Dialed,
                 DisplayField = SIPMappingField.RemotePartyID_CalledParty_DisplayName,
                 UserField = SIPMappingField.RemotePartyID_CalledParty_User,
                 HostField = SIPMappingField.RemotePartyID_CalledParty_Host
