@@ -146,7 +146,14 @@ namespace Ozeki.VoIP
 
 		private void Call_ChannelConfigChanged(object sender, MediaChannelConfig e)
 		{
-			UpdateAudioFormat();
+			lock (Sync)
+			{
+				if (Call == null)
+				{
+					return;
+				}
+				UpdateAudioFormat();
+			}
 		}
 
 		private void Call_MediaDescriptionChanged(object sender, MediaDescriptionChangeEventArgs e)
