@@ -243,18 +243,18 @@ namespace Ozeki.VoIP
 			if (h264Params.ContainsKey("MAX-BR"))
 			{
 				// MAX-BR is taken to be in kbit/s and is multiplied by 1000 below. A non-numeric
-				// value throws a FormatException.
-				maxBitrate = Convert.ToInt32(h264Params["MAX-BR"]);
+				// value leaves it at zero.
+				int.TryParse(h264Params["MAX-BR"], out maxBitrate);
 			}
 
 			if (h264Params.ContainsKey("MAX-FR"))
 			{
-				maxFrameRate = Convert.ToInt32(h264Params["MAX-FR"]);
+				int.TryParse(h264Params["MAX-FR"], out maxFrameRate);
 			}
 
 			if (h264Params.ContainsKey("MAX-MBPS"))
 			{
-				maxMacroblocks = Convert.ToInt32(h264Params["MAX-MBPS"]);
+				int.TryParse(h264Params["MAX-MBPS"], out maxMacroblocks);
 			}
 
 			formats.AddRange(H264VideoFormat.GetSupportedVideoFormats(profile, level, maxBitrate * 1000, maxFrameRate, maxMacroblocks, Call.Media.SentVideoQuality));

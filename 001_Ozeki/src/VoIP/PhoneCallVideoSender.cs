@@ -232,8 +232,8 @@ public class PhoneCallVideoSender : VideoReceiver, IPhoneCallAttachable
     /// PROFILE-LEVEL-ID must be exactly six hex characters. The first two select the profile, the
     /// middle two are skipped, and the last two are the level. For example, "42e01f" gives profile
     /// "42" and level 0x1f = 31. Any other length keeps Baseline with level 0. MAX-BR is multiplied
-    /// by 1000, so 2000 becomes 2000000. Non-numeric values make Convert.ToInt32 throw
-    /// FormatException.
+    /// by 1000, so 2000 becomes 2000000. A non-numeric MAX-BR, MAX-FR or MAX-MBPS value is read as
+    /// 0; non-hex profile or level digits make Convert.ToInt32 throw FormatException.
     /// </summary>
     private void FillH264Formats(Dictionary<string, string> h264Params, List<VideoFormat> formats)
     {
@@ -258,17 +258,17 @@ public class PhoneCallVideoSender : VideoReceiver, IPhoneCallAttachable
 
         if (h264Params.ContainsKey("MAX-BR"))
         {
-            maxBr = Convert.ToInt32(h264Params["MAX-BR"]);
+            int.TryParse(h264Params["MAX-BR"], out maxBr);
         }
 
         if(h264Params.ContainsKey("MAX-FR"))
         {
-            maxFr = Convert.ToInt32(h264Params["MAX-FR"]);
+            int.TryParse(h264Params["MAX-FR"], out maxFr);
         }
 
         if(h264Params.ContainsKey("MAX-MBPS"))
         {
-            maxMbps = Convert.ToInt32(h264Params["MAX-MBPS"]);
+            int.TryParse(h264Params["MAX-MBPS"], out maxMbps);
         }
 
         formats.AddRange(H264VideoFormat.GetSupportedVideoFormats(profile, level, maxBr * 1000, maxFr, maxMbps, Call.Media.SentVideoQuality));
