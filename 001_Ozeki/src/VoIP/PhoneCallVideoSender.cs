@@ -98,7 +98,15 @@ public class PhoneCallVideoSender : VideoReceiver, IPhoneCallAttachable
 
     private void Call_ChannelConfigChanged(object? sender, MediaChannelConfig e)
     {
-        UpdateSupportedVideoTypes(e);
+        lock (Sync)
+        {
+            if (Call == null)
+            {
+                return;
+            }
+
+            UpdateSupportedVideoTypes(e);
+        }
     }
 
     private void Call_CallStateChanged(object? sender, CallStateChangedArgs e)
