@@ -177,12 +177,13 @@ namespace Ozeki.VoIP
         public void AddDirectIPTransport(TransportInfo transport)
         {
             // Normalizes the remote side so lookups by any connection on this local endpoint land
-            // on the same key. Concurrent AddOrUpdate callers share the list unlocked.
+            // on the same key. Updates replace the stored list with a new copy.
             var key = new TransportInfo(transport.LocalEndPoint, transport.Protocol, new IPEndPoint(IPAddress.Loopback, 0), 0);
             this.directIPTransports.AddOrUpdate(key, new List<TransportInfo> { transport }, (k, l) =>
             {
-                l.Add(transport);
-                return l;
+                var copy = new List<TransportInfo>(l);
+                copy.Add(transport);
+                return copy;
             });
         }
 
