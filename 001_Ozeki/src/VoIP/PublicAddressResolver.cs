@@ -32,6 +32,8 @@ namespace Ozeki.VoIP
                     return;
                 }
                 _queryInProgress = true;
+                try
+                {
                 foreach (var address in localAddresses)
                 {
                     var publicIP = _natManager.GetPublicAddress(address, natConfig);
@@ -42,7 +44,11 @@ namespace Ozeki.VoIP
                         _publicIPs.AddOrUpdate(address, publicIP, (key, oldValue) => publicIP);
                     }
                 }
-                _queryInProgress = false;
+                }
+                finally
+                {
+                    _queryInProgress = false;
+                }
             }
         }
 
