@@ -41,7 +41,7 @@ namespace Ozeki.VoIP
         public bool Equals(Q850Info other)
         {
             // Texts are compared by value with the string operator.
-            if (other.Text != this.Text)
+            if (ReferenceEquals(other, null) || other.Text != this.Text)
             {
                 return false;
             }
