@@ -61,9 +61,12 @@ namespace Ozeki.VoIP {
         /// the whole header.
         /// </summary>
         private GenericParam PReferredIdParam() {
+            SIPParser.PushIndex();
             if (SIPParser.PString("cid") && PSIPCleanMessageId() == null) {
+                SIPParser.ThrowIndex();
                 return null;
             }
+            SIPParser.PopIndex();
             return SIPParser.PGenericParam();
         }
 
