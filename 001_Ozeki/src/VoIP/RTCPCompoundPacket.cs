@@ -65,12 +65,11 @@ namespace Ozeki.VoIP
                 var bytes = packet.GetDataByte();
                 int index = data.Length;
                 Array.Resize(ref data, data.Length + bytes.Length);
-                // Later packets copy one byte fewer than their length, so the final byte of each
-                // is left zero.
+                // Later packets are copied whole, directly after the data already written.
                 if (index == 0)
                     Array.Copy(bytes, 0, data, 0, bytes.Length);
                 else
-                    Array.Copy(bytes, 0, data, index, bytes.Length - 1);
+                    Array.Copy(bytes, 0, data, index, bytes.Length);
             }
 
             return data;
