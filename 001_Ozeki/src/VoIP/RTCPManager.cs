@@ -504,7 +504,8 @@ namespace Ozeki.VoIP
             // The unsigned difference is cast to int so that a wrap-around reads as a small
             // negative value before Math.Abs.
             uint d = Convert.ToUInt32(Math.Abs((int)(LastReceivedRTPTimeStamp - _penultimateReceivedRTPTimeStamp - (LastSendRTPTimeStamp - _penultimateSendRTPTimeStamp))));
-            uint jitter = _oldjitter + Convert.ToUInt32(d - (_oldjitter / 16));
+            uint jitter = (uint)((long)_oldjitter + ((long)d - (long)_oldjitter) / 16);
+            _oldjitter = jitter;
             return jitter;
         }
 
@@ -515,9 +516,9 @@ namespace Ozeki.VoIP
         /// <returns></returns>
         private uint FractionLostNumber()
         {
-            uint temp = (uint)_fractionlost;
+            uint temp = FractionLost;
             // Each value is reported only once; the next report starts again from zero.
-            _fractionlost = 0; //reset value for our next search. sec. 6.4.1/RTP.
+            FractionLost = 0; //reset value for our next search. sec. 6.4.1/RTP.
             return temp;
         }
         #endregion
