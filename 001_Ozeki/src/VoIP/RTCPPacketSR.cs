@@ -38,17 +38,17 @@ namespace Ozeki.VoIP
         /// <returns></returns>
         public override byte[] GetDataByte()
         {
-            // With RC 0 this is 7 words, 28 bytes, yet thirteen words are written below.
+            // With RC 0 this is 7 words, 28 bytes, so the report block below is written only when RC is not 0.
             LENGHT = 7 + (6 * RC);
 
             now = DateTime.Now;
-            // Seconds since 1900 in local time; the result is ORed into any value already held,
-            // not assigned.
-            NTP1 |= Convert.ToUInt32((now - startOfCentury).TotalSeconds);
+            // Seconds since 1900 in local time; the result replaces any value already held,
+            // it is assigned.
+            NTP1 = Convert.ToUInt32((now - startOfCentury).TotalSeconds);
             // The millisecond remainder is scaled to a 32-bit fraction; for example 500 ms gives
             // 0x80000000.
             var ms = ((ulong)(now - startOfCentury).TotalMilliseconds % 1000) * 0x100000000 / 1000;
-            NTP2 |= (uint)ms;
+            NTP2 = (uint)ms;
 
             DLSR_1 = GetLSRTimeStamp - LSR_1;
 
@@ -88,6 +88,7 @@ namespace Ozeki.VoIP
             var socData = ConvertBytes(SOC);
             Array.Copy(socData, 0, data, index, socData.Length);
             index += socData.Length;
+            if (RC == 0) return data;
             var ssrcData1 = ConvertBytes(SSRC_1);
             Array.Copy(ssrcData1, 0, data, index, ssrcData1.Length);
             index += ssrcData1.Length;
