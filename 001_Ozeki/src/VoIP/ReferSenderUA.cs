@@ -217,6 +217,9 @@ namespace Ozeki.VoIP
 
 		private void transactionContainer_TransactionError(object sender, TransactionErrorEventArgs e)
 		{
+			if (!e.Transaction.RequestMessage.IsRequest("REFER"))
+				return;
+
 			IBaseSIPCall call = callHelper.GetCall(e.Transaction.RequestMessage);
 			if (call == null)
 				return;
