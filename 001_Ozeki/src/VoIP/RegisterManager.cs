@@ -263,7 +263,7 @@ namespace Ozeki.VoIP
             RegistrationStateChangedArgs ret = new RegistrationStateChangedArgs();
             lock (this.Sync)
             {
-                if (State == state)
+                if (State == state && InstanceInfo.RegInfo.Error == error)
                     return null;
 
                 ret.SetStatusCode(statusCode);
