@@ -126,8 +126,9 @@ namespace Ozeki.VoIP
 			{
 				paramList.Add( new SIPParam( token.Name, token.Value ) );
 			}
-			// header.Value can be null when the parser found no name-addr, and no check is made
-			// before ToSIPAddress is called.
+			// header.Value can be null when the parser found no name-addr, and then no info is made.
+			if (header.Value == null)
+				return null;
 			return new RemotePartyIDInfo( header.Value.ToSIPAddress(), paramList );
 		}
 
