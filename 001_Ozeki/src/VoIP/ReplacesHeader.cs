@@ -79,9 +79,9 @@ namespace Ozeki.VoIP {
             if (fromTag == null) {
                 return null;
             }
-            // from-tag becomes the dialog's local tag and to-tag its remote tag, as the DialogID
+            // to-tag becomes the dialog's local tag and from-tag its remote tag, as the DialogID
             // constructor orders them here.
-            return new ReplacesInfo(new DialogID(replaces.CallID, fromTag.Value, toTag.Value));
+            return new ReplacesInfo(new DialogID(replaces.CallID, toTag.Value, fromTag.Value));
         }
     }
 }
