@@ -21,8 +21,7 @@ namespace Ozeki.VoIP
         {
             var other = obj as RequestAuthenticationInfo;
             if (other == null) return false;
-            // Equality compares only transport and identity, while the hash uses transport and
-            // From; two requests equal here but with different From values would hash apart.
+            // Equality compares only transport and identity, as the hash does.
             if (!InstanceInfo.Transport.Equals(other.InstanceInfo.Transport)) return false;
             if (!InstanceInfo.Identity.Equals(other.InstanceInfo.Identity)) return false;
             return true;
@@ -30,7 +29,7 @@ namespace Ozeki.VoIP
 
         public override int GetHashCode()
         {
-            return InstanceInfo.Transport.GetHashCode() + From.GetHashCode();
+            return InstanceInfo.Transport.GetHashCode() + InstanceInfo.Identity.GetHashCode();
         }
 
         public override string ToString()

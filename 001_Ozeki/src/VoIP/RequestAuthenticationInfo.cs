@@ -35,7 +35,7 @@ namespace Ozeki.VoIP
 
         public override int GetHashCode()
         {
-            return InstanceInfo.Transport.GetHashCode() + From.GetHashCode();
+            return InstanceInfo.Transport.GetHashCode() + InstanceInfo.Identity.GetHashCode();
         }
 
         /// <summary>
