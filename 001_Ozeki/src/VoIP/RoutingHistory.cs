@@ -18,12 +18,15 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Reads without the lock; a missing call gives a new, unstored empty list.
+        /// Reads under the lock; a missing call gives a new, unstored empty list.
         /// </summary>
         public List<Destination> GetRoutingHistory(string callID)
         {
             List<Destination> list;
-            _history.TryGetValue(callID, out list);
+            lock (_sync)
+            {
+                _history.TryGetValue(callID, out list);
+            }
             if (list == null)
             {
                 return new List<Destination>();
