@@ -237,6 +237,8 @@ namespace Ozeki.VoIP
         {
             int currentPositon = this.Idx;
             string remains = this.GetRemains();
+            if (remains.Length <= contentLength)
+                this.Idx = currentPositon + remains.Length;
             if (remains.Length == contentLength)
                 return remains;
             if (remains.Length < contentLength)
@@ -2044,7 +2046,7 @@ namespace Ozeki.VoIP
                     return null;
                 return new DigestElement(DigElementType.Qop, qop);
             }
-            else if (this.PString("rsauth"))
+            else if (this.PString("rspauth"))
             {
                 if (!this.PEqual())
                     return null;
