@@ -26,10 +26,13 @@ namespace Ozeki.VoIP
         private SIP3261Parser CreateParser()
         {
             var newParser = new SIP3261Parser();
-            if (Factories.Count != 0)
+            lock (Factories)
             {
-                foreach (var factory in Factories.Values)
-                    newParser.RegisterParserExtension(factory);
+                if (Factories.Count != 0)
+                {
+                    foreach (var factory in Factories.Values)
+                        newParser.RegisterParserExtension(factory);
+                }
             }
             return newParser;
         }
@@ -47,13 +50,17 @@ namespace Ozeki.VoIP
 
         public SIPParserExtension RegisterParserExtension(AbstractExtensionFactory factory)
         {
+            var threadParser = parser.Value;
             // Extensions are keyed by hash code, so two factories with equal hash codes count as
             // one and only the first is kept for new threads.
-            if(!Factories.ContainsKey(factory.GetHashCode()))
-                Factories.Add(factory.GetHashCode(), factory);
+            lock (Factories)
+            {
+                if(!Factories.ContainsKey(factory.GetHashCode()))
+                    Factories.Add(factory.GetHashCode(), factory);
+            }
             // Registers on the calling thread's parser now; parsers already created on other
             // threads do not receive it.
-            return parser.Value.RegisterParserExtension(factory);
+            return threadParser.RegisterParserExtension(factory);
         }
     }
 }
