@@ -122,7 +122,8 @@ namespace Ozeki.VoIP
 				hashCode2 = AuthName.GetHashCode();
 			}
 
-			return TransportInfo.GetHashCode() + Identity.GetHashCode() + hashCode2;
+			// Identity is left out, as Equals compares it with ContactCompare.
+			return TransportInfo.GetHashCode() + hashCode2;
 		}
 	}
 }
