@@ -448,7 +448,8 @@ namespace Ozeki.VoIP
 		{
 			//if this response terminates EARLY dialog
 			if (DialogState == SIPDialogState.EARLY &&
-				resp.StatusLine.StatusCode > 299) //error response of forked invite
+				resp.StatusLine.StatusCode > 299 &&
+				resp.CSeq.Method.Equals(RequestMessage.CSeq.Method)) //error response of forked invite
 			{
 				return true;
 			}
