@@ -165,7 +165,7 @@ namespace Ozeki.VoIP
                     extensions = new List<ISIPExtension>();
                 }
 
-                return extensions;
+                return extensions.ToList();
             }
         }
 

@@ -152,12 +152,12 @@ namespace Ozeki.VoIP
                 List<ISIPExtension> extensions;
                 _extensionsByEndpoint.TryGetValue(transportInfo, out extensions);
 
-                // An unknown transport yields a new empty list. A found list is the stored one,
-                // not a copy, so later adds and removes show in it.
+                // An unknown transport yields a new empty list. A found list is returned as a
+                // copy, so callers can iterate while the container changes.
                 if (extensions == null)
                     extensions = new List<ISIPExtension>();
 
-                return extensions;
+                return extensions.ToList();
             }
         }
 
