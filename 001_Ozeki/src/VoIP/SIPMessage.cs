@@ -169,18 +169,19 @@ namespace Ozeki.VoIP
             if ((otherMsg.Body == null) ^ (Body == null))
                 return false;
 
-            // Every header of this message must occur in the other; extra headers in the other
-            // message and header order are not compared.
+            // Both messages must hold the same headers the same number of times; header order is
+            // not compared.
+            List<Header> remaining = new List<Header>(otherMsg.Headers);
             foreach (Header h in Headers)
             {
                 /*
                  * Let's find the header in the other msg
                  */
-                if (!otherMsg.Headers.Contains(h))
+                if (!remaining.Remove(h))
                     return false;
             }
             
-            return true;
+            return remaining.Count == 0;
         }
 
         /// <summary>
