@@ -9,8 +9,10 @@ namespace Ozeki.VoIP
     [DataContract(Name = "SIPParam", Namespace = "Ozeki.VoIP")]
     public class SIPParam : IGenericParam
     {
+        [DataMember]
         public string Name { get; set; }
 
+        [DataMember]
         public string Value { get; set; }
 
         public SIPParam()
