@@ -360,9 +360,10 @@ namespace Ozeki.VoIP
         /// <param name="transportType">Transport type</param>
         public IPEndPoint ListenPort(string localAddress, TransportType transportType)
         {
-            // This lookup always uses the shared factory, while the per-port overload below picks
-            // exclusive for non-UDP protocols.
-            ITransportFactory transportFactory = _transportFactoryContainer.TryGetFactory(localAddress, transportType, TransportShareMode.Shared);
+            // This lookup picks the factory by the same rule as the per-port overload below:
+            // shared for UDP and exclusive for the other protocols.
+            ITransportFactory transportFactory = _transportFactoryContainer.TryGetFactory(localAddress, transportType,
+                transportType == TransportType.Udp ? TransportShareMode.Shared : TransportShareMode.Exclusive);
 
             if (transportFactory == null)
             {
@@ -642,10 +643,9 @@ namespace Ozeki.VoIP
             var originalMessage = message;
             // Header part and body are split at the first blank line. RemoveEmptyEntries also
             // drops empty pieces, so a message with no body yields a single element and is left
-            // untouched. If the body itself contains a blank line, only the piece up to it goes to
-            // the manipulator, and the rebuilt message keeps only the header part and the
-            // manipulated piece.
-            var splitMessage = message.Split(new string[] { "\r\n\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            // untouched. The split stops after the first blank line, so the whole remainder goes
+            // to the manipulator and is kept in the rebuilt message.
+            var splitMessage = message.Split(new string[] { "\r\n\r\n" }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (splitMessage.Length > 1
                 && !string.IsNullOrEmpty(splitMessage[1])
                 )
@@ -1120,8 +1120,9 @@ namespace Ozeki.VoIP
         private void SendResponseRPort(Response resp, ViaParams received, ViaParams rport)
         {
             int remotePort;
-            // If rport is empty or not a number, TryParse leaves remotePort at 0.
-            int.TryParse(rport.Value, out remotePort);
+            // If rport is empty or not a number, the port the request came from is used.
+            if (!int.TryParse(rport.Value, out remotePort) || remotePort == 0)
+                remotePort = resp.TransportInfo.RemoteEndPoint.Port;
 
             SendMessageToRemote(resp, received.Value, remotePort);
         }
