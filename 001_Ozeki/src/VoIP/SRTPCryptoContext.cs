@@ -295,7 +295,7 @@ namespace Ozeki.VoIP
             //decrypt the packet using aes
             if (policy.EncryptionAlgorithm == Common.SRTPEncryptAlogirthm.Aes_CM)
             {
-                ProcessPacketAESCM(pkt);
+                ProcessPacketAESCM(pkt, guessedRoc);
             }
 
             //all is fine, update with new sequence number
@@ -343,7 +343,7 @@ namespace Ozeki.VoIP
                 } else { // Delte is 0 or negative, add bitmask for seqnum      
                     replayWindow |= 1L << (int)-delta;            
                 }      
-                if (seqNo > seqNum) {
+                if (delta > 0) {
                     seqNum = seqNo & 0xffff;     
                 }
 
@@ -355,9 +355,14 @@ namespace Ozeki.VoIP
 
         public void ProcessPacketAESCM(RTPPacket pkt)
         {
+            ProcessPacketAESCM(pkt, Roc);
+        }
+
+        private void ProcessPacketAESCM(RTPPacket pkt, int rocIn)
+        {
             long ssrc = pkt.SSRCIdentifier;
             int seqeunceNo = pkt.SequenceNumber;
-            long roc = ((long)Roc << 16) | seqeunceNo;
+            long roc = ((long)rocIn << 16) | seqeunceNo;
 
             //set the ssrc value in initialization vector from the packet
             ivStore[0] = saltKey[0];
