@@ -134,12 +134,20 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Only UDP transports with no registration, direct-IP or dialog reference may be removed.
+        /// Only UDP transports with no open transaction, registration, direct-IP or dialog reference may be removed.
         /// </summary>
         private bool IsRemoveable(TransportInfo transportInfo)
         {
             if(transportInfo == null){
                 return false;
+            }
+
+            lock (_lockObj)
+            {
+                if (_transactionCounter.ContainsKey(transportInfo))
+                {
+                    return false;
+                }
             }
 
             if (_registerTransports.Values.Contains(transportInfo))
