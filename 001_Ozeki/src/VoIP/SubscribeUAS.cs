@@ -171,7 +171,7 @@ namespace Ozeki.VoIP
             var subscription = _subscriptionContainer.GetSubscription(subscriptionID);
             if (subscription == null)
             {
-                SendBadEvent(req, dialogID);
+                UserAgent.TransmitMessage(_messageFactory.GenerateResponse(req, SIPStatusCode.CallTransactionDoesNotExist, "Call/Transaction Does Not Exist", dialogID));
                 return;
             }
             // An expires of zero terminates without raising the event, so the final NOTIFY can
