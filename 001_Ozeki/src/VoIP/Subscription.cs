@@ -155,6 +155,8 @@ namespace Ozeki.VoIP {
 			_refreshTimer = new Timer();
 			// Uses the Expires property set above, so the side and expiry must be assigned before
 			// this point.
+			if (ExpiresTimerInterval <= 0)
+				Expires = DefaultExpires;
 			_refreshTimer.Interval = ExpiresTimerInterval * 1000;
 			_refreshTimer.Elapsed += RefreshTimer_Elapsed;
 
@@ -185,9 +187,9 @@ namespace Ozeki.VoIP {
 				if (!_needRefresh)
 					return;
 
-				// A UAC with Expires 10 would get a zero interval, which System.Timers.Timer
-				// rejects. Falling back to 30 gives a 20 s interval.
-				if (ExpiresTimerInterval == 0)
+				// A UAC with Expires 10 or less would get a zero or negative interval, which
+				// System.Timers.Timer rejects. Falling back to 30 gives a 20 s interval.
+				if (ExpiresTimerInterval <= 0)
 					Expires = DefaultExpires;
 
 				_refreshTimer.Interval = ExpiresTimerInterval * 1000;
