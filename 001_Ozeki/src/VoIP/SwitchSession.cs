@@ -117,6 +117,13 @@ namespace Ozeki.VoIP
                 {
                     incompatible = true;
                 }
+                foreach (List<CodecDescription> codecList in compareResult.SupportedCodecs)
+                {
+                    if (codecList.Count == 0)
+                    {
+                        incompatible = true;
+                    }
+                }
                 if(incompatible)
                 {
                     SwitchSubsession();
