@@ -73,14 +73,15 @@ namespace Ozeki.VoIP
                 // ...Content-Length: 10\r\n\r\nabc" plus "defghij" gives one complete message.
                 if (input.Length >= 3 && Char.IsUpper(input[0]) && Char.IsUpper(input[1]) && Char.IsUpper(input[2]) || _msgBuffer.Count == 0)
                 {
+                    _msgBuffer.Clear();
                     NewDrNewDr = ReceivePacket2(input);
                 }
                 else
                 {
                     String newStr = _msgBuffer[0] + input;
                     NewDrNewDr = ReceivePacket2(newStr);
-                    // The tail is dropped only after it has been merged; when the skip branch
-                    // runs, an older tail stays in the list.
+                    // The tail is dropped after it has been merged; the skip branch drops it
+                    // without merging.
                     _msgBuffer.RemoveAt(0);
                 }
                 // Only a non-empty leftover is kept, so a read that ends exactly on a message
@@ -159,7 +160,7 @@ namespace Ozeki.VoIP
 
                     // The check is made on the lower-cased copy, so header names match in any
                     // case; with no Content-Length the message is taken to be headers only.
-                    if (!headerString.Contains("content-length"))
+                    if (!Regex.IsMatch(headerString, @"(?:^|\n)(?:content-length|l)[ \t]*:"))
                     {
                         // the message doesn't contain a body, return it.
                         return header;
@@ -195,10 +196,10 @@ namespace Ozeki.VoIP
         {
             //! Extract the content-length from the SIP message
             var clstring = "content-length:";
-            int clindex = token.IndexOf(clstring);
+            int clindex = Regex.Match(token, @"(?:^|\n)(?:content-length|l)[ \t]*:").Index;
 
-            // The value is read up to the next carriage return after the first "content-length:"
-            // in the lower-cased header.
+            // The value is read up to the next carriage return after the first Content-Length
+            // header (full or compact name) in the lower-cased header.
             string contentLengthString = token.Substring(clindex, token.Length - clindex).Split(Convert.ToChar("\r"))[0];
             Match ts = Regex.Match(contentLengthString, @"\d+");
             int contentlength;
