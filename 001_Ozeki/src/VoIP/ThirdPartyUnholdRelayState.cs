@@ -91,7 +91,7 @@ namespace Ozeki.VoIP
 			}
 			else if (e.SessionState == SessionState.CalleeOnHold)
 			{
-				if (RelayCallee.Session.SessionState == SessionState.CalleeOnHold)
+				if (RelayCaller.Session.SessionState == SessionState.CalleeOnHold)
 				{
 					Session.SetSessionState(SessionState.CalleeOnHold);
 				}
