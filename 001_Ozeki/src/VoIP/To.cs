@@ -140,16 +140,18 @@ namespace Ozeki.VoIP {
 			}
 			else {
 				foreach ( var param in ogps ) {
-					// Existing ToParam entries are cloned, and each other parameter is replaced by
-					// a new tag. Several non-ToParam entries give several tags, and TagParamValue
-					// keeps the last of them.
+					// Existing ToParam entries are replaced by the new tag, and each other
+					// parameter is cloned.
 					if ( param is ToParam ) {
-						cloneParams.Add(param.SIPClone());
-					}
-					else {
 						TagParamValue = new ToParam(tag);
 						cloneParams.Add(TagParamValue);
 					}
+					else {
+						cloneParams.Add(param.SIPClone());
+					}
+				}
+				if ( TagParamValue == null ) {
+					TagParamValue = new ToParam(tag); cloneParams.Add(TagParamValue);
 				}
 			}
 			ToParam = cloneParams;
