@@ -40,7 +40,7 @@ namespace Ozeki.VoIP
 
             InviteResponseArgs responseArgs = new InviteResponseArgs(OtherParty.Owner.ExtensionID, ResponseCodes.OK);
             responseArgs.CSeq = e.CSeq;
-            responseArgs.CallID = OtherParty.CallID;
+            responseArgs.CallID = e.CallID;
             responseArgs.MediaDescription = newMediaDescription;
             Call.Invite.SendResponse(responseArgs);
         }
