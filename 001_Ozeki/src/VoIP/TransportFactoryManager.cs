@@ -100,7 +100,7 @@ namespace Ozeki.VoIP
 			case TransportType.Tls:
 				// TLS ignores the share mode, and its certificate is taken from Certificates as
 				// they are at creation time. It may be null if none are set.
-				transportFactory = new TLSTransportFactory(localAddress, _minPort, _maxPort) {Certificate = GetCertificate(localAddress)};
+				transportFactory = new TLSTransportFactory(localAddress, _minPort, _maxPort) {Certificate = GetCertificate(localAddress), EnableServerNameValidation = _serverNameValidation};
 				break;
 			}
 			// An unhandled type, or a TCP/UDP mode other than Exclusive or Shared, throws instead
