@@ -130,9 +130,9 @@ namespace Ozeki.VoIP
             {
                 TransactionID id = TransactionID.GetTransactionID(req);
                 LogManager.LogWithCode(logger, 31501, id);
-                // Of unhandled requests only ACK is answered with 405; others get no response
-                // here.
-                if (req.RequestLine.Method.Type == MethodType.Ack)
+                // Unhandled requests are answered with 405, except ACK, which never gets a
+                // response.
+                if (req.RequestLine.Method.Type != MethodType.Ack)
                 {
                     NotAllowedHere(req);
                 }
