@@ -99,8 +99,8 @@ namespace Ozeki.VoIP {
 			Via other = obj as Via;
 			if ( other == null ) { return false; }
 			if ( !FirstViaParam.Equals(other.FirstViaParam) ) { return false; }
-			// Throws when this header has no branch.
-			if ( !Branch.Equals(other.Branch) ) { return false; }
+			// A missing branch only matches another missing branch.
+			if ( !string.Equals(Branch, other.Branch) ) { return false; }
 			if ( !EnumUtils.StructuralEquality(ViaParam, other.ViaParam) ) { return false; }
 			// Always equal for two Via headers, since the type is fixed.
 			if ( !HeaderType.Equals(other.HeaderType) ) { return false; }
