@@ -121,9 +121,9 @@ namespace Ozeki.Droid
 
 		public override void Rotate(float angle)
 		{
-			Canvas canvas = new Canvas(this.InnerAndroidBitmap);
-			canvas.Rotate(angle);
-			canvas.Save();
+			Matrix matrix = new Matrix();
+			matrix.PostRotate(angle);
+			this.InnerAndroidBitmap = Bitmap.CreateBitmap(this.InnerAndroidBitmap, 0, 0, this.InnerAndroidBitmap.Width, this.InnerAndroidBitmap.Height, matrix, true);
 		}
 
 		public override void Save(Stream stream, OzImageFormat format)
