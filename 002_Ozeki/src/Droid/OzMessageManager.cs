@@ -184,7 +184,7 @@ namespace Ozeki.Droid
             // Send to all clients
             for (int i = _mClients.Count - 1; i >= 0; i--)
             {
-                try { _mClients[i].Send(msg); }
+                try { _mClients[i].Send(Message.Obtain(msg)); }
                 catch (RemoteException) { _mClients.RemoveAt(i); }
             }
         }

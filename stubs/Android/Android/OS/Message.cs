@@ -25,6 +25,13 @@ namespace Android.OS
             return new Message { Target = h, What = what };
         }
 
+        public static Message Obtain(Message orig)
+        {
+            var copy = orig.Parcel();
+            copy.Target = orig.Target;
+            return copy;
+        }
+
         /// <summary>
         /// What another process receives: the same fields with a copied bundle.
         /// </summary>
