@@ -201,6 +201,13 @@ namespace Ozeki.Droid
 
         private static void timerBlink_Elapsed(object sender, ElapsedEventArgs e)
         {
+            var builder = _lastMessageBuilder;
+            if (builder == null)
+            {
+                StopBlinkTimer();
+                return;
+            }
+
             // Each blink takes two ticks, e.g. count 3 gives transparent on ticks 0, 2, 4 and ends
             // at tick 6 with the real icon restored.
             var end = _timerElapsedCount >= (2 * _blinkCount); 
@@ -215,9 +222,11 @@ namespace Ozeki.Droid
                 // Runs on a timer thread and needs a message builder; the real icon is redrawn on
                 // odd ticks and at the end.
                 if(_icon != null)
-                    _lastMessageBuilder.SetSmallIcon(_icon);
+                    builder.SetSmallIcon(_icon);
+                else
+                    builder.SetSmallIcon(17301623);
 
-                Notification notif = _lastMessageBuilder.Build();
+                Notification notif = builder.Build();
 
                 // Uses literal 1, the same id as MessageNotificationID, so it replaces the message
                 // notification.
@@ -283,9 +292,13 @@ namespace Ozeki.Droid
 
         private static void SetTransparentIcon()
         {
-           _lastMessageBuilder.SetSmallIcon(_iconBlink);
+            var builder = _lastMessageBuilder;
+            if (builder == null)
+                return;
 
-            ShowMessageNotification(_lastMessageBuilder.Build());
+            builder.SetSmallIcon(_iconBlink);
+
+            ShowMessageNotification(builder.Build());
         }
 
         public static void ShowServiceNotification(Notification notif)
