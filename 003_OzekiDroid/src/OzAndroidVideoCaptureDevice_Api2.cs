@@ -111,6 +111,10 @@ namespace Ozeki.Droid
                 _sessionHandler.SessionConfigureFinished.Wait();
                 _session = _sessionHandler.Session;
 
+                if(_session == null) {
+                  throw new CameraAccessException(CameraAccessErrorType.Disconnected);
+                }
+
                 Initialized = true;
             }
             catch (CameraAccessException caex)
