@@ -66,7 +66,7 @@ namespace Ozeki.Droid
             // to that thread.
             if (!_activeFilters.TryRemove(camera, out detector)) return;
             detector.OnDetectionOccured -= Detector_OnDetectionOccured;
-            FrameCapture.Stop();
+            if (_activeFilters.IsEmpty) FrameCapture.Stop();
             detector.ProcesserHandler.Stop();
 
             // Links are removed in reverse order of StartFiltering, detector side first.
