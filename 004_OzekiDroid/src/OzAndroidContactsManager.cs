@@ -340,11 +340,11 @@ namespace Ozeki.Droid
                     // PushContact writes a custom protocol named "Facebook", "Linkedin" or
                     // "Twitter". The substring tests below read those values back into the
                     // matching detail type.
-                    var customProtocol = imCursor.GetString(imCursor.GetColumnIndex(ContactsContract.CommonDataKinds.Im.CustomProtocol));
+                    var customProtocol = imCursor.GetString(imCursor.GetColumnIndex(ContactsContract.CommonDataKinds.Im.CustomProtocol)) ?? "";
 
                     OzContactDetail_Other detail;
-                    // ToLower is called without checking for null, so a custom-protocol row
-                    // without CUSTOM_PROTOCOL throws here.
+                    // A custom-protocol row without CUSTOM_PROTOCOL is read as an empty
+                    // string.
                     if (customProtocol.ToLower().Contains("facebook"))
                     {
                         var facebookDetail = new OzContactDetail_Facebook()
@@ -427,9 +427,10 @@ namespace Ozeki.Droid
             {
                 return;
             }
-            // Returns early without closing the cursor.
+            // Closes the cursor and returns early when there is no address.
             if (!addressCursor.MoveToFirst())
             {
+                addressCursor.Close();
                 return;
             }
             do
@@ -437,8 +438,8 @@ namespace Ozeki.Droid
                 // DATA2 is the numeric address type, read here as a string. DATA3, the custom
                 // label, is not read.
                 var customLabel = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data2));
-                var formatted = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data10));
-                var country = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data8));
+                var formatted = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data1));
+                var country = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data10));
                 var city = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data7));
                 var postalCode = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data9));
                 var street = addressCursor.GetString(addressCursor.GetColumnIndex(ContactsContract.CommonDataKinds.StructuredPostal.InterfaceConsts.Data4));
@@ -735,7 +736,7 @@ namespace Ozeki.Droid
                     {
                         var index = cursor.GetColumnIndex(columnName);
                         var type = cursor.GetType(index);
-                        // String columns fall through the switch and keep "" as their value.
+                        // Types not handled by the switch keep "" as their value.
                         object value = "";
                         switch (type)
                         {
@@ -750,6 +751,9 @@ namespace Ozeki.Droid
                                 break;
                             case global::Android.Database.FieldType.Integer:
                                 value = cursor.GetInt(index);
+                                break;
+                            case global::Android.Database.FieldType.String:
+                                value = cursor.GetString(index);
                                 break;
                         }
                         dict.Add(columnName, new OzAndroidDatabaseValue(value, type));
@@ -960,9 +964,9 @@ namespace Ozeki.Droid
 
             ParseAdrressFromDetails(rawContactID, contact.GetItems());
 
-            // A missing or unreadable picture path gives null, so contacts without a picture come
-            // back as not pushed, even though all their rows were written.
-            success = success && AddImageToContact(rawContactID, contact.PicturePath) != null;
+            // A contact without a picture path skips the picture. A missing or unreadable picture
+            // file gives null, so such a contact comes back as not pushed.
+            success = success && (string.IsNullOrEmpty(contact.PicturePath) || AddImageToContact(rawContactID, contact.PicturePath) != null);
             return success;
         }
 
@@ -1154,7 +1158,7 @@ namespace Ozeki.Droid
 
         /// <summary>
         /// Reads a picture file and attaches it to the contact. The existence check uses
-        /// OzFileManager, but the read uses the path exactly as given. Returns null for an empty
+        /// OzFileManager, and the read resolves a relative path against DataDir. Returns null for an empty
         /// path, a missing file or a read error.
         /// </summary>
         private static Uri AddImageToContact(long rawcontactID, string path)
@@ -1165,7 +1169,7 @@ namespace Ozeki.Droid
                 {
                     return null;
                 }
-                var bytes = File.ReadAllBytes(path);
+                var bytes = File.ReadAllBytes(Path.Combine(OzFileManager.DataDir, path));
                 return AddImageToContact(rawcontactID, bytes);
             }
             catch (Exception e)
