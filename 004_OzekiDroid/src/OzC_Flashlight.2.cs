@@ -97,7 +97,7 @@ namespace Ozeki.Droid
             }
             else
             {
-                if (_manager == null) { return; }
+                if (_manager == null || _cameraid == null) { return; }
                 _manager.SetTorchMode(_cameraid, false);
                 cameraFlashLightOn = false;
             }
@@ -116,7 +116,7 @@ namespace Ozeki.Droid
             }
             else
             {
-                if (_manager == null) { return; }
+                if (_manager == null || _cameraid == null) { return; }
                 _manager.SetTorchMode(_cameraid, true);
                 cameraFlashLightOn = true;
             }
