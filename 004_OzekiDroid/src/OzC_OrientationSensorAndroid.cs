@@ -309,9 +309,10 @@ namespace Ozeki.Droid
             StringBuilder sb = new StringBuilder();
             // This reply breaks lines with <BR>, while the movement message uses plain CRLF.
             sb.Append("Device Orientation<BR>\r\n----------------------------");
-            sb.Append("<BR>\r\nAzimuth: " + this.Orientation.Azimuth.ToString());
-            sb.Append("<BR>\r\nPitch: " + this.Orientation.Pitch.ToString());
-            sb.Append("<BR>\r\nRoll: " + this.Orientation.Roll.ToString());
+            OzOrientationData_Android orientation = this.Orientation;
+            sb.Append("<BR>\r\nAzimuth: " + (orientation != null ? orientation.Azimuth.ToString() : "Unknown"));
+            sb.Append("<BR>\r\nPitch: " + (orientation != null ? orientation.Pitch.ToString() : "Unknown"));
+            sb.Append("<BR>\r\nRoll: " + (orientation != null ? orientation.Roll.ToString() : "Unknown"));
             sb.Append("<BR>\r\n----------------------------<BR>\r\n");
             sb.Append(OzDateTime.Now.ToString());
             this.Out_ToEngine(task, sb.ToString());
