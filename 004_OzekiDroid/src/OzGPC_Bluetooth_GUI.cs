@@ -73,6 +73,12 @@ namespace Ozeki.Droid {
             {
                 this.device.Disconnect();
             }
+            // Handlers of the previous device are detached before it is replaced.
+            if (this.device != null)
+            {
+                this.device.OnStateChanged -= this.Device_OnSateChanged;
+                this.device.OnDataReceived -= this.Device_OnDataReceived;
+            }
             this.adapter = OzBluetoothAdapter.GetDefaultAdapter();
             List<OzBluetoothDevice> list = this.adapter.ListBondedDevices();
             if (list.Count > 0)
