@@ -47,12 +47,20 @@ namespace Ozeki.Droid
         ///</summary>
         protected override void RefreshSimInfo()
         {
+            var mg = Android.Telephony.SubscriptionManager.From(OzFrameworkAndroid.AndroidExecutionContext);
+            subscription = mg.GetActiveSubscriptionInfoForSimSlotIndex(SlotIndex);
+            if (subscription != null)
+            {
+                var manager = (Android.Telephony.TelephonyManager)OzFrameworkAndroid.AndroidExecutionContext.GetSystemService(Android.Content.Context.TelephonyService);
+                _manager = manager.CreateForSubscriptionId(subscription.SubscriptionId);
+            }
+
             // Loads from the telephony manager first, so the subscription values set below take
             // precedence over it.
             LoadFromTelephonyManager(_manager);
 
-            // The subscription is read only once in LoadSimInfo, so a refresh does not notice that
-            // the card was removed.
+            // The subscription is looked up again by slot on each refresh, so a removed card is
+            // reported as absent.
             if (subscription == null)
             {
                 State = OzSIMCardState.Absent;
