@@ -91,9 +91,8 @@ namespace Ozeki.Droid
         
         public override bool Equals(object obj)
         {
-            // Always false, even for the same instance, so equality checks never match two
-            // configs, even themselves.
-            return false;
+            // Equal only to the same instance, so distinct configs never match each other.
+            return ReferenceEquals(this, obj);
         }
     }
 }
