@@ -50,8 +50,8 @@ namespace Ozeki.Droid
             OzC c = ItemManager[item.ID];
             if (c != null)
             {
-                // Throws if either connection has no SIM configured.
-                if (appear.ConfigOfConnection.AndroidSMSConfig.Sim.SlotIndex == (c as OzC_SMSClient_Android).ConfigOfConnection.AndroidSMSConfig.Sim.SlotIndex)
+                // A connection with no SIM configured has no slot index to compare.
+                if (appear.ConfigOfConnection.AndroidSMSConfig.Sim?.SlotIndex == (c as OzC_SMSClient_Android).ConfigOfConnection.AndroidSMSConfig.Sim?.SlotIndex)
                     return true;
             }
 
