@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Ozeki.Common;
@@ -80,6 +81,31 @@ namespace Tests
         public void TextThatIsNotSipIsNotParsed()
         {
             Assert.Null(new SIP3261ParserEx().Parse("GET / HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
+        }
+
+        [Fact]
+        public void TcpStreamIsSplitByTheCompactContentLength()
+        {
+            string message = Invite.Replace("INVITE sip", "MESSAGE sip").Replace("314159 INVITE", "314159 MESSAGE")
+                .Replace("Content-Length: 0\r\n\r\n", "Content-Type: text/plain\r\nl: 5\r\n\r\nhello");
+            var messages = new TCPDepacketizer(new SIP3261ParserEx()).ReceivePacket(message + message).ToList();
+            Assert.Equal(2, messages.Count);
+            Assert.All(messages, m => Assert.Equal("hello", m.Body));
+        }
+
+        [Fact]
+        public void RtcpSenderReportAndCompoundPacketKeepEveryByte()
+        {
+            var report = new RTCPPacketSR(0x1234);
+            byte[] reportBytes = report.GetDataByte();
+            Assert.Equal(28, reportBytes.Length);
+
+            var bye = new RTCPPacketBye(0x1234);
+            var compound = new RTCPCompoundPacket();
+            compound.AddPacket(report);
+            compound.AddPacket(bye);
+            byte[] byeBytes = bye.GetDataByte();
+            Assert.Equal(byeBytes, compound.GetDataBytes().Skip(reportBytes.Length).ToArray());
         }
 
         [Fact]
