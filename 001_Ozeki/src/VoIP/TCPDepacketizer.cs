@@ -38,14 +38,14 @@ namespace Ozeki.VoIP
         public IEnumerable<SIPMessage> ReceivePacket(string input)
         {
             List<SIPMessage> messages = new List<SIPMessage>();
-            List<string> TheseAreStringMessages = ReceivePacket1(input);
+            List<string> messageTexts = ReceiveMessageTexts(input);
 
-            if (TheseAreStringMessages == null)
+            if (messageTexts == null)
             {
                 return messages;
             }
 
-            foreach (String str in TheseAreStringMessages)
+            foreach (String str in messageTexts)
             {
                 SIPMessage sipMessage = parser.Parse(str);
                 if (sipMessage != null)
@@ -60,13 +60,13 @@ namespace Ozeki.VoIP
         /// </summary>
         /// <param name="input">The raw SIP message.</param>
         /// <returns>A (generic) list of messages received by the <see cref="TCPTransport"/>.</returns>
-        private List<string> ReceivePacket1(string input)
+        private List<string> ReceiveMessageTexts(string input)
         {
             // The lock keeps the read of the pending tail and the store of the new one atomic when
             // reads arrive on several threads.
             lock (sync)
             {
-                DepacketizerResult NewDrNewDr;
+                DepacketizerResult result;
                 // Input starting with three upper-case letters is taken as the start of a new
                 // message (a method name or the SIP version token), so any pending tail is
                 // skipped. Otherwise the tail is prepended, e.g. a stored "INVITE
@@ -74,23 +74,23 @@ namespace Ozeki.VoIP
                 if (input.Length >= 3 && Char.IsUpper(input[0]) && Char.IsUpper(input[1]) && Char.IsUpper(input[2]) || _msgBuffer.Count == 0)
                 {
                     _msgBuffer.Clear();
-                    NewDrNewDr = ReceivePacket2(input);
+                    result = SplitMessages(input);
                 }
                 else
                 {
                     String newStr = _msgBuffer[0] + input;
-                    NewDrNewDr = ReceivePacket2(newStr);
+                    result = SplitMessages(newStr);
                     // The tail is dropped after it has been merged; the skip branch drops it
                     // without merging.
                     _msgBuffer.RemoveAt(0);
                 }
                 // Only a non-empty leftover is kept, so a read that ends exactly on a message
                 // boundary leaves nothing pending.
-                if (!String.IsNullOrEmpty(NewDrNewDr.Remaining))
+                if (!String.IsNullOrEmpty(result.Remaining))
                 {
-                    _msgBuffer.Add(NewDrNewDr.Remaining);
+                    _msgBuffer.Add(result.Remaining);
                 }
-                return NewDrNewDr.Messages;
+                return result.Messages;
             }
         }
 
@@ -99,7 +99,7 @@ namespace Ozeki.VoIP
         /// </summary>
         /// <param name="input">The raw SIP message.</param>
         /// <returns>A wrapper class which contains the parsed string messages and the remaining bytes.</returns>
-        private DepacketizerResult ReceivePacket2(string input)
+        private DepacketizerResult SplitMessages(string input)
         {
             DepacketizerResult result = new DepacketizerResult();
 
