@@ -88,7 +88,7 @@ namespace Ozeki.VoIP
             {
                 // Messages without a transaction ID, and responses that match no transaction, are
                 // logged and dropped here.
-                LogManager.LogWithCode(logger, 30500, msg.CallID != null ? (object)msg.CallID.Value : null);
+                LogManager.LogWithCode(logger, 30500, msg.CallID?.Value);
                 return;
             }
             HandleReceivedMessages(msg);
@@ -159,7 +159,7 @@ namespace Ozeki.VoIP
             var tsxId = TransactionID.GetTransactionID(msg);
             if (tsxId == null)
             {
-                LogManager.LogWithCode(logger, 30516, msg.CallID != null ? (object)msg.CallID.Value : null);
+                LogManager.LogWithCode(logger, 30516, msg.CallID?.Value);
                 return false;
             }
             if (transactionContainer.Contains(tsxId)) return true;
