@@ -312,7 +312,6 @@ namespace Ozeki.Network
             if (ctx.Response == null) return; // Timeout
             if (e != null)
             {
-                if (ctx.Response == null) return; // no response
                 IPEndPoint mappedAddress = ctx.MappedAddress;
                 if (mappedAddress != null && !candidate.TransportAddress.Address.Equals(mappedAddress.Address))
                 {
