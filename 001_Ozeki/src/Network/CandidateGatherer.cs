@@ -328,14 +328,14 @@ namespace Ozeki.Network
         {
             StunContext ctx = sender as StunContext;
             if (ctx == null) return;
-            if (ctx.Response == null) return; // Timeout
             if (_keepAliveQueue.Count == 0) return;
-
+            // As for the server-reflexive keep-alive, the candidate is dequeued before the timeout
+            // check, so a timeout keeps the queue in step with later responses.
             Candidate candidate = _keepAliveQueue.Dequeue();
+            if (ctx.Response == null) return; // Timeout
             if (e != null)
             {
                 StunMessage message = ctx.Response;
-                if (message == null) return; // no response
                 if (message.ContainsAttribute(AttributeType.ERROR_CODE) && // if response error says the allocation is missing => re-create
                     ((ErrorCodeAttribute)message.GetAttribute(AttributeType.ERROR_CODE)).ErrorCode == ErrorCode.AllocationMismatch)
                 {
