@@ -138,22 +138,20 @@ namespace Ozeki.Media
         {
             _dataReceived = true;
 
-            byte[] data = null;
             if (audioData.Data != null)
             {
-                data = new byte[audioData.Data.Length];
+                var data = new byte[audioData.Data.Length];
                 Array.Copy(audioData.Data, 0, data, 0, data.Length);
-            }
 
-            // 8-bit samples are converted between signed and unsigned form before they reach the
-            // device.
-            if (audioData.Format.BitRate == 8 && audioData.Data != null)
-            {
-                data = Converters.ConvertSignedUnsigned(audioData.Data);
-            }
+                // 8-bit samples are converted between signed and unsigned form before they reach the
+                // device.
+                if (audioData.Format.BitRate == 8)
+                {
+                    data = Converters.ConvertSignedUnsigned(audioData.Data);
+                }
 
-            if (audioData.Data != null)
                 _waveOut.Write(data);
+            }
 
             var handler = DataReceived;
             if (handler != null)
