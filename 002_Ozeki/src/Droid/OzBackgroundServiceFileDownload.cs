@@ -213,17 +213,18 @@ namespace Ozeki.Droid
 			var url = new Java.Net.URL(rawUrl);
 			URLConnection connection = url.OpenConnection();
 
-			// Set host name verifier, so that we can use self generated certificate (that does not match the ip address)
 			if (connection is HttpsURLConnection)
 			{
 				var httpsConnection = (HttpsURLConnection)connection;
-
-				httpsConnection.HostnameVerifier = new OzHostNameVerifierMock();
 
 				// If self signed certificate is allowed, override the original truststore, so that we trust our self generated certificate that was signed
 				// with our self generated private CA certificate
 				if (OzFrameworkAndroid.SelfGeneratedCA != null)
 				{
+					// Set host name verifier, so that we can use self generated certificate (that does not match the ip address);
+					// other certificates keep the default host name check
+					httpsConnection.HostnameVerifier = new OzHostNameVerifierMock();
+
 					KeyStore keyStore = KeyStore.GetInstance(KeyStore.DefaultType);
 					keyStore.Load(null, null);
 					keyStore.SetCertificateEntry("ca", OzFrameworkAndroid.SelfGeneratedCA);
