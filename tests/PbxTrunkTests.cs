@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Ozeki.VoIP;
 using Xunit;
@@ -77,6 +78,16 @@ namespace Tests
                 Assert.StartsWith("INVITE sip:0123@127.0.0.1:" + peer.Port, invite);
                 peer.Reply(invite, 486);
                 PbxCallTests.WaitFor(call, CallState.Busy);
+
+                // An answer that the peer sends again, as when the ACK was lost, is acknowledged again.
+                call = phones.Softphone.CreateCallObject(phones.Lines[0], "0123");
+                call.Start();
+                invite = peer.Receive(m => m.StartsWith("INVITE "));
+                string callId = invite.Split("\r\n").First(line => line.StartsWith("Call-ID:"));
+                peer.Reply(invite, 200);
+                Assert.NotNull(peer.Receive(m => m.StartsWith("ACK ") && m.Contains(callId)));
+                peer.Reply(invite, 200);
+                Assert.NotNull(peer.Receive(m => m.StartsWith("ACK ") && m.Contains(callId)));
             }
         }
     }

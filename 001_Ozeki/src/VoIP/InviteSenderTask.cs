@@ -39,19 +39,20 @@ namespace Ozeki.VoIP
 
             LogManager.LogWithCode(Logger, 70033, String.Format("Response received. StatusCode:{0}, CSeq:{1}", args.StatusCode, args.CSeq));
 
-            // Stale responses are dropped; provisional ones pass if not older than the last CSeq.
-            if (!UpdateLastUACCSeq(args.CSeq, args.IsProvisional()))
-            {
-                LogManager.LogWithCode(Logger, 70033, String.Format("Dropping received response, old CSeq. StatusCode:{0}, CSeq:{1}", args.StatusCode, args.CSeq));
-                return;
-            }
-
-            // Send stored ACK, if available
+            // Send stored ACK, if available: a retransmitted final response of this INVITE is
+            // acknowledged again before the CSeq check would drop it as stale.
             if (ACK != null)
             {
                 LogManager.LogWithCode(Logger, 70033, "Sending stored ACK for received response. CSeq:" + args.CSeq);
                 InviteSenderUA.SendSIPMessage(ACK);
 
+                return;
+            }
+
+            // Stale responses are dropped; provisional ones pass if not older than the last CSeq.
+            if (!UpdateLastUACCSeq(args.CSeq, args.IsProvisional()))
+            {
+                LogManager.LogWithCode(Logger, 70033, String.Format("Dropping received response, old CSeq. StatusCode:{0}, CSeq:{1}", args.StatusCode, args.CSeq));
                 return;
             }
 
