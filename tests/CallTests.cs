@@ -217,6 +217,46 @@ namespace Tests
         }
 
         [Fact]
+        public void StateTonePlayerPlaysForItsCallUntilDetached()
+        {
+            var wav = System.IO.Path.GetTempFileName();
+            var tone = new GenericAudioSender();
+            var writer = new WaveStreamRecorder(wav);
+            new MediaConnector().Connect(tone, writer);
+            writer.Start();
+            tone.Send(new AudioData(Pcm, new byte[3200], 0));
+            writer.Dispose();
+            using (var a = new Phone(32180))
+            using (var b = new Phone(32190))
+            {
+                IPhoneCall call = a.Dial(b);
+                var tones = new Dictionary<CallState, string> { { CallState.InCall, wav }, { CallState.LocalHeld, wav } };
+                var player = new PhoneCallStateWavePlayer(call, new WaveFormat(), tones, new Dictionary<CallState, string>());
+                int frames = 0;
+                var sink = new GenericAudioReceiver(Pcm);
+                sink.DataReceived += (s, e) => Interlocked.Increment(ref frames);
+                new MediaConnector().Connect(player, sink);
+                b.Ringing().Answer();
+                Assert.True(Reached(call, CallState.InCall));
+                Thread.Sleep(200);
+                Assert.True(frames > 0);
+
+                // After Detach the player neither plays nor stands in the way of later listeners.
+                player.Detach();
+                Thread.Sleep(100);
+                frames = 0;
+                var heard = new ManualResetEventSlim();
+                call.CallStateChanged += (s, e) => heard.Set();
+                call.Hold();
+                Assert.True(heard.Wait(5000));
+                Thread.Sleep(200);
+                Assert.Equal(0, frames);
+                player.Dispose();
+            }
+            System.IO.File.Delete(wav);
+        }
+
+        [Fact]
         public void HoldStopsAudioAndUnholdBringsItBack()
         {
             using (var a = new Phone(32040))

@@ -106,10 +106,8 @@ namespace Ozeki.VoIP
 		public PhoneCallStateWavePlayer(ICall call, WaveFormat waveFormat, Dictionary<CallState, string> outgoingCallStateMap, Dictionary<CallState, string> incomingCallStateMap)
 			: this(waveFormat, outgoingCallStateMap, incomingCallStateMap)
 		{
-			// The Call setter already subscribes, so this second subscription adds the handler
-			// twice and each state change is handled twice.
+			// The Call setter subscribes to the call's state changes.
 			Call = call;
-			AttachHandlersToActiveCall();
 		}
 
 		///<summary>Creates a new instance of PhoneCallStateWavePlayer.</summary>
@@ -143,10 +141,8 @@ namespace Ozeki.VoIP
 		public PhoneCallStateWavePlayer(ICall call, WaveFormat waveFormat, Dictionary<CallState, Stream> outgoingCallStateMap, Dictionary<CallState, Stream> incomingCallStateMap)
 			: this(waveFormat, outgoingCallStateMap, incomingCallStateMap)
 		{
-			// The Call setter already subscribes, so this second subscription adds the handler
-			// twice and each state change is handled twice.
+			// The Call setter subscribes to the call's state changes.
 			Call = call;
-			AttachHandlersToActiveCall();
 		}
 
 		///<summary>Sets the outgoing and incoming Dictionaries containing the mapping of Call-states to .wav files</summary>
