@@ -68,6 +68,8 @@ namespace Tests
             sender.Send(new AudioData(speaker.MediaFormat, Sound(640).Take(320).ToArray(), 0));
             sender.Send(new AudioData(speaker.MediaFormat, Sound(640).Skip(320).ToArray(), 160));
             speaker.Dispose();
+            // Audio that still arrives after the speaker is disposed is dropped.
+            sender.Send(new AudioData(speaker.MediaFormat, new byte[320], 320));
 
             var wav = File.ReadAllBytes(Path.Combine(_dir, "speaker.wav"));
             Assert.Equal(8000, BitConverter.ToInt32(wav, 24));

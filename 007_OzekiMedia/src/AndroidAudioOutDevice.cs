@@ -51,7 +51,10 @@ namespace Ozeki.Media
             }
 
             Stop();
-            disposeAndNullTrack();
+            lock (_sync)
+            {
+                disposeAndNullTrack();
+            }
         }
 
         private void disposeAndNullTrack()
@@ -62,7 +65,8 @@ namespace Ozeki.Media
             }
 
             // Release frees the native player, Dispose the managed peer. Nulling lets a later
-            // initialize build a new track.
+            // initialize build a new track; until then Write drops its data.
+            _isInitialized = false;
             _track.Release();
             _track.Dispose();
             _track = null;
@@ -159,14 +163,18 @@ namespace Ozeki.Media
 
         public void Write(byte[] data)
         {
-            // Data written before the first Start is dropped silently. In stream mode the track's
-            // Write blocks until the data is queued.
-            if (_isInitialized == false)
+            // Data written before the first Start, or after Reset or Dispose released the track,
+            // is dropped silently. In stream mode the track's Write blocks until the data is
+            // queued; the lock keeps Reset and Dispose from releasing the track meanwhile.
+            lock (_sync)
             {
-                return;
-            }
+                if (_isInitialized == false)
+                {
+                    return;
+                }
 
-            _track.Write(data, 0, data.Length);
+                _track.Write(data, 0, data.Length);
+            }
         }
 
         public void Start()
