@@ -78,6 +78,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ReferredBySetForACallIsWrittenIntoItsInvite()
+        {
+            var parsed = (Request)new SIP3261ParserEx().Parse(Invite);
+            var request = new Request(parsed.RequestLine, parsed.Headers);
+            new CallExtensionHeaders { ReferredBy = new SIPAddress("Bob", "1002", "127.0.0.1") }.AddToSIPMessage(request);
+            Assert.Contains("\r\nReferred-By: \"Bob\"<sip:1002@127.0.0.1>\r\n", request.SIPStringPart());
+        }
+
+        [Fact]
+        public void ServerInstanceOfARequestTakesItsContact()
+        {
+            SIPAddress contact = SIPUASInstanceInfo.FromRequest((Request)new SIP3261ParserEx().Parse(Invite)).Contact;
+            Assert.Equal("1000", contact.UserName);
+        }
+
+        [Fact]
         public void TextThatIsNotSipIsNotParsed()
         {
             Assert.Null(new SIP3261ParserEx().Parse("GET / HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));

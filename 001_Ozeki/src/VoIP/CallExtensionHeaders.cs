@@ -71,9 +71,13 @@ namespace Ozeki.VoIP
                 req.AddHeader(header);
             }
 
+            if (ReferredBy != null)
+            {
+                var nameAddr = ReferredBy.ToNameAddress();
+                nameAddr.EscapeDisplayName();
+                req.AddHeader(new ReferredByHeader(nameAddr));
+            }
 
-            // ReferredBy is read in FromSIPMessage, but this method never writes it to the
-            // request.
             if (Replaces != null)
             {
                 var header = Replaces.ToSIPHeader();

@@ -17,10 +17,14 @@ namespace Ozeki.VoIP
             SIPAddress contact = null;
             Header header = request.GetHeader(HeaderType.Contact);
             // The identity is used as the contact only when the Contact header is absent or of
-            // another type; when a real Contact header exists, contact stays null.
+            // another type; a real Contact header gives its own address.
             if (!(header is Contact))
             {
                 contact = clientId.Identity;
+            }
+            else
+            {
+                contact = ((Contact)header).ToSIPAddress();
             }
             return new SIPUASInstanceInfo(clientId,contact);
         }
