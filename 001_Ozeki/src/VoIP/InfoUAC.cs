@@ -25,9 +25,8 @@ namespace Ozeki.VoIP
             _transactionContainer = container.Resolve<ITransactionContainer>();
             _callHelper = container.Resolve<CallHelper>();
 
-            // This subscribes to every transaction error in the shared container, not only INFO
-            // ones. ReceiveResponse then passes a timeout to whichever call owns the failed
-            // request.
+            // This subscribes to every transaction error in the shared container; the handler
+            // passes on only those of INFO requests.
             _transactionContainer.TransactionError += TransactionContainer_TransactionError;
         }
 
@@ -123,6 +122,7 @@ namespace Ozeki.VoIP
             // The report is built from the original request, because no response exists. The error
             // is always marked TimedOut, whatever caused the transaction to fail.
             var req = e.Transaction.RequestMessage;
+            if (!SIPMessageUtils.IsRequest(req, "INFO")) return;
             SIPInfoResponse infoResp = new SIPInfoResponse();
             infoResp.Error = SIPRequestError.TimedOut;
             ReceiveResponse(req, infoResp);
