@@ -60,11 +60,12 @@ namespace Ozeki.VoIP
             // may lock on it.
             Sync = new object();
 
+            // Needs both transport endpoints; DetectNatConfiguration reads RemoteEndPoint.Address
+            // without a null check when auto-detection is on. It comes first, because the SDP NAT
+            // setting of the media description is derived from it.
+            this.BasicInfo.SIPNatConfig = this.DetectNatConfiguration();
             // Media related changes.
             this.UpdateMediaDescription(md);
-            // Needs both transport endpoints; DetectNatConfiguration reads RemoteEndPoint.Address
-            // without a null check when auto-detection is on.
-            this.BasicInfo.SIPNatConfig = this.DetectNatConfiguration();
             
             // SIP service objects to handle method types.
             _inviteManager = new ScheduledInviteManager(this, this);
