@@ -41,14 +41,14 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Replaces the dial info with one built from the dialed SIP address and the literal caller
-        /// ID text.
+        /// Replaces the dial info with one built from the dialed SIP address and the call's caller
+        /// ID as caller.
         /// </summary>
         public static CallInfo CreateAsCaller(ISessionCall call)
         {
             return new CallInfo(call)
             {
-                DialInfo = new DialInfo(call.DialInfo.SIPDialed, "callerID"),
+                DialInfo = new DialInfo(call.DialInfo.SIPDialed, call.CallerIDAsCaller),
             };
         }
 
