@@ -199,9 +199,10 @@ namespace Ozeki.Droid
 
         public void LoadAfterDeserialization() 
         {
-            // Android throws if the current thread already has a Looper, so this can run only once
-            // per thread.
-            Looper.Prepare();
+            // Android throws if the current thread already has a Looper, so one is prepared only
+            // where there is none yet.
+            if (Looper.MyLooper() == null)
+                Looper.Prepare();
             Init();
             this.LoadSimInfo();
         }

@@ -33,7 +33,7 @@ namespace Android.OS
                 throw new System.InvalidOperationException("Only one Looper may be created per thread");
         }
 
-        internal static Looper MyLooper()
+        public static Looper MyLooper()
         {
             return _myLooper;
         }
