@@ -263,9 +263,19 @@ namespace Ozeki.Network
                 if (candidatePair.LocalCandidate.Type == CandidateType.ServerReflexive)
                 {
                     // Server reflexive candidates are replaced by their base, since checks are
-                    // sent from the local socket; this changes the shared Candidate objects
-                    // themselves.
-                    candidatePair.LocalCandidate.TransportAddress = candidatePair.LocalCandidate.Base;
+                    // sent from the local socket. The pair gets its own copy, so the shared
+                    // candidate keeps its mapped address for the keep-alives.
+                    var reflexive = candidatePair.LocalCandidate;
+                    candidatePair.LocalCandidate = new Candidate
+                    {
+                        Foundation = reflexive.Foundation,
+                        Type = reflexive.Type,
+                        Base = reflexive.Base,
+                        TransportAddress = reflexive.Base,
+                        Priority = reflexive.Priority,
+                        ComponentId = reflexive.ComponentId,
+                        IsDefault = reflexive.IsDefault,
+                    };
                 }
             }
 
