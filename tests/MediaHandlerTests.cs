@@ -24,6 +24,8 @@ namespace Tests
             var samples = Enumerable.Range(0, 10).SelectMany(i => generator.Generate(20).ToByteArray()).ToArray();
             var wav = Path.GetTempFileName();
             var raw = Path.GetTempFileName();
+            // A longer file already there is replaced, not overwritten at its start.
+            File.WriteAllBytes(raw, new byte[samples.Length * 2]);
             var sender = new GenericAudioSender();
             var writer = new WaveStreamRecorder(wav);
             new MediaConnector().Connect(sender, writer);
