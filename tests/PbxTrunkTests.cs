@@ -84,9 +84,10 @@ namespace Tests
                 call.Start();
                 invite = peer.Receive(m => m.StartsWith("INVITE "));
                 string callId = invite.Split("\r\n").First(line => line.StartsWith("Call-ID:"));
-                peer.Reply(invite, 200);
+                string answer = "Content-Type: application/sdp\r\n";
+                peer.Reply(invite, 200, answer, SipPeer.Sdp(23000));
                 Assert.NotNull(peer.Receive(m => m.StartsWith("ACK ") && m.Contains(callId)));
-                peer.Reply(invite, 200);
+                peer.Reply(invite, 200, answer, SipPeer.Sdp(23000));
                 Assert.NotNull(peer.Receive(m => m.StartsWith("ACK ") && m.Contains(callId)));
             }
         }

@@ -96,9 +96,9 @@ namespace Tests
 
         /// <summary>
         /// Answers the request (read last, from From) with the status code, giving the To a tag
-        /// and adding the headers.
+        /// and adding the headers and the body.
         /// </summary>
-        public void Reply(string request, int code, string headers = "")
+        public void Reply(string request, int code, string headers = "", string body = "")
         {
             string to = Line(request, "To:");
             if (!to.Contains(";tag="))
@@ -109,7 +109,7 @@ namespace Tests
                     response += line + "\r\n";
             response += Line(request, "From:") + "\r\n" + to + "\r\n" + Line(request, "Call-ID:") + "\r\n" +
                         Line(request, "CSeq:") + "\r\nContact: <sip:peer@127.0.0.1:" + Port + ">\r\n" + headers +
-                        "Content-Length: 0\r\n\r\n";
+                        "Content-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body;
             byte[] bytes = Encoding.UTF8.GetBytes(response);
             _udp.Send(bytes, bytes.Length, From);
         }
