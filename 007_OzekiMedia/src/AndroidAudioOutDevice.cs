@@ -54,6 +54,7 @@ namespace Ozeki.Media
             lock (_sync)
             {
                 disposeAndNullTrack();
+                _isInitialized = false;
             }
         }
 
@@ -65,8 +66,7 @@ namespace Ozeki.Media
             }
 
             // Release frees the native player, Dispose the managed peer. Nulling lets a later
-            // initialize build a new track; until then Write drops its data.
-            _isInitialized = false;
+            // initialize build a new track.
             _track.Release();
             _track.Dispose();
             _track = null;
