@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading;
+using Ozeki.Common;
 using Ozeki.VoIP;
 using Xunit;
 
@@ -68,6 +69,12 @@ namespace Tests
                 };
                 ISIPExtension trunk = factory.CreateSIPTrunk(config);
                 Assert.True(factory.RegisterSIPTrunk(trunk));
+                // A second trunk from the same port to the same peer cannot connect, so it gets no transport and is refused.
+                ISIPExtension again = factory.CreateSIPTrunk(new SIPExtensionConfiguration("again")
+                {
+                    LocalAddress = "127.0.0.1", LocalPort = 22924, RemoteAddress = "127.0.0.1", RemotePort = peer.Port
+                });
+                Assert.Throws<VoIPException>(() => factory.RegisterSIPTrunk(again));
                 // The host makes the trunk a destination of its dialplan.
                 Assert.True(phones.Pbx.DependencyGraph.Resolve<IExtensionContainer>().TryAddExtension(trunk));
                 phones.CallManager.DialplanProvider = new TrunkDialplan();

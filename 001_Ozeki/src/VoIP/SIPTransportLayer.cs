@@ -562,8 +562,8 @@ namespace Ozeki.VoIP
                     return false;
                 }
 
-                // The result of Connect decides only whether the transport is registered. A failed
-                // connect still returns true once the transport is released.
+                // The result of Connect decides whether the transport is registered, and it is
+                // returned: a failed connect releases the transport and returns false.
                 var result = transport.Connect(remoteAddressPort.Address.ToString(), remoteAddressPort.Port);
 
                 var ipEndPoint = IPEndPointResolver.CreateIPEndPoint(transport.LocalAddress, transport.LocalPort);
@@ -587,7 +587,7 @@ namespace Ozeki.VoIP
                     _transportFactoryContainer.RemoveTransport(transport);
                 }
                 LogManager.LogWithCode(_logger, 30001, transportInfo);
-                return true;
+                return result;
             }
             
             catch
