@@ -131,6 +131,8 @@ namespace Tests
             var id = ContentUris.ParseId(resolver.Insert(ContactsContract.RawContacts.ContentUri, raw));
             insert(id, ContactsContract.CommonDataKinds.StructuredName.ContentItemType, "Ada Lovelace", null);
             insert(id, ContactsContract.CommonDataKinds.Phone.ContentItemType, "+3612345678", (int)PhoneDataKind.Mobile);
+            insert(id, ContactsContract.CommonDataKinds.StructuredPostal.ContentItemType, "12 St James's Square, London", 1);
+            insert(id, ContactsContract.CommonDataKinds.Website.ContentItemType, "https://ada.example", null);
 
             var book = new OzAddressBook_Android();
             book.Refresh();
@@ -139,6 +141,13 @@ namespace Tests
             var phone = ada.Select().Query().OfType<OzContactDetail_PhoneNumber>().Single();
             Assert.Equal("+3612345678", phone.DataValue);
             Assert.Equal("Mobile", phone.Comment);
+
+            // Pushed back to the phone, the contact keeps the details that follow its address parts.
+            Assert.True(OzAndroidContactsManager.PushContact(ada));
+            book.Refresh();
+            var copies = book.GetItems().Where(e => e.Name == "Ada Lovelace").ToList();
+            Assert.Equal(2, copies.Count);
+            Assert.All(copies, e => Assert.Single(e.Contact.Select().Query().OfType<OzContactDetail_Webpage>()));
         }
 
         static void insert(long rawContactId, string mimeType, string data1, int? data2)

@@ -972,7 +972,8 @@ namespace Ozeki.Droid
 
         /// <summary>
         /// Writes one detail as its matching Data row. The test uses the exact runtime type, so
-        /// subclasses of these types and all other types return false.
+        /// subclasses of these types and all other types return false. Other details have no row
+        /// of their own and are passed over.
         /// </summary>
         private static bool TryToPushContactDetail(long rawContactID, OzContactDetail detail)
         {
@@ -1024,6 +1025,12 @@ namespace Ozeki.Droid
             {
                 var webpageDetail = detail as OzContactDetail_Webpage;
                 return AddWebPageToContact(rawContactID, webpageDetail.DataValue) != null;
+            }
+            else if (type == typeof(OzContactDetail_Other))
+            {
+                // The identity is written by AddOzekiIdentity and the address parts are left to
+                // ParseAdrressFromDetails.
+                return true;
             }
 
             return false;
