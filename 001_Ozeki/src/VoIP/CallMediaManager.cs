@@ -36,9 +36,8 @@ namespace Ozeki.VoIP
 
             SetSessionManager(sessionManager);
 
-            // Both qualities start at FULL whatever value is passed in; the constructor's
-            // sentVideoQuality parameter shadows the field and is not stored.
-            this.sentVideoQuality = VideoQuality.FULL;
+            // The sent quality starts at the value passed in; the received quality starts at FULL.
+            this.sentVideoQuality = sentVideoQuality;
             receivedVideoQuality = VideoQuality.FULL;
         }
 
