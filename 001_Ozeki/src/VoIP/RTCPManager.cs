@@ -52,6 +52,7 @@ namespace Ozeki.VoIP
         private readonly Timer _timer;
         // Last 32 bits of NTP bits, this is to identify where was the remote host while it was sendin SR packets
         private uint _lastLSRTimestamp32;
+        private DateTime _lastSRReceived;
         private string _remoteEndpoint;
         private readonly Random _r;
 
@@ -214,6 +215,7 @@ namespace Ozeki.VoIP
                     // source.
                     _remoteSSRC = p.SSRCS;
                     _lastLSRTimestamp32 = p.GetLSRTimeStamp;
+                    _lastSRReceived = DateTime.Now;
                 }
 
                 // If the packet is not from us we check for network congestion.
@@ -337,7 +339,8 @@ namespace Ozeki.VoIP
                 TPL_1 = TotalPacketLost,
                 EHSNR_1 = LastReceivedRTPTimeStamp, // For redundency.
                 Jitter_1 = JitterNumber(),
-                LSR_1 = _lastLSRTimestamp32
+                LSR_1 = _lastLSRTimestamp32,
+                LSRReceived = _lastSRReceived
             };
             p.AddPacket(srp);
 
@@ -372,7 +375,8 @@ namespace Ozeki.VoIP
                 TPL_1 = TotalPacketLost,
                 EHSNR_1 = LastReceivedRTPTimeStamp, // For redundency.
                 Jitter_1 = JitterNumber(),
-                LSR_1 = _lastLSRTimestamp32
+                LSR_1 = _lastLSRTimestamp32,
+                LSRReceived = _lastSRReceived
             };
             // The sender report is added twice, so the compound carries two copies of it.
             p.AddPacket(srp);

@@ -15,6 +15,10 @@ namespace Ozeki.VoIP
         public uint RTP;
         public uint SPC;
         public uint SOC;
+        /// <summary>
+        /// Local time at which the sender report that LSR_1 names was received.
+        /// </summary>
+        public DateTime LSRReceived;
 
         /// <summary>
         /// Sender report constructor.
@@ -50,7 +54,9 @@ namespace Ozeki.VoIP
             var ms = ((ulong)(now - startOfCentury).TotalMilliseconds % 1000) * 0x100000000 / 1000;
             NTP2 = (uint)ms;
 
-            DLSR_1 = GetLSRTimeStamp - LSR_1;
+            // Delay since that report was received here, in units of 1/65536 seconds; 0 while no
+            // report has been received.
+            DLSR_1 = LSR_1 == 0 ? 0 : (uint)((now - LSRReceived).TotalMilliseconds * 65536 / 1000);
 
 
             int index = 0;
