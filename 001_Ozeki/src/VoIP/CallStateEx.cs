@@ -3,8 +3,8 @@ namespace Ozeki.VoIP
     public static class CallStateEx
     {
         /// <summary>
-        /// None counts as pending, so a call not yet started is treated like one that is ringing or
-        /// in setup.
+        /// Created counts as pending, so a call not yet started is treated like one that is ringing
+        /// or in setup.
         /// </summary>
         public static bool IsPendingCall(this CallState state)
         {
