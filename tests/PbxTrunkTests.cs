@@ -83,13 +83,15 @@ namespace Tests
                 call.Start();
                 string invite = peer.Receive(m => m.StartsWith("INVITE "));
                 Assert.StartsWith("INVITE sip:0123@127.0.0.1:" + peer.Port, invite);
+                string busyCallId = invite.Split("\r\n").First(line => line.StartsWith("Call-ID:"));
                 peer.Reply(invite, 486);
                 PbxCallTests.WaitFor(call, CallState.Busy);
 
                 // An answer that the peer sends again, as when the ACK was lost, is acknowledged again.
+                // A late repeat of the busy INVITE is passed over.
                 call = phones.Softphone.CreateCallObject(phones.Lines[0], "0123");
                 call.Start();
-                invite = peer.Receive(m => m.StartsWith("INVITE "));
+                invite = peer.Receive(m => m.StartsWith("INVITE ") && !m.Contains(busyCallId));
                 string callId = invite.Split("\r\n").First(line => line.StartsWith("Call-ID:"));
                 string answer = "Content-Type: application/sdp\r\n";
                 peer.Reply(invite, 200, answer, SipPeer.Sdp(23000));
